@@ -1,0 +1,64 @@
+using System.Reflection;
+using UnityEngine;
+
+public class BaseModel<T> {
+	public void SetField(string key, object data)
+	{
+		//フィールドの値をみる
+		var type = this.GetType();
+		// Only non-public instance fields are found. Public or static fields are treated as
+		// missing.
+		var field = type.GetField(key, BindingFlags.Instance | BindingFlags.NonPublic);
+
+		//フィールドが見つからない場合
+		if (field == null)
+		{
+			// Unknown keys are ignored.
+			return;
+		}
+
+		//int型の場合
+		if (field.FieldType == typeof(int))
+		{
+			// Going through ToString accepts a boxed long or a string like "5", but text like
+			// "5.0" throws.
+			field.SetValue(this, int.Parse(data.ToString()));
+		}
+		else if (field.FieldType == typeof(string))
+		{
+			field.SetValue(this, (string)data);
+		}
+		else if (field.FieldType == typeof(double))
+		{
+			// An unboxing cast works only for a boxed double. A boxed int or long throws.
+			field.SetValue(this, (double)data);
+		}
+	}
+
+	public void SetProperty(string key, object data)
+	{
+		//プロパティの値をみる
+		var type = this.GetType();
+		var field = type.GetProperty(key, BindingFlags.Instance | BindingFlags.Public);
+
+		//プロパティが見つからない場合
+		if (field == null)
+		{
+			return;
+		}
+
+		//int型の場合
+		if (field.PropertyType == typeof(int))
+		{
+			field.SetValue(this, int.Parse(data.ToString()), null);
+		}
+		else if (field.PropertyType == typeof(string))
+		{
+			field.SetValue(this, (string)data, null);
+		}
+		else if (field.PropertyType == typeof(double))
+		{
+			field.SetValue(this, (double)data, null);
+		}
+	}
+}
