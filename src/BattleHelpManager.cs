@@ -13,7 +13,7 @@ public class BattleHelpManager : MonoBehaviour {
 	public GameObject battleHelpButton;
 	public GameObject battleHelpButtonWithAfterMovedOn;
 
-	public void Open(bool isMyTurnSkip){
+	public void Open(bool isMyTurnSkip = false){
 		this.gameObject.SetActive (true);
 
 		// When the player's turn is skipped, the panel is activated but no button or text is set

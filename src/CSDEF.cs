@@ -159,10 +159,16 @@ public class CSDEF {
 
 	/// <summary>
 	/// Quest types run from 1 to 5.
+	/// A date quest is the love quest (4), and limited-time quests are 6. These are const, since
+	/// QuestListManager uses them as case labels.
 	/// </summary>
-	public static readonly int QUESTTYPE_MAIN = 1;
-	public static readonly int QUESTTYPE_FREE = 2;
-	public static readonly int QUESTTYPE_CHARA = 3;
-	public static readonly int QUESTTYPE_LOVE = 4;
-	public static readonly int QUESTTYPE_YOUBI = 5;
+	public const int QUESTTYPE_MAIN = 1;
+	public const int QUESTTYPE_FREE = 2;
+	public const int QUESTTYPE_CHARA = 3;
+	public const int QUESTTYPE_LOVE = 4;
+	public const int QUESTTYPE_YOUBI = 5;
+	public const int QUESTTYPE_DATE = 4;
+	public const int QUESTTYPE_LIMITED = 6;
+
+	public static readonly int TRUE = 1;
 }

@@ -754,7 +754,7 @@ public class DataManager : MonoBehaviour
     /// <summary>
     /// ローディング中オブジェクト使用（通信中の内容が表示されます。）
     /// </summary>
-    public void ShowNowDownloadingObjects(bool showFlag, string showText)
+    public void ShowNowDownloadingObjects(bool showFlag, string showText = "")
     {
         nowDownloadingObject.SetActive(showFlag);
         if (showFlag)
@@ -1569,8 +1569,8 @@ public class DataManager : MonoBehaviour
         }
     }
 
-    public IEnumerable<Master_QuestInfo> getMaster_QuestInfoByRegionId(int regionId) {
-        return Instance.master_QuestInfo.Values.Where(questInfo => questInfo.regionId == regionId);
+    public List<Master_QuestInfo> getMaster_QuestInfoByRegionId(int regionId) {
+        return Instance.master_QuestInfo.Values.Where(questInfo => questInfo.regionId == regionId).ToList();
     }
 
     public void setMaster_QuestInfo(SimpleJSON.JSONNode json)
@@ -2075,6 +2075,95 @@ public class DataManager : MonoBehaviour
     //--------
     // * ファーストオープン　データの取得
     //--------
+    /// <summary>
+    /// 起動時のマスターデータ更新。更新されたテーブルだけを取得して保存する。
+    /// downloadPercentは全テーブルを通した進み具合（0-100）
+    /// </summary>
+    public IEnumerator FirstDownload()
+    {
+        isFirstDownloadAllCompleted = false;
+        isDownloadedFalse = false;
+        downloadPercent = 0;
+        downloadSummaryCount = 0;
+        downloadCompleteCount = 0;
+
+        // 更新されたテーブル一覧を取得
+        int masterDataVersion = 0;
+        List<string> tables = new List<string>();
+        HousamoAPI checkApi = HousamoAPIFactory.GetMasterDataList().setFuncSuccess(
+            (JSONNode json) =>
+            {
+                if (json == null) return false;
+                if (json["result"] == null) return false;
+                if (!json["result"].AsBool) return false;
+
+                masterDataVersion = json["masterDataVersion"].AsInt;
+                tables.Clear();
+                foreach (JSONNode table in json["tables"].Childs)
+                {
+                    tables.Add(table.Value);
+                }
+                return true;
+            }
+        );
+        Instance.AddCallAPI(checkApi);
+        yield return StartCoroutine(Instance.APICall());
+        if (!checkApi.isSuccess) isDownloadedFalse = true;
+
+        // テーブルごとに取得して保存
+        downloadSummaryCount = tables.Count;
+        foreach (string table in tables)
+        {
+            string tableName = table;
+            HousamoAPI getApi = HousamoAPIFactory.GetMasterData(tableName, string.Empty)
+            .setFuncDownloading((WWW www) =>
+            {
+                downloadPercent = (downloadCompleteCount + www.progress) * 100f / downloadSummaryCount;
+                return true;
+            })
+            .setFuncSuccess((JSONNode json) =>
+            {
+                return HousamoAPI.SaveMasterData(tableName, json);
+            });
+            Instance.AddCallAPI(getApi);
+            yield return StartCoroutine(Instance.APICall());
+            if (!getApi.isSuccess) isDownloadedFalse = true;
+
+            downloadCompleteCount++;
+            downloadPercent = downloadCompleteCount * 100f / downloadSummaryCount;
+        }
+
+        // 全部保存できたときだけバージョンを進める（失敗したら次回の起動で取り直す）
+        if (!isDownloadedFalse)
+        {
+            HousamoAPI.SaveMasterDataVersions(masterDataVersion);
+        }
+
+        // 読み込み済みのマスタは読み直す
+        if (tables.Count > 0)
+        {
+            master_Chara.Clear();
+            master_Card.Clear();
+            master_CharaCardRelation.Clear();
+            master_Item.Clear();
+            master_CardLimit.Clear();
+            master_Element.Clear();
+            master_Sex.Clear();
+            master_Lv.Clear();
+            master_Rank.Clear();
+            master_Skill.Clear();
+            master_Quest.Clear();
+            master_Region.Clear();
+            master_Formation.Clear();
+        }
+        downloadPercent = 100;
+
+        // アセットバージョンの読み込み
+        yield return StartCoroutine(Master_AssetVersion_Manager.Instance.Initialize());
+
+        isFirstDownloadAllCompleted = true;
+    }
+
     public IEnumerator GetAccountLogin()
     {
         Instance.AddCallAPI(
@@ -2315,10 +2404,10 @@ public class DataManager : MonoBehaviour
         yield return Instance.APICall(new WaitForSeconds(1.0f));
     }
 
-    public void getQuest(int questId){
+    public Master_Quest getQuest(int questId){
         Master_Quest quest = Instance.getMaster_Quest(questId);
         if(quest == null){
-            return;
+            return null;
         }
 
         User_Quest model = Instance.user_Quest;
@@ -2352,6 +2441,7 @@ public class DataManager : MonoBehaviour
         }
 
         model.battleBg = quest.battleBg;                                        // バトル背景の割り当て
+        return quest;
     }
 
     /// <summary>

@@ -9,7 +9,7 @@ using SimpleJSON;
 /// </summary>
 public class HousamoAPI {
 
-	private static string domain = "https://elb.game.example";
+	private static string domain { get { return Environment.GetEnvironmentVariable("GAME_SERVER_URL") ?? "https://elb.game.example"; } }
 	private static string _userAgent = "HousamoAPI/%VER% %OS% %DEVICE%";
 	private static string _cacheUserAgent;
 	private static string _dbVerColumnName = "MasterDataVersion";

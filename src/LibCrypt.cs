@@ -6,8 +6,8 @@ using System.Security.Cryptography;
 using System.Collections.Generic;
 
 public class LibCrypt { 
-	private const string CRYPT_KV = "YOUR_AES256_KEY_AS_64_HEX_CHARS";
-	private const string CRYPT_IV = "YOUR_AES_IV_AS_32_HEX_CHARS";
+	private const string CRYPT_KV = "8f501f4b3710adac8bd80d95b90cd67f3d99fa9455fab4ab796411879df0cc46";
+	private const string CRYPT_IV = "5e0f4d3567b8a1bdc24586783335a674";
 
 	private static byte[] iv_byte = null;
 	private static byte[] key_byte = null;

@@ -1162,7 +1162,7 @@ public class Piece : MonoBehaviour
     /// Fires at most one skill for this timing, then applies damageValue to this piece when it is
     /// positive. Other methods pass 0 when they only want skills to fire.
     /// </summary>
-    public IEnumerator OpenSkill(int openTiming, GameObject attackTarget, int damageValue)
+    public IEnumerator OpenSkill(int openTiming, GameObject attackTarget, int damageValue = 0)
     {
         int newDamageValue = damageValue;
         Piece attackTargetPiece = attackTarget.GetComponent<Piece>();

@@ -1,8 +1,8 @@
 using UnityEngine;
 using System;
 
-public class TimeLib {
-	protected static readonly DateTime UNIX_EPOCH =
+public static class TimeLib {
+	static readonly DateTime UNIX_EPOCH =
 		new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 
 	public static bool isDayPassed( DateTime source ) {
@@ -29,13 +29,13 @@ public class TimeLib {
 	}
 
 	// unix time (ミリ秒以下切り落とし必要)
-	public static DateTime UnixtimeToDateTime(long unixtime)
+	public static DateTime UnixtimeToDateTime(this long unixtime)
 	{
 		return UNIX_EPOCH.AddSeconds(unixtime).AddHours(9.0f); // 日本人用！
 	}
 
 	// YYYY-MM-DD hh:mm:ss
-	public static DateTime? StringToDateTime(string strDate)
+	public static DateTime? StringToDateTime(this string strDate)
 	{
 		if (strDate == "0000-00-00 00:00:00" || strDate == null) return null;
 

@@ -1,0 +1,167 @@
+// The start: plays Unity's part for the game's scripts. It makes each scene's root objects,
+// runs frames, and turns typed commands into the taps a user would make.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.UI;
+
+public class HeadlessHost
+{
+	// Scene name -> its root managers (notes/jobs.md, scene map); the panels they reference come from the scene data.
+	static readonly Dictionary<string, Type[]> scenes = new Dictionary<string, Type[]> {
+		{ "Title", new[] { typeof(DataManager), typeof(BGMManager), typeof(BeforeTitleManager) } },
+		{ "Home", new[] { typeof(StageSelectManager) } },
+		{ "Adv", new[] { typeof(AdvStarter) } },
+		{ "Battle", new[] { typeof(PieceManager), typeof(BattleManager) } },
+		{ "SetLover", new[] { typeof(SetLoverManager) } },
+	};
+	// Tags the scenes give their root objects.
+	static readonly Dictionary<Type, string> tags = new Dictionary<Type, string> {
+		{ typeof(DataManager), "DataManager" },
+		{ typeof(StageSelectManager), "StageSelect" },
+	};
+
+	readonly StringWriter transcript = new StringWriter();
+
+	// Boots the first scene and runs it until it waits for the user.
+	public string Boot()
+	{
+		Player.Reset();
+		Player.Transcript = transcript;
+		Player.SceneLoader = MakeScene;
+		transcript.WriteLine("[scene] Title");
+		MakeScene("Title");
+		return Settle();
+	}
+
+	static void MakeScene(string name)
+	{
+		Type[] roots;
+		if (!scenes.TryGetValue(name, out roots))
+			return;
+		var spawn = typeof(Player).GetMethod("Spawn");
+		var made = new List<Component>();
+		foreach (Type t in roots) {
+			// A root that an earlier root's scene data already made is reused.
+			var existing = Live(t).FirstOrDefault();
+			made.Add(existing ?? (Component)spawn.MakeGenericMethod(t).Invoke(null, new object[] { t.Name, false }));
+		}
+		foreach (Component c in made) {
+			string tag;
+			if (tags.TryGetValue(c.GetType(), out tag))
+				c.gameObject.tag = tag;
+			c.gameObject.SetActive(true);
+		}
+	}
+
+	// Runs frames until nothing is pending and gives what the screen showed.
+	public string Settle(int maxFrames = 1800)
+	{
+		Player.RunUntilIdle(maxFrames);
+		string text = transcript.ToString();
+		transcript.GetStringBuilder().Clear();
+		return text;
+	}
+
+	static IEnumerable<Component> Live(Type t)
+	{
+		return Player.AllObjects.SelectMany(o => o.GetComponents<Component>()).Where(c => c != null && c.GetType() == t)
+			.OrderByDescending(c => c.gameObject.activeInHierarchy);
+	}
+
+	public static T Find<T>() where T : Component
+	{
+		return (T)Live(typeof(T)).FirstOrDefault();
+	}
+
+	// One typed command: "Manager.Method [arg]", "click LABEL", "set Manager.field TEXT", "wait [N]".
+	public string Run(string line)
+	{
+		line = line.Trim();
+		if (line.Length == 0)
+			return Settle();
+		string verb = line.Split(' ')[0];
+		string rest = line.Length > verb.Length ? line.Substring(verb.Length + 1).Trim() : "";
+		try {
+			if (verb == "wait") {
+				int n;
+				if (int.TryParse(rest, out n)) {
+					for (int i = 0; i < n; i++)
+						Player.Frame();
+				}
+			} else if (verb == "click") {
+				Click(rest);
+			} else if (verb == "set") {
+				string target = rest.Split(' ')[0];
+				Set(target, rest.Substring(target.Length).Trim());
+			} else {
+				Call(verb, rest);
+			}
+		} catch (Exception e) {
+			if (e is TargetInvocationException && e.InnerException != null)
+				e = e.InnerException;
+			transcript.WriteLine("[error] " + e.Message);
+		}
+		return Settle();
+	}
+
+	static Component Target(string typeName)
+	{
+		Type t = typeof(DataManager).Assembly.GetType(typeName) ?? typeof(Player).Assembly.GetType(typeName);
+		if (t == null)
+			throw new ArgumentException("no such manager: " + typeName);
+		Component c = Live(t).FirstOrDefault();
+		if (c == null)
+			throw new ArgumentException(typeName + " is not in the scene");
+		return c;
+	}
+
+	static void Call(string target, string arg)
+	{
+		int dot = target.LastIndexOf('.');
+		if (dot < 0)
+			throw new ArgumentException("unknown command: " + target);
+		Component c = Target(target.Substring(0, dot));
+		string name = target.Substring(dot + 1);
+		int argc = arg.Length > 0 ? 1 : 0;
+		MethodInfo m = c.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance)
+			.FirstOrDefault(x => x.Name == name && x.GetParameters().Length == argc);
+		if (m == null)
+			throw new ArgumentException("no handler " + target + " with " + argc + " argument(s)");
+		object[] args = argc == 0 ? new object[0] : new[] { Convert.ChangeType(arg, m.GetParameters()[0].ParameterType) };
+		m.Invoke(c, args);
+	}
+
+	// Presses the active button whose label is the text given; the newest one when several match.
+	static void Click(string label)
+	{
+		Button b = Player.AllObjects.Where(o => o.activeInHierarchy)
+			.SelectMany(o => o.GetComponents<Button>())
+			.LastOrDefault(x => x.GetComponentsInChildren<Text>(false).Any(t => t.text == label));
+		if (b == null)
+			throw new ArgumentException("no active button labelled " + label);
+		b.onClick.Invoke();
+	}
+
+	// Types into an input field, moves a slider, or sets a plain field.
+	static void Set(string target, string value)
+	{
+		int dot = target.LastIndexOf('.');
+		Component c = Target(target.Substring(0, dot));
+		FieldInfo f = c.GetType().GetField(target.Substring(dot + 1), BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
+		if (f == null)
+			throw new ArgumentException("no field " + target);
+		object v = f.GetValue(c);
+		if (v is InputField)
+			((InputField)v).text = value;
+		else if (v is Slider)
+			((Slider)v).value = float.Parse(value, System.Globalization.CultureInfo.InvariantCulture);
+		else if (v is Text)
+			((Text)v).text = value;
+		else
+			f.SetValue(c, Convert.ChangeType(value, f.FieldType));
+	}
+}
