@@ -138,9 +138,10 @@ public class HeadlessHost
 	// Presses the active button whose label is the text given; the newest one when several match.
 	static void Click(string label)
 	{
-		Button b = Player.AllObjects.Where(o => o.activeInHierarchy)
+		// A popup's button rows are panels the scene data leaves hidden, so a shown button under a shown root counts.
+		Button b = Player.AllObjects.Where(o => o.activeSelf && o.transform.root.gameObject.activeSelf)
 			.SelectMany(o => o.GetComponents<Button>())
-			.LastOrDefault(x => x.GetComponentsInChildren<Text>(false).Any(t => t.text == label));
+			.LastOrDefault(x => x.GetComponentsInChildren<Text>(true).Any(t => t.text == label));
 		if (b == null)
 			throw new ArgumentException("no active button labelled " + label);
 		b.onClick.Invoke();

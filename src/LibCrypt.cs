@@ -80,7 +80,7 @@ public class LibCrypt {
 		try { 
 			using (MemoryStream mst = new MemoryStream(srcdata)) {
 				using (CryptoStream cs = new CryptoStream(mst, decryptor, CryptoStreamMode.Read)) {
-					cs.Read(destdata, 0, destdata.Length);
+					cs.ReadAtLeast(destdata, destdata.Length, false);
 				}
 			}
 		} finally {

@@ -23,7 +23,9 @@ namespace UnityEngine
 		{
 			if (routine == null)
 			{
-				Debug.LogError("StartCoroutine: the routine is null.");
+				// A method started by name that returns null has simply run through.
+				if (methodName == null)
+					Debug.LogError("StartCoroutine: the routine is null.");
 				return null;
 			}
 			if (destroyed)

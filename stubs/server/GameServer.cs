@@ -23,8 +23,7 @@ public class GameServer
 	const int SUPPORT_SLOT = 999999999;		// the support slot in /party/setParty
 	const int MAX_SKILL_LV = 10;
 	const int MAX_LIMIT_BREAK = 4;
-	const int QUESTTYPE_MAIN = 1;			// CSDEF.QUESTTYPE_*
-	const int QUESTTYPE_LOVE = 4;
+	const int QUESTTYPE_LOVE = 4;			// CSDEF.QUESTTYPE_*
 	const int QUESTTYPE_YOUBI = 5;
 
 	static readonly JsonSerializerOptions JSON_OPTIONS = new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
@@ -323,12 +322,20 @@ public class GameServer
 		return Data.Int(data.Rank(a.Rank), "apMax");
 	}
 
+	/// <summary>
+	/// Comma-joined ids; null when one is not a number.
+	/// </summary>
 	static List<int> IntList(string text)
 	{
 		List<int> list = new List<int>();
 		foreach (string s in (text ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries))
 		{
-			list.Add(int.Parse(s.Trim()));
+			int id;
+			if (!int.TryParse(s.Trim(), out id))
+			{
+				return null;
+			}
+			list.Add(id);
 		}
 		return list;
 	}
@@ -379,7 +386,7 @@ public class GameServer
 	}
 
 	/// <summary>
-	/// Spends n of an item; false (nothing spent) when too few.
+	/// Spends the counts of need (item id -> count); false, and nothing spent, when too few.
 	/// </summary>
 	static bool Spend(Account a, Dictionary<int, int> need)
 	{
@@ -470,7 +477,6 @@ public class GameServer
 	{
 		Account a = new Account();
 		a.IsNpc = true;
-		a.AuthKey = "npc-" + Data.Int(npc, "playerId");
 		a.PlayerId = Data.Int(npc, "playerId");
 		a.Name = Data.Str(npc, "playerName");
 		a.Nickname = a.Name;
@@ -979,16 +985,8 @@ public class GameServer
 		{
 			return Fail("パーティが見つかりません");
 		}
-		List<int> cards;
-		try
-		{
-			cards = IntList(r.Str("cards"));
-		}
-		catch (FormatException)
-		{
-			return Fail("カードの指定が正しくありません");
-		}
-		if (cards.Count != 6)
+		List<int> cards = IntList(r.Str("cards"));
+		if (cards == null || cards.Count != 6)
 		{
 			return Fail("カードの指定が正しくありません");
 		}
@@ -1405,7 +1403,8 @@ public class GameServer
 			Grant(a, id > 100000 ? 1 : 2, id, Data.Int(quest, "itemN1st"), overflow);
 		}
 		progress.Cleared = true;
-		progress.ClearFlag |= Data.Int(quest, "questType") == QUESTTYPE_MAIN ? 17 : 1;
+		// 16 marks a love quest (QuestType.Memory) seen: it is played once
+		progress.ClearFlag |= Data.Int(quest, "questType") == QUESTTYPE_LOVE ? 17 : 1;
 		if (battle.FriendId != 0)
 		{
 			Grant(a, 2, 8, a.Friends.Contains(battle.FriendId) ? 10 : 5, overflow);
@@ -1466,16 +1465,8 @@ public class GameServer
 	List<int> UsedItems(Account a, Req r, int itemType, out string message)
 	{
 		message = null;
-		List<int> items;
-		try
-		{
-			items = IntList(r.Str("items"));
-		}
-		catch (FormatException)
-		{
-			items = new List<int>();
-		}
-		if (items.Count == 0 || items.Count > 5)
+		List<int> items = IntList(r.Str("items"));
+		if (items == null || items.Count == 0 || items.Count > 5)
 		{
 			message = "アイテムを1個から5個選んでください";
 			return null;
