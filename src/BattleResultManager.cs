@@ -63,8 +63,9 @@ public class BattleResultManager : MonoBehaviour {
 			foreach (User_Quest.PartyMember member in quest.partyMemberList) {
 				if (member.isSupport || addedCardIds.Contains(member.cardId)) continue;
 				addedCardIds.Add(member.cardId);
-				if (DataManager.Instance.AddCardExp(member.cardId, quest.exp) > 0) {
-					resultText.text += DataManager.Instance.getMaster_Card(member.cardId).name + " Lv" + DataManager.Instance.getUser_Card(member.cardId).lv + "\n";
+				int addedLv = DataManager.Instance.AddCardExp(member.cardId, quest.exp);
+				if (addedLv > 0) {
+					resultText.text += DataManager.Instance.getMaster_Card(member.cardId).name + " Lv+" + addedLv + "\n";
 				}
 			}
 
@@ -74,6 +75,7 @@ public class BattleResultManager : MonoBehaviour {
 		}
 
 		// ドロップ表示（BattleMenuManagerと同じ並び）
+		dropObject.SetActive(true);
 		int index = 0;
 		dropClone = new GameObject[quest.dropedList.Count];
 		drop_imageName = new string[quest.dropedList.Count];

@@ -101,7 +101,9 @@ public abstract class GameTest
 		fixture.Server.Call("/account/tutorialProgress", new System.Collections.Generic.Dictionary<string, string> {
 			{ "auth_key", HousamoAPI.GetAuthKey() }, { "progress", "8" } });
 		Relaunch();
-		return Boot() + host.Run("TitleManager.OnClickStage");
+		string shown = Boot() + host.Run("TitleManager.OnClickStage");
+		// The tutorial's battle is still reserved: it is given up (J3).
+		return shown.Contains("[show] TitleManager/continueBattleObject") ? shown + host.Run("TitleManager.OnClickCancelContinueBattle") : shown;
 	}
 
 	protected string Run(params string[] lines)

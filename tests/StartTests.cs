@@ -14,7 +14,7 @@ public class StartTests : GameTest
 		string shown = host.Boot();
 
 		Assert.Contains("100%完了", shown);
-		Assert.Contains("[show] TitleManager/buttonAfterLoad", shown.Replace("BeforeTitleManager/buttonAfterLoad", "TitleManager/buttonAfterLoad"));
+		Assert.Contains("[show] BeforeTitleManager/buttonAfterLoad", shown);
 		Assert.True(File.Exists(Path.Combine(dataDir, "Data", "MasterDataVersions")));
 		Assert.False(new Master_Card(CSDEF.PLAYER_CARD1_ID.ToString()).isEmpty);
 		Assert.Contains("[show] TitleManager", host.Run("BeforeTitleManager.OnClickButton"));
@@ -54,7 +54,8 @@ public class StartTests : GameTest
 	[Fact]
 	public void LogInRoutesByTutorialProgress()
 	{
-		Assert.Contains("[scene] Home", HomePlayer());
+		string shown = HomePlayer();
+		Assert.Contains("[scene] Home", shown);
 		Assert.True(Data.hasAccount);
 		Assert.Equal("Taro", Data.user_Player.playerName);
 	}

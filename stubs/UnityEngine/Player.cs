@@ -108,12 +108,12 @@ namespace UnityEngine
 			Time.frameCount++;
 		}
 
-		// Runs frames until nothing is pending for 10 frames in a row, or maxFrames; returns the frames run.
+		// Runs frames until nothing is pending for 30 frames (a simulated second) in a row, or maxFrames; returns the frames run.
 		public static int RunUntilIdle(int maxFrames = 1800)
 		{
 			int frames = 0;
 			int idle = 0;
-			while (frames < maxFrames && idle < 10)
+			while (frames < maxFrames && idle < 30)
 			{
 				Frame();
 				frames++;

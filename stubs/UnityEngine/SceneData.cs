@@ -84,6 +84,11 @@ namespace UnityEngine
 						f.SetValue(c, Blank(c, ft, f.Name));
 					}
 				}
+				else if (ft == typeof(string) && f.GetValue(c) == null)
+				{
+					// Unity's serializer never leaves a string null.
+					f.SetValue(c, "");
+				}
 			}
 		}
 
