@@ -1,5 +1,10 @@
+using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Text;
+using System.Threading.Tasks;
 using SimpleJSON;
 using UnityEngine;
 using Xunit;
@@ -8,9 +13,67 @@ using Xunit;
 [Collection("game")]
 public class ClientApiTests
 {
+	readonly List<string> errors = new List<string>();
+	readonly List<JSONNode> answers = new List<JSONNode>();
+
 	public ClientApiTests(ServerFixture fixture)
 	{
 		Player.Reset();
+		Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "client-api-tests-" + Guid.NewGuid().ToString("N")));
+	}
+
+	// Sends the request the way DataManager.APICall does, with handlers that record what they get.
+	HousamoAPI Send(HousamoAPI api)
+	{
+		api.setFuncError((www, code, message) => { errors.Add(code + ": " + message); return true; })
+			.setFuncSuccess(json => { answers.Add(json); return true; });
+		Player.Spawn<MonoBehaviour>("api").StartCoroutine(api.start());
+		Player.RunUntilIdle();
+		return api;
+	}
+
+	[Fact]
+	public void ResultFalseReachesTheCallersHandlerWithItsMessage()
+	{
+		HousamoAPI api = Send(HousamoAPIFactory.PostAccountReconnection("WRONGCODE", "pass"));
+
+		// The transport succeeded: result:false is the caller's to read, not an error.
+		Assert.True(api.isDone);
+		Assert.Empty(errors);
+		Assert.Single(answers);
+		Assert.False(answers[0]["result"].AsBool);
+		Assert.Equal("引き継ぎコードまたはパスワードが違います", answers[0]["errorMessage"].Value);
+	}
+
+	[Fact]
+	public void BodyThatIsNotJsonGivesJsonParseError()
+	{
+		string server = Environment.GetEnvironmentVariable("GAME_SERVER_URL");
+		HttpListener listener = new HttpListener();
+		string url = "http://127.0.0.1:" + GameServer.FreePort() + "/";
+		listener.Prefixes.Add(url);
+		listener.Start();
+		Task.Run(() => {
+			HttpListenerContext ctx = listener.GetContext();
+			byte[] body = Encoding.UTF8.GetBytes("<html>Service Unavailable</html>");
+			ctx.Response.ContentType = "text/html";
+			ctx.Response.OutputStream.Write(body, 0, body.Length);
+			ctx.Response.Close();
+		});
+		try
+		{
+			Environment.SetEnvironmentVariable("GAME_SERVER_URL", url.TrimEnd('/'));
+			HousamoAPI api = Send(HousamoAPIFactory.PostAccountReconnection("CODE", "pass"));
+
+			Assert.True(api.isDone);
+			Assert.Empty(answers);
+			Assert.Equal(new[] { "JSON_PARSE_ERROR: JSON parse error" }, errors);
+		}
+		finally
+		{
+			Environment.SetEnvironmentVariable("GAME_SERVER_URL", server);
+			listener.Close();
+		}
 	}
 
 	[Fact]
