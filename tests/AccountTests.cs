@@ -1,0 +1,155 @@
+using System.Collections.Generic;
+using System.Text.Json.Nodes;
+using UnityEngine.UI;
+using Xunit;
+
+// J3 resume or abandon a battle, J5 transfer an account, J6 issue a transfer code, J17 the tutorial's progress.
+public class AccountTests : GameTest
+{
+	public AccountTests(ServerFixture fixture) : base(fixture)
+	{
+	}
+
+	// A server call as the given player (the current one when no key is given).
+	JsonNode Server(string path, string authKey = null, params string[] args)
+	{
+		var p = new Dictionary<string, string> { { "auth_key", authKey ?? HousamoAPI.GetAuthKey() } };
+		for (int i = 0; i + 1 < args.Length; i += 2)
+			p[args[i]] = args[i + 1];
+		return fixture.Server.Call(path, p);
+	}
+
+	// The app started again on this device and the title tapped.
+	string Relogin()
+	{
+		Relaunch();
+		return Boot() + host.Run("TitleManager.OnClickStage");
+	}
+
+	// A new player whose tutorial battles up to the given step are won on the server, logged in again.
+	// (Winning a battle through the Battle scene is the battle issue's work; the server's clear stands in.)
+	string TutorialPlayer(int progress)
+	{
+		NewPlayer();
+		host.Run("wait 1");
+		Server("/battle/clear", null, "quest_id", "10001");
+		Server("/account/tutorialProgress", null, "progress", progress.ToString());
+		return Relogin();
+	}
+
+	[Fact]
+	public void ContinueResumesTheReservedBattle()
+	{
+		NewPlayer();
+		host.Run("wait 1");
+		Server("/battle/clear", null, "quest_id", "10001");
+		Server("/battle/start", null, "quest_id", "10002", "party_number", "1", "friend_id", "100000103");
+
+		Assert.Contains("[show] TitleManager/continueBattleObject", Relogin());
+		string shown = Run("TitleManager.OnClickContinueBattle");
+
+		Assert.Contains("[scene] Battle", shown);
+		Assert.Equal(10002, Data.user_QuestSelect.questId);
+		Assert.Equal(1, Data.user_QuestSelect.teamId);
+		Assert.Equal(100000103, Data.user_QuestSelect.supportId);
+		Assert.Equal(10002, Server("/battle/reserveCheck")["questId"].GetValue<int>());
+	}
+
+	[Fact]
+	public void CancelGivesTheBattleUpAndGoesHome()
+	{
+		NewPlayer();
+		host.Run("wait 1");
+		Server("/account/tutorialProgress", null, "progress", "8");
+
+		Assert.Contains("[show] TitleManager/continueBattleObject", Relogin());
+		string shown = Run("TitleManager.OnClickCancelContinueBattle");
+
+		Assert.Contains("[scene] Home", shown);
+		Assert.False(Server("/battle/reserveCheck")["result"].GetValue<bool>());
+	}
+
+	// A player on another device with a transfer code issued; answers the code.
+	string OtherDevicePlayer(string name, string password)
+	{
+		string key = fixture.Server.Call("/account/register", new Dictionary<string, string> {
+			{ "player_name", name }, { "body_type", "2" }, { "gender", "1" } })["authKey"].GetValue<string>();
+		Server("/account/tutorialProgress", key, "progress", "8");
+		return Server("/account/setPassword", key, "password", password)["inheritingCode"].GetValue<string>();
+	}
+
+	[Fact]
+	public void TransferMovesTheAccountOntoThisDevice()
+	{
+		string code = OtherDevicePlayer("Jiro", "pass1234");
+		Boot();
+		string shown = Run("TitleManager.OnClickButtonToTransferAccount",
+			"set TransferAccountManager.inputInheritingCode " + code,
+			"set TransferAccountManager.inputPassword pass1234",
+			"TransferAccountManager.OnClickStart");
+
+		Assert.Contains("[show] TransferAccountManager/messageObject_success", shown);
+		shown = Run("TransferAccountManager.OnClickTransferEnd", "TitleManager.OnClickStage");
+		Assert.Contains("[scene] Home", shown);
+		Assert.Equal("Jiro", Data.user_Player.playerName);
+		Assert.True(Server("/user/status")["result"].GetValue<bool>());
+	}
+
+	[Fact]
+	public void TransferWithAWrongPasswordShowsTheServersMessage()
+	{
+		string code = OtherDevicePlayer("Jiro", "pass1234");
+		Boot();
+		string shown = Run("TitleManager.OnClickButtonToTransferAccount",
+			"set TransferAccountManager.inputInheritingCode " + code,
+			"set TransferAccountManager.inputPassword wrong",
+			"TransferAccountManager.OnClickStart");
+
+		Assert.Contains("[show] TransferAccountManager/messageObject_failed", shown);
+		Assert.Contains("prefabMessage(Clone): 通信エラーが発生しました。", shown);
+		Assert.Contains("prefabMessage(Clone): 引き継ぎコードまたはパスワードが違います", shown);
+		Assert.Null(HousamoAPI.GetAuthKey());
+	}
+
+	[Fact]
+	public void TransferCodeIsIssuedForAPassword()
+	{
+		HomePlayer();
+		string shown = Run("StageSelectManager.OnClickOption", "OptionManager.OnClickOptionIdPass",
+			"set OptionIdPassManager.playerPasswdField1 pass1234",
+			"set OptionIdPassManager.playerPasswdField2 pass1234",
+			"OptionIdPassManager.OnClickSubmitPlayerPasswd");
+
+		string code = Server("/account/getInheritingCode")["inheritingCode"].GetValue<string>();
+		Assert.Contains("OptionIdPassManager/resultText: 引き継ぎナンバーを発行しました。\\n以下の番号をメモして保管して下さい。\\n\\n『" + code + "』", shown);
+	}
+
+	[Fact]
+	public void TransferPasswordEmptyOrUnmatchedIsRefused()
+	{
+		HomePlayer();
+		Run("StageSelectManager.OnClickOption", "OptionManager.OnClickOptionIdPass");
+
+		Assert.Contains("resultText: パスワードが\\n正しく入力されていません。", Run("OptionIdPassManager.OnClickSubmitPlayerPasswd"));
+		Run("OptionIdPassManager.OnClickCloseResult", "set OptionIdPassManager.playerPasswdField1 pass1234");
+		Assert.Contains("resultText: 再入力パスワードが\\n正しく入力されていません。", Run("OptionIdPassManager.OnClickSubmitPlayerPasswd"));
+		Run("OptionIdPassManager.OnClickCloseResult", "set OptionIdPassManager.playerPasswdField2 pass12345");
+		Assert.Contains("resultText: パスワードと再入力が\\n一致していません。", Run("OptionIdPassManager.OnClickSubmitPlayerPasswd"));
+		Assert.False(Server("/account/getInheritingCode")["result"].GetValue<bool>());
+	}
+
+	[Fact]
+	public void LogInAtProgressZeroPostsOneAndStartsTheFirstQuest()
+	{
+		string key = fixture.Server.Call("/account/register", new Dictionary<string, string> {
+			{ "player_name", "Saburo" }, { "body_type", "1" }, { "gender", "1" } })["authKey"].GetValue<string>();
+		Boot();
+		HousamoAPI.SaveAuthKey(key);
+		string shown = Run("TitleManager.OnClickStage");
+
+		Assert.Contains("[scene] Adv", shown);
+		Assert.Equal(1, Data.tutorialProgress);
+		Assert.Equal(1, Server("/account/login")["tutorialProgress"].GetValue<int>());
+		Assert.Equal(10001, Server("/battle/reserveCheck")["questId"].GetValue<int>());
+	}
+}
