@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Text.Json.Nodes;
 using UnityEngine.UI;
@@ -34,6 +35,9 @@ public class AccountTests : GameTest
 		host.Run("wait 1");
 		Server("/battle/clear", null, "quest_id", "10001");
 		Server("/account/tutorialProgress", null, "progress", progress.ToString());
+		// Step 2's team: the first quest's card in the second place.
+		if (progress > 2)
+			Server("/party/setParty", null, "party_id", "1", "cards", "100101,117101,0,999999999,0,0");
 		return Relogin();
 	}
 
@@ -139,17 +143,72 @@ public class AccountTests : GameTest
 	}
 
 	[Fact]
-	public void LogInAtProgressZeroPostsOneAndStartsTheFirstQuest()
+	public void LogInBelowProgressTwoStartsTheFirstQuest()
 	{
 		string key = fixture.Server.Call("/account/register", new Dictionary<string, string> {
 			{ "player_name", "Saburo" }, { "body_type", "1" }, { "gender", "1" } })["authKey"].GetValue<string>();
 		Boot();
 		HousamoAPI.SaveAuthKey(key);
-		string shown = Run("TitleManager.OnClickStage");
 
-		Assert.Contains("[scene] Adv", shown);
+		Assert.Contains("[scene] Adv", Run("TitleManager.OnClickStage"));
 		Assert.Equal(1, Data.tutorialProgress);
 		Assert.Equal(1, Server("/account/login")["tutorialProgress"].GetValue<int>());
 		Assert.Equal(10001, Server("/battle/reserveCheck")["questId"].GetValue<int>());
+
+		// At progress 1 with no battle left, the first quest is started again.
+		Server("/battle/giveup", null, "quest_id", "10001");
+		Assert.Contains("[scene] Adv", Relogin());
+		Assert.Equal(10001, Server("/battle/reserveCheck")["questId"].GetValue<int>());
+	}
+
+	[Fact]
+	public void TutorialStepsTwoToFourPostFromTheTeamAndPowerUpScreens()
+	{
+		string shown = TutorialPlayer(2);
+		Assert.Contains("[scene] Home", shown);
+		Assert.Contains("homeHelpText: アカオニのプロフィール\\nカードを手に入れました。", shown);
+
+		Run("StageSelectManager.OnClickTeamTop", "TeamTopManager.OnClickTeam", "TeamManager.OnClickMember 1",
+			"CardSelectManager.OnClickCard 117101", "TeamManager.OnClickBack");
+		Assert.Equal(3, Data.tutorialProgress);
+		Assert.Equal(3, Server("/account/login")["tutorialProgress"].GetValue<int>());
+
+		shown = Run("TeamTopManager.OnClickCardLvUp", "CardSelectManager.OnClickCard 117101", "CardPowerUpManager.OnClickItemIcon",
+			"CardPowerUpItemSelectManager.OnClickSelectItem 11", "CardPowerUpManager.OnClickUseItems");
+		Assert.Contains("[show] CardPowerUpCutinManager", shown);
+		Assert.Equal(4, Data.tutorialProgress);
+		Assert.Equal(4, Server("/account/login")["tutorialProgress"].GetValue<int>());
+	}
+
+	[Fact]
+	public void TutorialStepsFiveToEightPostFromGachaTeamAndTheLastHelp()
+	{
+		string shown = TutorialPlayer(5);
+		Assert.Contains("homeHelpText: 「転光石」を手に入れました。", shown);
+
+		Run("StageSelectManager.OnClickGacha", "GachaManager.OnClickGacha1Select");
+		HeadlessHost.Find<GachaManager>().gachaConfirmButton.GetComponent<Button>().onClick.Invoke();
+		host.Settle();
+		Assert.Equal(6, Data.tutorialProgress);
+		int drawn = Data.gachaResultId[0];
+
+		shown = Run("GachaManager.OnClickBack", "StageSelectManager.OnClickTeamTop", "TeamTopManager.OnClickTeam",
+			"TeamManager.OnClickMember 2", "CardSelectManager.OnClickCard " + drawn, "TeamManager.OnClickBack");
+		Assert.Equal(7, Data.tutorialProgress);
+		shown = Run("TeamTopManager.OnClickBack");
+		Assert.Contains("homeHelpText: 全てのチュートリアルを\\n完了しました！", shown);
+
+		// The login after the last step is seen by its login bonus: it is the next day.
+		DateTime tomorrow = DateTime.UtcNow.AddDays(1);
+		fixture.Server.Clock = () => tomorrow;
+		try {
+			shown = Run("HomeHelpManager.OnClickHomeHelpEnd");
+		} finally {
+			fixture.Server.Clock = () => DateTime.UtcNow;
+		}
+		Assert.Contains("[hide] HomeHelpManager/homeHelpObjects", shown);
+		Assert.Equal(8, Data.tutorialProgress);
+		Assert.Equal(8, Server("/account/login")["tutorialProgress"].GetValue<int>());
+		Assert.Equal(2, Data.user_LoginBonus.totalDays);
 	}
 }
