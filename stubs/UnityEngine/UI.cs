@@ -1,4 +1,5 @@
 // Stand-in for UnityEngine.UI: widgets as plain fields; Text writes what it shows to the transcript, Button.onClick is a working event.
+using System.Linq;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
@@ -114,7 +115,22 @@ namespace UnityEngine.UI
 
 	public class InputField : Selectable
 	{
-		public string text = "";
+		string m_text = "";
+
+		// The value is shown by the field's text component, here the Text on the same object.
+		public string text
+		{
+			get { return m_text; }
+			set
+			{
+				m_text = value ?? "";
+				Text shown = m_gameObject != null ? m_gameObject.GetComponents<Text>().FirstOrDefault() : null;
+				if (shown != null)
+				{
+					shown.text = m_text;
+				}
+			}
+		}
 	}
 
 	public class ScrollRect : UIBehaviour
