@@ -106,8 +106,8 @@ namespace UnityEngine
 				{
 					return Prefab(name);
 				}
-				// A panel the code shows.
-				return ChildOf(go, name, false);
+				// A panel the code shows; a scroll area (the code never shows it) is shown by the scene.
+				return ChildOf(go, name, name.StartsWith("scroll"));
 			}
 			if (typeof(Component).IsAssignableFrom(type))
 			{
