@@ -140,7 +140,7 @@ public class TitleManager : MonoBehaviour {
 		}
 
 		BGMManager.Instance.Stop();
-		Destroy(DataManager.Instance);
+		Destroy(DataManager.Instance.gameObject);
 		SceneManager.LoadScene("Title");
 	}
 	public void OnClickOpenUrl(string openUrl)
