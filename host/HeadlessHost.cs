@@ -23,6 +23,10 @@ public class HeadlessHost
 		{ typeof(DataManager), "DataManager" },
 		{ typeof(StageSelectManager), "StageSelect" },
 	};
+	// Buttons a scene shows from the start, which only the code hides: Manager.field.
+	static readonly Dictionary<string, string[]> sceneShown = new Dictionary<string, string[]> {
+		{ "Title", new[] { "TitleManager.quickStartButton", "TitleManager.resetBundleButton" } },
+	};
 
 	readonly StringWriter transcript = new StringWriter();
 
@@ -49,12 +53,28 @@ public class HeadlessHost
 			var existing = Live(t).FirstOrDefault();
 			made.Add(existing ?? (Component)spawn.MakeGenericMethod(t).Invoke(null, new object[] { t.Name, false }));
 		}
+		string[] shown;
+		if (sceneShown.TryGetValue(name, out shown))
+			ShowQuietly(shown);
 		foreach (Component c in made) {
 			string tag;
 			if (tags.TryGetValue(c.GetType(), out tag))
 				c.gameObject.tag = tag;
 			c.gameObject.SetActive(true);
 		}
+	}
+
+	// Scene setup, not the code's doing: kept out of the transcript.
+	static void ShowQuietly(string[] fields)
+	{
+		TextWriter said = Player.Transcript;
+		Player.Transcript = null;
+		foreach (string p in fields) {
+			int dot = p.IndexOf('.');
+			Component c = Live(typeof(DataManager).Assembly.GetType(p.Substring(0, dot))).First();
+			((GameObject)c.GetType().GetField(p.Substring(dot + 1)).GetValue(c)).SetActive(true);
+		}
+		Player.Transcript = said;
 	}
 
 	// Runs frames until nothing is pending and gives what the screen showed.
