@@ -537,7 +537,7 @@ public class DataManager : MonoBehaviour
         if (questMaster.questType == (int)Master_QuestInfo.QuestType.Daily)
         {
             DayOfWeek dow = TimeLib.getNowDateTime().DayOfWeek;
-            int weekNumber = (int)dow;
+            int weekNumber = dow == DayOfWeek.Sunday ? CSDEF.YOUBI_SUNDAY : (int)dow;
             Debug.Log("System.DateTime.Now.DayOfWeek: " + dow + ", dayOfWeek.ToString(): " + dow.ToString() + ", weekNumber: " + weekNumber + ", quest.dayOfWeek: " + questMaster.dayOfWeek);
             // 常時プレイ可
             if (questMaster.dayOfWeek == CSDEF.YOUBI_ANYTIME) return true;

@@ -48,7 +48,7 @@ public class QuestManager : MonoBehaviour {
 		questText.text = string.Empty;
 		// This only adds a warning and does not stop the quest from starting.
 		if(DataManager.Instance.user_Quest.label.Contains("love")    // すなわち、特別ストーリーで、
-		   && DataManager.Instance.getMaster_Chara(DataManager.Instance.getCurrentUser_Team().cardId[1]).charaId	// チームリーダーのキャラクタIDが、
+		   && DataManager.Instance.getMaster_Card(DataManager.Instance.getCurrentUser_Team().cardId[1]).charaId	// チームリーダーのキャラクタIDが、
 		   == DataManager.Instance.user_Quest.charaId)									// 問題のクエストの対象キャラに等しい場合
 		{
 			questText.text += "注意！チームリーダーと対象キャラが同一です。\n";
