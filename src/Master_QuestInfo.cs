@@ -5,15 +5,16 @@
 public class Master_QuestInfo : MasterDatas {
 
 	/// <summary>
-	/// Master_Quest.questType. The values are CSDEF.QUESTTYPE_*: Normal is main (1), WhimsicalRoad
-	/// free (2), Training chara (3), Memory love/date (4, played once: clearFlag 16 marks it seen),
-	/// Daily youbi (5), Event limited (6).
+	/// Master_Quest.questType. The values are CSDEF.QUESTTYPE_*: Memory is main (1, the only type
+	/// DataManager.GetIsQuestPlayable lets through before the tutorial ends, as the tutorial's 10002
+	/// is chosen from the quest list at step 4; clearFlag 16 closes it), WhimsicalRoad free (2),
+	/// Training chara (3), Normal love/date (4), Daily youbi (5), Event limited (6).
 	/// </summary>
 	public enum QuestType {
-		Normal = 1,				// メイン
+		Memory = 1,				// メイン
 		WhimsicalRoad = 2,		// 夢幻回廊（フリー）
 		Training = 3,			// 合宿（キャラ）
-		Memory = 4,				// デート（恋人）
+		Normal = 4,				// デート（恋人）
 		Daily = 5,				// 曜日
 		Event = 6,				// 限定イベント
 	}
@@ -47,10 +48,10 @@ public class Master_QuestInfo : MasterDatas {
 	/// </summary>
 	public static string ConvertQuestTypeToString(QuestType questType) {
 		switch (questType) {
-			case QuestType.Normal: return "main";
+			case QuestType.Memory: return "main";
 			case QuestType.WhimsicalRoad: return "free";
 			case QuestType.Training: return "chara";
-			case QuestType.Memory: return "love";
+			case QuestType.Normal: return "love";
 			case QuestType.Daily: return "youbi";
 			case QuestType.Event: return "limited";
 			default: return string.Empty;

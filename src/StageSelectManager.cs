@@ -196,4 +196,15 @@ public class StageSelectManager : MonoBehaviour {
 		// OpenBattle runs 2.1 seconds after the click.
 		Invoke("OpenBattle", takekickTime+0.1f);
 	}
+
+	// カメラ演出のあと、準備済みのクエストへ出撃する（QuestManagerの開始と同じ振り分け）
+	void OpenBattle() {
+		if (!DataManager.Instance.user_Quest.isReady) return;
+		BGMManager.Instance.Stop();
+		if (DataManager.Instance.user_Quest.label.Contains("main") || DataManager.Instance.user_Quest.label.Contains("love")) {
+			UnityEngine.SceneManagement.SceneManager.LoadScene("Adv");
+		} else {
+			UnityEngine.SceneManagement.SceneManager.LoadScene("Battle");
+		}
+	}
 }

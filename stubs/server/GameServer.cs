@@ -1403,8 +1403,7 @@ public class GameServer
 			Grant(a, id > 100000 ? 1 : 2, id, Data.Int(quest, "itemN1st"), overflow);
 		}
 		progress.Cleared = true;
-		// 16 marks a love quest (QuestType.Memory) seen: it is played once
-		progress.ClearFlag |= Data.Int(quest, "questType") == QUESTTYPE_LOVE ? 17 : 1;
+		progress.ClearFlag |= 1;
 		if (battle.FriendId != 0)
 		{
 			Grant(a, 2, 8, a.Friends.Contains(battle.FriendId) ? 10 : 5, overflow);

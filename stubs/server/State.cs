@@ -95,7 +95,7 @@ internal class QuestProgress
 {
 	public bool Played;
 	public bool Cleared;
-	// bit 1 cleared, bit 16 a love quest seen
+	// bit 1 cleared
 	public int ClearFlag;
 }
 
