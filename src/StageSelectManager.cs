@@ -197,14 +197,8 @@ public class StageSelectManager : MonoBehaviour {
 		Invoke("OpenBattle", takekickTime+0.1f);
 	}
 
-	// カメラ演出のあと、準備済みのクエストへ出撃する（QuestManagerの開始と同じ振り分け）
+	// カメラ演出のあと、クエスト準備画面の開始ボタンと同じく出撃する
 	void OpenBattle() {
-		if (!DataManager.Instance.user_Quest.isReady) return;
-		BGMManager.Instance.Stop();
-		if (DataManager.Instance.user_Quest.label.Contains("main") || DataManager.Instance.user_Quest.label.Contains("love")) {
-			UnityEngine.SceneManagement.SceneManager.LoadScene("Adv");
-		} else {
-			UnityEngine.SceneManagement.SceneManager.LoadScene("Battle");
-		}
+		questManager.OnClickQuestStart();
 	}
 }
