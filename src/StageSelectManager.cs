@@ -196,4 +196,9 @@ public class StageSelectManager : MonoBehaviour {
 		// OpenBattle runs 2.1 seconds after the click.
 		Invoke("OpenBattle", takekickTime+0.1f);
 	}
+
+	// カメラ演出のあと、クエスト準備画面の開始ボタンと同じく出撃する
+	void OpenBattle() {
+		questManager.OnClickQuestStart();
+	}
 }
