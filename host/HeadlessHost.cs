@@ -135,16 +135,22 @@ public class HeadlessHost
 		m.Invoke(c, args);
 	}
 
-	// Presses the active button whose label is the text given; the newest one when several match.
+	// Presses the active button whose label is the text given (else the one of that object name); the newest one when several match.
 	static void Click(string label)
 	{
 		// A popup's button rows are panels the scene data leaves hidden, so a shown button under a shown root counts.
 		Button b = Player.AllObjects.Where(o => o.activeSelf && o.transform.root.gameObject.activeSelf)
 			.SelectMany(o => o.GetComponents<Button>())
 			.LastOrDefault(x => x.GetComponentsInChildren<Text>(true).Any(t => t.text == label));
+		// A button with no label (an image) is named: the scene showed it under its shown parent, where the code never shows it.
+		if (b == null)
+			b = Player.AllObjects.Where(o => o.name == label && o.transform.parent != null && o.transform.parent.gameObject.activeInHierarchy)
+				.SelectMany(o => o.GetComponents<Button>()).LastOrDefault();
 		if (b == null)
 			throw new ArgumentException("no active button labelled " + label);
-		b.onClick.Invoke();
+		// A disabled (greyed) button ignores the tap.
+		if (b.enabled && b.interactable)
+			b.onClick.Invoke();
 	}
 
 	// Types into an input field, moves a slider, or sets a plain field.

@@ -391,7 +391,7 @@ public class GachaManager : MonoBehaviour {
 		JSONNode gachaResult = DataManager.Instance.gachaResult;
 		
 		if( gachaResult == null ) yield break;
-		if( !gachaResult["result"].AsBool ) yield break;
+		if( !gachaResult["result"].AsBool ) { ShowNoGachaResult(DataManager.Instance.gachaErrorMessage); yield break; }
 		
 		List<JSONNode> resultDatas = new List<JSONNode>();
 		foreach (JSONNode drawData in gachaResult["drawCards"].Childs) {
@@ -428,8 +428,11 @@ public class GachaManager : MonoBehaviour {
 		yield return null;
 	}
 
-	private void ShowNoGachaResult(){
+	private void ShowNoGachaResult(string message = "所持数が足りないため、召喚できません"){
 		// ガチャの抽選結果が無かった場合のメッセージ
+		PopupWindowManager popup = PopupWindowManager.CreateWindow();
+		popup.AddMessage(message);
+		popup.Show();
 	}
 
 	// price_typesから入力されたものと同じidのものを探し出す

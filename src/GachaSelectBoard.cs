@@ -18,7 +18,7 @@ public class GachaSelectBoard : MonoBehaviour {
 	}
 
 	public void Close(){
-		gachaManager.OpenAfterPlayBgm();
+		gachaManager.StartCoroutine(gachaManager.OpenAfterPlayBgm());
 		gameObject.SetActive(false);
 	}
 
