@@ -357,9 +357,9 @@ public class HousamoAPIFactory {
                     DataManager.Instance.isPurchasingSuccess = true;
                     return true;
                 }
-                // Any false result marks the purchase as unsuccessful and returns false.
+                // A refused receipt marks the purchase as unsuccessful and ends the call; the kept file is sent again later.
                 DataManager.Instance.isPurchasingSuccess = false;
-				return false;
+				return true;
             });
 	}
 

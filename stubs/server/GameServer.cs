@@ -84,7 +84,7 @@ public class GameServer
 			{ "/account/getInheritingCode", GetInheritingCode },
 			{ "/purchase/itemSelect", ItemSelect },
 			{ "/purchase/historyUpdate", HistoryUpdate },
-			{ "/purchase/sendReceiptGoogle", (a, r) => Fail("レシートを確認できませんでした") },
+			{ "/purchase/sendReceiptGoogle", (a, r) => { a.Receipts.Add(r.Str("receipt")); return Fail("レシートを確認できませんでした"); } },
 			{ "/user/status", Status },
 			{ "/user/useRepairItem", UseRepairItem },
 			{ "/user/characterList", CharacterList },

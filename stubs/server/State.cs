@@ -147,6 +147,7 @@ internal class Account
 	public Dictionary<int, QuestProgress> Quests = new Dictionary<int, QuestProgress>();
 	public Reservation Battle;
 	public List<Purchase> Purchases = new List<Purchase>();
+	public List<string> Receipts = new List<string>();	// receipts sent (all refused: no store to check them)
 	public string InheritingCode;
 	public string Password;
 	public DateTime LastLogin;
