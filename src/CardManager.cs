@@ -293,7 +293,7 @@ public class CardManager : MonoBehaviour {
 					noteText [i].text += DataManager.Instance.getMaster_Card (relation.cardIds [i]).note;
 				} else {
 					noteText [i].text = "所属: ？？？\n";
-					noteText [i].text = "？？？？？？？？？？？？？？？？？？？？\n？？？？？？？？？？？？？？？？？？？？\n？？？？？？？？？？？？？？？？？？？？\n？？？？？？？？？？？？？？？？？？？？\n？？？？？？？？？？？？？？？？？？？？\n？？？？？？？？？？？？？？？？？？？？\n？？？？？？？？？？？？？？？？？？？？";
+					noteText [i].text += "？？？？？？？？？？？？？？？？？？？？\n？？？？？？？？？？？？？？？？？？？？\n？？？？？？？？？？？？？？？？？？？？\n？？？？？？？？？？？？？？？？？？？？\n？？？？？？？？？？？？？？？？？？？？\n？？？？？？？？？？？？？？？？？？？？\n？？？？？？？？？？？？？？？？？？？？";
 				}
 				i++;
 			}

@@ -31,7 +31,7 @@ public class SkillSlotManager : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Lists other owned cards of the same character; index 0 of cardIds and of skillId is never
+	/// Lists other owned cards of the same character; index 0 of skillId is never
 	/// used.
 	/// </summary>
 	void showAllSkill () {
@@ -40,7 +40,7 @@ public class SkillSlotManager : MonoBehaviour {
 		Master_Card masterCard = DataManager.Instance.getMaster_Card (cardId);
 
 		Master_CharaCardRelation charaCardRelation = DataManager.Instance.getMaster_CharaCardRelation(targetMasterCardId);
-		for (int i = 1; i < charaCardRelation.cardIds.Length; i++) {
+		for (int i = 0; i < charaCardRelation.cardIds.Length; i++) {
 			if (charaCardRelation.cardIds[i] == cardId){
 				continue;
 			}

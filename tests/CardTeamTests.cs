@@ -1,0 +1,241 @@
+using System;
+using System.Collections;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// J18 team top, J19 edit a team, J20 card details, J21 level up, J22 skill up, J23 limit break,
+// J24 skill slot, J25 reset lover: from Home, against the server stand-in; then the rules they rest on.
+public class CardTeamTests : GameTest
+{
+	public CardTeamTests(ServerFixture fixture) : base(fixture)
+	{
+	}
+
+	// The stand-in has no admin path: what a long play leaves (a level, a card, a lover) is written
+	// into its record of this player, and the client reloads it as after a failed power-up.
+	object Account()
+	{
+		var accounts = (IDictionary)typeof(GameServer).GetField("accounts", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(fixture.Server);
+		return accounts[HousamoAPI.GetAuthKey()];
+	}
+
+	static IDictionary Table(object record, string name)
+	{
+		return (IDictionary)record.GetType().GetField(name).GetValue(record);
+	}
+
+	void SetCard(int cardId, string field, int value)
+	{
+		IDictionary cards = Table(Account(), "Cards");
+		if (!cards.Contains(cardId)) {
+			object made = Activator.CreateInstance(cards.GetType().GetGenericArguments()[1]);
+			made.GetType().GetField("CardId").SetValue(made, cardId);
+			cards[cardId] = made;
+		}
+		cards[cardId].GetType().GetField(field).SetValue(cards[cardId], value);
+	}
+
+	void Reload()
+	{
+		Data.StartCoroutine(Data.GetUserData());
+		host.Run("wait 1");
+	}
+
+	static T Screen<T>() where T : Component
+	{
+		return HeadlessHost.Find<T>();
+	}
+
+	// The cards CardSelectManager lists, in order, by their icon art.
+	static string[] Listed()
+	{
+		return Screen<CardSelectManager>().scrollRect.GetComponentsInChildren<Button>(true)
+			.Select(b => b.transform.FindChild("IconImage").GetComponent<Image>().sprite)
+			.Select(s => s == null ? "" : s.name).ToArray();
+	}
+
+	string ServerParty(int partyId)
+	{
+		return fixture.Server.Call("/party/list", new System.Collections.Generic.Dictionary<string, string> {
+			{ "auth_key", HousamoAPI.GetAuthKey() } })["parties"][partyId - 1]["members"].ToJsonString();
+	}
+
+	[Fact]
+	public void TeamTopCyclesTheBackgroundThroughTheTeamCards()
+	{
+		HomePlayer();
+		Assert.Contains("[show] TeamTopManager", Run("StageSelectManager.OnClickTeamTop"));
+		TeamTopManager top = Screen<TeamTopManager>();
+		Assert.Equal("sprite_bg_factory", top.bgImage.sprite.name);
+		Assert.Equal("fg_kurogane01", top.fgImage.sprite.name);
+
+		Run("TeamTopManager.OnClickFgChange");
+		Assert.Equal("fg_kurogane01b", top.fgImage.sprite.name);
+
+		// Slot 1 (the player's card), then the empty slots are skipped to slot 5.
+		Run("TeamTopManager.OnClickBgChange");
+		Assert.Equal("sprite_bg_home01", top.bgImage.sprite.name);
+		Assert.StartsWith("fg_player01", top.fgImage.sprite.name);
+		Assert.StartsWith("voice_", BGMManager.Instance.voiceAudio.clip.name);
+		Run("TeamTopManager.OnClickBgChange");
+		Assert.Equal("fg_mizuki01", top.fgImage.sprite.name);
+	}
+
+	[Fact]
+	public void EditTeamTakesOutAndPutsInMembersAndSavesTheParty()
+	{
+		HomePlayer();
+		Run("StageSelectManager.OnClickTeamTop", "TeamTopManager.OnClickTeam");
+		// Taking out slot 2's (empty) member packs the team to the front; then slot 3's card goes.
+		Run("TeamManager.OnClickMember 1", "CardSelectManager.OnClickCard 0", "TeamManager.OnClickMember 2");
+		Assert.Contains("TeamManager/teamTotalCostText: 11/40", Run("CardSelectManager.OnClickCard 0"));
+
+		Run("TeamManager.OnClickMember 2");
+		Assert.Equal(new[] { "icon_remove", "icon_moriya01b" }, Listed());
+		Assert.Contains("TeamManager/teamTotalCostText: 16/40", Run("CardSelectManager.OnClickCard 100301"));
+
+		string shown = Run("TeamManager.OnClickBack");
+		Assert.Contains("SEND CARDS 100101,100201,100301,999999999,0,0", shown);
+		Assert.Contains("[show] TeamTopManager", shown);
+		Assert.Equal("[{\"positionId\":1,\"cardId\":100101},{\"positionId\":2,\"cardId\":100201},{\"positionId\":3,\"cardId\":100301}]", ServerParty(1));
+	}
+
+	[Fact]
+	public void TeamBreakClearsTheTeamAndTheArrowSavesAndSwitchesParty()
+	{
+		HomePlayer();
+		Run("StageSelectManager.OnClickTeamTop", "TeamTopManager.OnClickTeam");
+		// The team is cleared before the confirmation shows.
+		Assert.Contains("[show] TeamManager/confirmTeamBreakObject", Run("TeamManager.OnClickTeamBreak"));
+		Assert.Equal(new[] { 100101, 0, 0, 0, 0, 0 }, Data.getCurrentUser_Team().cardId);
+		Assert.Contains("TeamManager/teamTotalCostText: 8/40", Run("TeamManager.OnClickConfirmTeamBreak"));
+
+		Assert.Contains("SEND CARDS 100101,0,0,999999999,0,0", Run("TeamManager.OnClickCurrentPartyChange -1"));
+		Assert.Equal(6, Data.currentPartyId);
+		Assert.Equal("[{\"positionId\":1,\"cardId\":100101}]", ServerParty(1));
+	}
+
+	[Fact]
+	public void CardDetailsShowStatsSkillsProfileVoiceAndDiagram()
+	{
+		HomePlayer();
+		Run("StageSelectManager.OnClickTeamTop", "TeamTopManager.OnClickTeam");
+		string shown = Run("TeamManager.OnClickChara 100201");
+		Assert.Contains("CardManager/cardNameText: 【水辺の槍使い】", shown);
+		Assert.Contains("CardManager/lvText: 1/20\\n1\\n1", shown);
+		Assert.Contains("CardManager/parameterText: 300\\n100", shown);
+		Assert.Contains("CardManager/typeText: 水\\n突撃", shown);
+		Assert.Contains("CardManager/noteText[0]: 所属: 新宿学園\\n水辺の槍使いのプロフィール", shown);
+		// The chara's other card (100202) is not owned: its belonging and note are question marks.
+		Assert.Contains("CardManager/noteText[1]: 所属: ？？？\\n？？？", shown);
+
+		Run("CardManager.OnClickBack", "TeamManager.OnClickChara 100101");
+		// Rarity 3: page 2 offers the diagram, and the card speaks.
+		Assert.Contains("[show] CardManager/pageTub2DiagramObject", Run("CardManager.OnClickPageTubChange 2"));
+		Assert.Null(BGMManager.Instance.voiceAudio.clip);
+		Run("CardManager.OnClickPlayVoice");
+		Assert.StartsWith("voice_", BGMManager.Instance.voiceAudio.clip.name);
+		shown = Run("CardManager.OnClickOpenCharaDiagram");
+		Assert.Contains("[show] CharaDiagramManager", shown);
+		Assert.Contains("iconImageName = icon_player01", shown);
+		Assert.Contains("[show] CardManager/backButton", Run("CharaDiagramManager.OnClickBack"));
+	}
+
+	[Fact]
+	public void LevelUpPreviewsThenSpendsTheItems()
+	{
+		HomePlayer();
+		fixture.Server.Rng = new System.Random(1);
+		Run("StageSelectManager.OnClickTeamTop", "TeamTopManager.OnClickCardLvUp", "CardSelectManager.OnClickCard 100201",
+			"CardPowerUpManager.OnClickItemIcon");
+		// 4^2 * 5 * 1.2 = 96 exp: Lv 1 to 4 (20 + 30 + 40), for 20 * 1 + 100 coins.
+		string shown = Run("CardPowerUpItemSelectManager.OnClickSelectItem 12");
+		Assert.Contains("CardPowerUpManager/showGetExpInfoText: 96", shown);
+		Assert.Contains("CardPowerUpManager/showAfterParameterText: 4/20\\n336\\n112", shown);
+		Assert.Contains("CardPowerUpManager/showUseCoinInfoText: 120", shown);
+
+		Assert.Contains("[show] CardPowerUpCutinManager", Run("CardPowerUpManager.OnClickUseItems"));
+		shown = Run("CardPowerUpCutinManager.OnClickPowerUpCutinEnd");
+		Assert.Contains("CardPowerUpResultManager/afterParameterText: 4\\n336\\n112\\n6", shown);
+		Assert.Equal(4, Data.getUser_Card(100201).lv);
+		Assert.Equal(1, Data.getUser_Item(12).haveN);
+		Assert.Contains("CardPowerUpManager/showBeforeParameterText: 4/20", Run("CardPowerUpResultManager.OnClickPowerUpResultEnd"));
+	}
+
+	[Fact]
+	public void SkillUpShowsTheChanceThenRaisesTheSkillLevel()
+	{
+		HomePlayer();
+		Run("StageSelectManager.OnClickTeamTop", "TeamTopManager.OnClickCardPowerUp", "CardSelectManager.OnClickCard 100101",
+			"CardPowerUpManager.OnClickItemIcon");
+		// Rarity 2, any weapon: 100 * (1 - 1 / 100) * 2; coins 1^2 * rarity 3 + 100.
+		string shown = Run("CardPowerUpItemSelectManager.OnClickSelectItem 23");
+		Assert.Contains("CardPowerUpManager/showAfterParameterText: 198%", shown);
+		Assert.Contains("CardPowerUpManager/showUseCoinInfoText: 103", shown);
+
+		Run("CardPowerUpManager.OnClickUseItems");
+		shown = Run("CardPowerUpCutinManager.OnClickPowerUpCutinEnd");
+		Assert.Contains("CardPowerUpResultManager/beforeParameterText: 1", shown);
+		Assert.Contains("CardPowerUpResultManager/afterParameterText: 2", shown);
+		Assert.Equal(2, Data.getUser_Card(100101).skillLv);
+		Assert.Equal(1, Data.getUser_Item(23).haveN);
+	}
+
+	[Fact]
+	public void LimitBreakSpendsTheItemsOfTheCardLimitTable()
+	{
+		HomePlayer();
+		SetCard(100201, "Lv", 20);
+		Reload();
+		Run("StageSelectManager.OnClickTeamTop", "TeamTopManager.OnClickLimitBreak");
+		string shown = Run("CardSelectManager.OnClickCard 100201");
+		Assert.Contains("selectedItemImage[0]/ItemButtonText: 必要数 1\\n所持数 2", shown);
+		Assert.Contains("CardPowerUpManager/showAfterParameterText: 可能", shown);
+
+		Run("CardPowerUpManager.OnClickUseItems");
+		shown = Run("CardPowerUpCutinManager.OnClickPowerUpCutinEnd");
+		Assert.Contains("以下の要素が解放されました！\\n●最大Lv「20 → 40」\\n●スキル2「", shown);
+		Assert.Equal(1, Data.getUser_Card(100201).limitBreakLv);
+		Assert.Equal(1, Data.getUser_Item(33).haveN);
+		Assert.Equal(11000 - 200, Data.getUser_Item(CSDEF.ITEM_COIN).haveN);
+	}
+
+	[Fact]
+	public void SkillSlotTakesASkillOfTheCharasOtherCard()
+	{
+		HomePlayer();
+		SetCard(100202, "Lv", 1);
+		Reload();
+		Run("StageSelectManager.OnClickTeamTop", "TeamTopManager.OnClickCard", "CardSelectManager.OnClickCard 100202");
+		string shown = Run("CardManager.OnClickSkillSlot 1");
+		Assert.Contains("SkillSlotButtonText: チャージ", shown);
+		Assert.Contains("SkillSlotButtonText: ×(要限界突破1)", shown);
+		Assert.DoesNotContain("[show] SkillSlotManager/alertMessage", shown);
+
+		Assert.Contains("[show] CardManager", Run("click チャージ"));
+		Assert.Equal(100201, Data.getUser_Card(100202).skillSlotCardId[1]);
+		Assert.Equal(1, Data.getUser_Card(100202).skillSlotCardSkillOrder[1]);
+	}
+
+	[Fact]
+	public void ResetLoverSpendsTheResetItem()
+	{
+		HomePlayer();
+		Table(Account(), "Lovers")[2] = 3;
+		Reload();
+		Run("StageSelectManager.OnClickTeamTop", "TeamTopManager.OnClickCard");
+		Assert.Contains("[show] CardManager/resetLoverButton", Run("CardSelectManager.OnClickCard 100201"));
+		string shown = Run("CardManager.OnClickResetLover");
+		Assert.Contains("貴重なアイテム「恋愛リセット券」を消費して", shown);
+		Assert.Contains("[show] CardManager/confirmResetLoverButton", shown);
+
+		Assert.Contains("[hide] CardManager/confirmResetLoverObject", Run("CardManager.OnClickConfirmResetLover"));
+		Assert.Equal(0, Data.getUser_Chara(2).loverCharaId);
+		Assert.Equal(0, Data.getUser_Item(CSDEF.ITEM_RESETLOVER).haveN);
+		Assert.False(Table(Account(), "Lovers").Contains(2));
+		Assert.Contains("[hide] CardManager/resetLoverButton", Run("CardManager.OnClickCloseResetLover"));
+	}
+}
