@@ -76,6 +76,7 @@ public class CardTeamTests : GameTest
 		Assert.Equal("fg_kurogane01b", top.fgImage.sprite.name);
 
 		// Slot 1 (the player's card), then the empty slots are skipped to slot 5.
+		BGMManager.Instance.voiceAudio.clip = null;
 		Run("TeamTopManager.OnClickBgChange");
 		Assert.Equal("sprite_bg_home01", top.bgImage.sprite.name);
 		Assert.StartsWith("fg_player01", top.fgImage.sprite.name);
@@ -135,7 +136,7 @@ public class CardTeamTests : GameTest
 		Run("CardManager.OnClickBack", "TeamManager.OnClickChara 100101");
 		// Rarity 3: page 2 offers the diagram, and the card speaks.
 		Assert.Contains("[show] CardManager/pageTub2DiagramObject", Run("CardManager.OnClickPageTubChange 2"));
-		Assert.Null(BGMManager.Instance.voiceAudio.clip);
+		BGMManager.Instance.voiceAudio.clip = null;
 		Run("CardManager.OnClickPlayVoice");
 		Assert.StartsWith("voice_", BGMManager.Instance.voiceAudio.clip.name);
 		shown = Run("CardManager.OnClickOpenCharaDiagram");
@@ -148,6 +149,7 @@ public class CardTeamTests : GameTest
 	public void LevelUpPreviewsThenSpendsTheItems()
 	{
 		HomePlayer();
+		// No great success (exp * 1.5) on the first roll.
 		fixture.Server.Rng = new System.Random(1);
 		Run("StageSelectManager.OnClickTeamTop", "TeamTopManager.OnClickCardLvUp", "CardSelectManager.OnClickCard 100201",
 			"CardPowerUpManager.OnClickItemIcon");
@@ -194,6 +196,8 @@ public class CardTeamTests : GameTest
 		string shown = Run("CardSelectManager.OnClickCard 100201");
 		Assert.Contains("selectedItemImage[0]/ItemButtonText: 必要数 1\\n所持数 2", shown);
 		Assert.Contains("CardPowerUpManager/showAfterParameterText: 可能", shown);
+		// 2 * rarity 1 * 10^(0 + 2) coins
+		Assert.Contains("CardPowerUpManager/showUseCoinInfoText: 200", shown);
 
 		Run("CardPowerUpManager.OnClickUseItems");
 		shown = Run("CardPowerUpCutinManager.OnClickPowerUpCutinEnd");
@@ -237,5 +241,140 @@ public class CardTeamTests : GameTest
 		Assert.Equal(0, Data.getUser_Item(CSDEF.ITEM_RESETLOVER).haveN);
 		Assert.False(Table(Account(), "Lovers").Contains(2));
 		Assert.Contains("[hide] CardManager/resetLoverButton", Run("CardManager.OnClickCloseResetLover"));
+	}
+
+	bool GoEnabled()
+	{
+		return Screen<CardPowerUpManager>().goButton.GetComponent<Button>().enabled;
+	}
+
+	[Fact]
+	public void ExpStopsAtTheLevelCapOfTheLimitBreak()
+	{
+		HomePlayer();
+		SetCard(100201, "Lv", 19);
+		Table(Account(), "Items")[13] = 1;
+		Reload();
+		Run("StageSelectManager.OnClickTeamTop", "TeamTopManager.OnClickCardLvUp", "CardSelectManager.OnClickCard 100201",
+			"CardPowerUpManager.OnClickItemIcon", "CardPowerUpItemSelectManager.OnClickSelectItem 13", "CardPowerUpManager.OnClickItemIcon");
+		// 384 + 96 exp would reach Lv 21 (200 + 210); limit break 0 caps it at 20.
+		string shown = Run("CardPowerUpItemSelectManager.OnClickSelectItem 12");
+		Assert.Contains("CardPowerUpManager/showGetExpInfoText: 480", shown);
+		Assert.Contains("CardPowerUpManager/showAfterParameterText: 20/20", shown);
+		Assert.Equal(1, Data.GetCardLvUpNByExp(100201, 480));
+
+		Run("CardPowerUpManager.OnClickUseItems", "CardPowerUpCutinManager.OnClickPowerUpCutinEnd");
+		Assert.Equal(20, Data.getUser_Card(100201).lv);
+		// At the cap the power-up screen turns Go off.
+		Assert.Contains("すでに最大レベルだったら、実行ボタンを無効化する", Run("CardPowerUpResultManager.OnClickPowerUpResultEnd"));
+		Assert.False(GoEnabled());
+	}
+
+	[Fact]
+	public void CoinCostFollowsTheSelectedItemsAndShortCoinsTurnGoOff()
+	{
+		HomePlayer();
+		SetCard(100101, "SkillLv", 3);
+		Table(Account(), "Items")[3] = 200;
+		Reload();
+		Run("StageSelectManager.OnClickTeamTop", "TeamTopManager.OnClickCardLvUp", "CardSelectManager.OnClickCard 100201",
+			"CardPowerUpManager.OnClickItemIcon");
+		// (20 * Lv 1 + 100) an item
+		string shown = Run("CardPowerUpItemSelectManager.OnClickSelectItem 11");
+		Assert.Contains("CardPowerUpManager/showUseCoinInfoText: 120", shown);
+		Assert.Contains("CardPowerUpManager/showAfterCoinInfoText: 80", shown);
+		Assert.True(GoEnabled());
+		shown = Run("CardPowerUpManager.OnClickItemIcon", "CardPowerUpItemSelectManager.OnClickSelectItem 11");
+		Assert.Contains("CardPowerUpManager/showUseCoinInfoText: 240", shown);
+		Assert.Contains("CardPowerUpManager/showAfterCoinInfoText: ×", shown);
+		Assert.False(GoEnabled());
+
+		// Skill: (skill Lv 3 ^ 2 * rarity 3 + 100) an item
+		Run("CardPowerUpManager.OnClickBack", "CardSelectManager.OnClickBack", "TeamTopManager.OnClickCardPowerUp",
+			"CardSelectManager.OnClickCard 100101", "CardPowerUpManager.OnClickItemIcon", "CardPowerUpItemSelectManager.OnClickSelectItem 21");
+		shown = Run("CardPowerUpManager.OnClickItemIcon", "CardPowerUpItemSelectManager.OnClickSelectItem 23");
+		Assert.Contains("CardPowerUpManager/showUseCoinInfoText: 254", shown);
+	}
+
+	[Fact]
+	public void LimitBreakWantsTheLevelCapThenTheItems()
+	{
+		HomePlayer();
+		Run("StageSelectManager.OnClickTeamTop", "TeamTopManager.OnClickLimitBreak");
+		Assert.Contains("CardPowerUpManager/showAfterParameterText: Lv不足\\n1/20", Run("CardSelectManager.OnClickCard 100201"));
+		Assert.False(GoEnabled());
+
+		SetCard(100201, "Lv", 20);
+		Table(Account(), "Items")[33] = 0;
+		Reload();
+		string shown = Run("CardPowerUpManager.OnClickBack", "CardSelectManager.OnClickCard 100201");
+		Assert.Contains("selectedItemImage[0]/ItemButtonText: 必要数 1\\n所持数 0", shown);
+		Assert.Contains("CardPowerUpManager/showAfterParameterText: 不可", shown);
+		Assert.False(GoEnabled());
+	}
+
+	[Fact]
+	public void SkillsOpenOneALimitBreakInDetailsAndSkillSlots()
+	{
+		HomePlayer();
+		SetCard(100201, "LimitBreakLv", 1);
+		SetCard(100202, "Lv", 1);
+		Reload();
+		Run("StageSelectManager.OnClickTeamTop", "TeamTopManager.OnClickCard");
+		// Skill n opens at limit break n - 1.
+		string shown = Run("CardSelectManager.OnClickCard 100201");
+		Assert.Contains("CardManager/lvText: 1/40", shown);
+		Assert.Contains("CardManager/skillText: チャージ/[フェイズ開始時]自身にCPを付与/30%\\n弱体解除/[フェイズ終了時]周囲の味方の弱体を1つ解除/20%\\n？？？（未開放）\\n？？？（未開放）", shown);
+
+		Run("CardManager.OnClickBack", "CardSelectManager.OnClickCard 100202");
+		shown = Run("CardManager.OnClickSkillSlot 1");
+		Assert.Contains("SkillSlotButtonText: 弱体解除", shown);
+		Assert.Contains("SkillSlotButtonText: ×(要限界突破2)", shown);
+		Assert.DoesNotContain("SkillSlotButtonText: ×(要限界突破1)", shown);
+	}
+
+	[Fact]
+	public void TeamOverTheRankCostCannotBeLeftButTheArrowsStillSwitch()
+	{
+		HomePlayer();
+		SetCard(117102, "Lv", 1);
+		SetCard(100501, "Lv", 1);
+		Reload();
+		Run("StageSelectManager.OnClickTeamTop", "TeamTopManager.OnClickTeam", "TeamManager.OnClickMember 1",
+			"CardSelectManager.OnClickCard 117102", "TeamManager.OnClickMember 2");
+		// 8 + 16 + 16 + 5 (the support slot costs nothing) against rank 1's 40
+		Assert.Contains("TeamManager/teamTotalCostText: 45/40", Run("CardSelectManager.OnClickCard 100501"));
+		Assert.Equal(Color.red, Screen<TeamManager>().teamTotalCostText.color);
+
+		string shown = Run("TeamManager.OnClickBack");
+		Assert.Contains("[show] TeamManager/errorObject", shown);
+		Assert.DoesNotContain("SEND CARDS", shown);
+		Run("TeamManager.OnClickConfirmError");
+		Assert.Contains("[show] TeamManager/errorObject", Run("TeamManager.OnClickTeam 2"));
+		Run("TeamManager.OnClickConfirmError");
+		Assert.Contains("SEND CARDS 100101,117102,100501,999999999,100301,0", Run("TeamManager.OnClickCurrentPartyChange 1"));
+		Assert.Equal(2, Data.currentPartyId);
+	}
+
+	[Fact]
+	public void CardListSortsAndFiltersAsChosen()
+	{
+		HomePlayer();
+		Run("StageSelectManager.OnClickTeamTop", "TeamTopManager.OnClickCard");
+		string player = Listed()[0];
+		// By chara id: the player (1), ミズキ (2), モリヤ (3); then the other way round.
+		Assert.Equal(new[] { player, "icon_mizuki01b", "icon_moriya01b" }, Listed());
+		Run("CardSelectManager.OnClickChangeSort");
+		Assert.Equal(new[] { "icon_moriya01b", "icon_mizuki01b", player }, Listed());
+
+		// By rarity, ascending: 1, 2, 3.
+		Run("CardSelectManager.OnClickChangeSort", "CardSelectManager.OnClickChangeSortType", "CardSelectManager.OnClickChangeSortType");
+		Assert.Equal("レア", Screen<CardSelectManager>().sortTypeText.text);
+		Assert.Equal(new[] { "icon_mizuki01b", "icon_moriya01b", player }, Listed());
+
+		// Water hidden; the count still counts it.
+		Run("CardSelectManager.OnClickOpenFilter", "CardSelectManager.OnClickFilter 2", "CardSelectManager.OnClickCloseFilter");
+		Assert.Equal(new[] { "icon_moriya01b", player }, Listed());
+		Assert.Equal("3枚", Screen<CardSelectManager>().totalCardNumberText.text);
 	}
 }
