@@ -40,6 +40,8 @@ public abstract class GameTest
 	protected GameTest(ServerFixture fixture)
 	{
 		this.fixture = fixture;
+		// Draws and rolls come out the same whatever ran before.
+		fixture.Server.Rng = new System.Random(1);
 		dataDir = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
 		Environment.SetEnvironmentVariable("GAME_DATA_DIR", dataDir);
 		Relaunch();
