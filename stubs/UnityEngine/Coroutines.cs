@@ -158,6 +158,12 @@ namespace UnityEngine
 				}
 				if (done)
 				{
+					// Stopped by this very step (its object was deactivated): one that ran to its end ends as usual.
+					if (!moved && stack.Count == 1)
+					{
+						stack.Pop();
+						Finish();
+					}
 					return;
 				}
 				if (!moved)

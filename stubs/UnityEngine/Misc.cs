@@ -160,12 +160,12 @@ namespace UnityEngine
 		}
 	}
 
-	// No pointer here: nothing is ever pressed.
+	// No pointer here: nothing is ever pressed; the position is where the host's drag puts it (Player.MousePosition).
 	public static class Input
 	{
 		public static Vector3 mousePosition
 		{
-			get { return Vector3.zero; }
+			get { return Player.MousePosition; }
 		}
 
 		public static bool GetMouseButtonDown(int button)

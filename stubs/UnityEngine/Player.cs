@@ -11,8 +11,8 @@ namespace UnityEngine
 	// The headless player's controls, used by host/ and tests (not a Unity API).
 	public static class Player
 	{
-		// Simulated seconds per frame (before Time.timeScale).
-		public const float FrameStep = 1f / 30f;
+		// Simulated seconds per frame (before Time.timeScale): 60 frames a second, the rate the game's fades are timed for.
+		public const float FrameStep = 1f / 60f;
 
 		// The host's hook: called with the scene name once LoadScene has cleared the old scene; it makes that scene's objects.
 		public static Action<string> SceneLoader;
@@ -21,6 +21,9 @@ namespace UnityEngine
 		public static TextWriter Transcript;
 
 		public static string CurrentScene { get; private set; } = "";
+
+		// The pointer's screen position that Input.mousePosition reads; the host moves it for a drag.
+		public static Vector3 MousePosition;
 
 		internal static List<GameObject> objects = new List<GameObject>();
 		internal static List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
@@ -108,12 +111,12 @@ namespace UnityEngine
 			Time.frameCount++;
 		}
 
-		// Runs frames until nothing is pending for 30 frames (a simulated second) in a row, or maxFrames; returns the frames run.
-		public static int RunUntilIdle(int maxFrames = 1800)
+		// Runs frames until nothing is pending for 60 frames (a simulated second) in a row, or maxFrames; returns the frames run.
+		public static int RunUntilIdle(int maxFrames = 3600)
 		{
 			int frames = 0;
 			int idle = 0;
-			while (frames < maxFrames && idle < 30)
+			while (frames < maxFrames && idle < 60)
 			{
 				Frame();
 				frames++;
@@ -188,6 +191,7 @@ namespace UnityEngine
 			Time.unscaledDeltaTime = FrameStep;
 			Time.frameCount = 0;
 			Time.timeScale = 1f;
+			MousePosition = Vector3.zero;
 			Random.rng = new System.Random(0);
 			Caching.cached.Clear();
 			Resources.cache.Clear();
