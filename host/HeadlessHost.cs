@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 public class HeadlessHost
@@ -17,6 +18,10 @@ public class HeadlessHost
 		{ "Adv", new[] { typeof(AdvStarter) } },
 		{ "Battle", new[] { typeof(PieceManager), typeof(BattleManager) } },
 		{ "SetLover", new[] { typeof(SetLoverManager) } },
+	};
+	// Panels the scenes show from the start (the code never shows them): Manager.field.
+	static readonly Dictionary<string, string[]> shownPanels = new Dictionary<string, string[]> {
+		{ "Battle", new[] { "BattleManager.fieldObject", "BattleManager.TeamStatusArea" } },
 	};
 	// Tags the scenes give their root objects.
 	static readonly Dictionary<Type, string> tags = new Dictionary<Type, string> {
@@ -55,10 +60,18 @@ public class HeadlessHost
 				c.gameObject.tag = tag;
 			c.gameObject.SetActive(true);
 		}
+		string[] panels;
+		if (shownPanels.TryGetValue(name, out panels)) {
+			foreach (string p in panels) {
+				int dot = p.IndexOf('.');
+				Component c = made.First(m => m.GetType().Name == p.Substring(0, dot));
+				((GameObject)c.GetType().GetField(p.Substring(dot + 1)).GetValue(c)).SetActive(true);
+			}
+		}
 	}
 
 	// Runs frames until nothing is pending and gives what the screen showed.
-	public string Settle(int maxFrames = 1800)
+	public string Settle(int maxFrames = 3600)
 	{
 		Player.RunUntilIdle(maxFrames);
 		string text = transcript.ToString();
@@ -77,7 +90,7 @@ public class HeadlessHost
 		return (T)Live(typeof(T)).FirstOrDefault();
 	}
 
-	// One typed command: "Manager.Method [arg]", "click LABEL", "set Manager.field TEXT", "wait [N]".
+	// One typed command: "Manager.Method [arg]", "click LABEL", "set Manager.field TEXT", "drag N X Y", "wait [N]".
 	public string Run(string line)
 	{
 		line = line.Trim();
@@ -94,6 +107,9 @@ public class HeadlessHost
 				}
 			} else if (verb == "click") {
 				Click(rest);
+			} else if (verb == "drag") {
+				string[] a = rest.Split(' ');
+				Drag(int.Parse(a[0]), int.Parse(a[1]), int.Parse(a[2]));
 			} else if (verb == "set") {
 				string target = rest.Split(' ')[0];
 				Set(target, rest.Substring(target.Length).Trim());
@@ -105,7 +121,7 @@ public class HeadlessHost
 				e = e.InnerException;
 			transcript.WriteLine("[error] " + e.Message);
 		}
-		return Settle();
+		return verb == "drag" ? Settle() + Field() : Settle();
 	}
 
 	static Component Target(string typeName)
@@ -145,6 +161,50 @@ public class HeadlessHost
 		if (b == null)
 			throw new ArgumentException("no active button labelled " + label);
 		b.onClick.Invoke();
+	}
+
+	// Drags team piece N (party order, 0 = leader) to cell (x, y) as Unity's event system would: the pointer
+	// goes down on the piece, moves a frame at a time to the cell, and is let go.
+	void Drag(int n, int x, int y)
+	{
+		BattleManager battle = (BattleManager)Target("BattleManager");
+		Piece piece = battle.teamPieceList[n].GetComponent<Piece>();
+		if (!piece.gameObject.activeInHierarchy)
+			throw new ArgumentException("piece " + n + " is not on the field");
+		UguiDragEventReceiver receiver = piece.GetComponent<UguiDragEventReceiver>();
+		Vector2 from = ScreenPoint(battle, piece.pos);
+		Vector2 to = ScreenPoint(battle, new Piece.GlobalGrid(x, y));
+		PointerEventData ped = new PointerEventData { position = from, pressPosition = from, pointerDrag = piece.gameObject };
+		Player.MousePosition = from;
+		receiver.OnBeginDrag(ped);
+		for (int i = 1; i <= 6; i++) {
+			Player.Frame();
+			Vector2 p = Vector2.Lerp(from, to, i / 6f);
+			ped.delta = p - ped.position;
+			ped.position = p;
+			Player.MousePosition = p;
+			receiver.OnDrag(ped);
+		}
+		receiver.OnEndDrag(ped);
+		transcript.WriteLine("[drag] " + piece.getName() + " to (" + piece.pos.x + "," + piece.pos.y + ")");
+	}
+
+	// The pieces on the field once the turn has run: the board a user sees.
+	static string Field()
+	{
+		BattleManager battle = Find<BattleManager>();
+		if (battle == null || !battle.gameObject.activeInHierarchy)
+			return "";
+		var pieces = battle.teamPieceList.Concat(battle.enemyPieceList).Where(o => o != null && o.activeSelf)
+			.Select(o => o.GetComponent<Piece>()).Select(p => (p.isEnemy ? "enemy " : "") + p.getName() + " (" + p.pos.x + "," + p.pos.y + ") " + p.getHp() + "/" + p.getMaxHp());
+		return "[field] " + string.Join(", ", pieces) + Environment.NewLine;
+	}
+
+	// Where a cell is on the screen: the inverse of PieceManager.FieldMousePos.
+	static Vector2 ScreenPoint(BattleManager battle, Piece.GlobalGrid cell)
+	{
+		Vector2 field = Camera.main.WorldToScreenPoint(battle.fieldObject.transform.position);
+		return field + Piece.convertGridPosition2AnchorPosition(cell) * (Screen.width / 1136f);
 	}
 
 	// Types into an input field, moves a slider, or sets a plain field.
