@@ -2590,6 +2590,7 @@ public class BattleManager : MonoBehaviour
     private void ChangeBattleSpeed(int value)
     {
         battleInfo.gameSpeed = value;
+        DataManager.Instance.battleSpeed = value;
         battleSpeedButton.GetComponent<Image>().sprite = Resources.Load("Battle/icon_battle_ff_" + battleInfo.gameSpeed, typeof(Sprite)) as Sprite;
         ConfigModule.set("battleSpeed", string.Format("{0}",value));
         ConfigModule.save();

@@ -2738,6 +2738,7 @@ public class DataManager : MonoBehaviour
             Instance.user_Player.playerRankExp =  Instance.user_Player.playerRankExp - masterRank.rankExpMax;
             Instance.user_Player.playerRank ++;
             addedRank++;
+            masterRank = Instance.getMaster_Rank(Instance.user_Player.playerRank);
 
             Instance.user_Player.playerMaxAp = masterRank.apMax;
             Instance.user_Player.playerAp = masterRank.apMax;
