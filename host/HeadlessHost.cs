@@ -19,9 +19,10 @@ public class HeadlessHost
 		{ "Battle", new[] { typeof(PieceManager), typeof(BattleManager) } },
 		{ "SetLover", new[] { typeof(SetLoverManager) } },
 	};
-	// Panels the scenes show from the start (the code never shows them): Manager.field.
-	static readonly Dictionary<string, string[]> shownPanels = new Dictionary<string, string[]> {
-		{ "Battle", new[] { "BattleManager.fieldObject", "BattleManager.TeamStatusArea" } },
+	// What the scenes' panels hold that the code never sets up: "Manager.field" is shown from the start,
+	// "Manager.field+Type" carries that manager.
+	static readonly Dictionary<string, string[]> panels = new Dictionary<string, string[]> {
+		{ "Battle", new[] { "BattleManager.fieldObject", "BattleManager.TeamStatusArea", "BattleManager.battleGameOver+GameOverManager" } },
 	};
 	// Tags the scenes give their root objects.
 	static readonly Dictionary<Type, string> tags = new Dictionary<Type, string> {
@@ -60,12 +61,17 @@ public class HeadlessHost
 				c.gameObject.tag = tag;
 			c.gameObject.SetActive(true);
 		}
-		string[] panels;
-		if (shownPanels.TryGetValue(name, out panels)) {
-			foreach (string p in panels) {
-				int dot = p.IndexOf('.');
-				Component c = made.First(m => m.GetType().Name == p.Substring(0, dot));
-				((GameObject)c.GetType().GetField(p.Substring(dot + 1)).GetValue(c)).SetActive(true);
+		string[] list;
+		if (panels.TryGetValue(name, out list)) {
+			foreach (string p in list) {
+				string[] parts = p.Split('+');
+				int dot = parts[0].IndexOf('.');
+				Component c = made.First(m => m.GetType().Name == parts[0].Substring(0, dot));
+				GameObject panel = (GameObject)c.GetType().GetField(parts[0].Substring(dot + 1)).GetValue(c);
+				if (parts.Length > 1)
+					panel.AddComponent(typeof(DataManager).Assembly.GetType(parts[1]));
+				else
+					panel.SetActive(true);
 			}
 		}
 	}

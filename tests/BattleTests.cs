@@ -101,7 +101,7 @@ public class BattleTests : GameTest
 		StartFirstQuest();
 		int stones = Data.getUser_Item(CSDEF.ITEM_FREESTONE).haveN;
 
-		Assert.Contains("battleGameOverText: 仲間ユニットが全員倒れました。\\n転光石を使って復活しますか？", WipeOut());
+		Assert.Contains("battleGameOverText: 仲間ユニットが全員倒れました。\\n転光石を使って復活しますか？\\n現在の所持数: " + stones + "個", WipeOut());
 		Assert.Contains("[hide] BattleManager/battleGameOver", Run("BattleManager.OnClickContinue"));
 		Assert.Equal(stones - 1, Data.getUser_Item(CSDEF.ITEM_FREESTONE).haveN);
 		Assert.Contains("{\"id\":2,\"num\":" + (stones - 1) + "}", fixture.Server.Call("/user/itemList", Auth()).ToJsonString());
