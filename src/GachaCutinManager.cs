@@ -195,7 +195,7 @@ public class GachaCutinManager : MonoBehaviour
         diff_alpha = Mathf.Abs(target_alpha - current_alpha);
         // Each wait lasts about one frame. At 4 alpha per second this fade takes about 0.24 s
         // before it comes within 0.05 of 1 and snaps.
-        while (diff_alpha > 0.05f && current_alpha < target_alpha && isPlayingGachaCutin)
+        while (diff_alpha > 0.05f && isPlayingGachaCutin)
         {
             current_alpha += Time.deltaTime * 4;
             diff_alpha = Mathf.Abs(target_alpha - current_alpha);
@@ -209,7 +209,7 @@ public class GachaCutinManager : MonoBehaviour
         current_alpha = 0f;
         target_alpha = 1f;
         diff_alpha = Mathf.Abs(target_alpha - current_alpha);
-        while (diff_alpha > 0.05f && current_alpha < target_alpha && isPlayingGachaCutin)
+        while (diff_alpha > 0.05f && isPlayingGachaCutin)
         {
             current_alpha += Time.deltaTime * 4;
             diff_alpha = Mathf.Abs(target_alpha - current_alpha);
@@ -357,7 +357,7 @@ public class GachaCutinManager : MonoBehaviour
         float target_scale = 0.3f;
         float diff_scale = Mathf.Abs(current_scale - target_scale);
         
-        while (diff_scale > 0.05f && current_scale > target_scale && isPlayingGachaCutin)
+        while (diff_scale > 0.05f && isPlayingGachaCutin)
         {
             current_scale -= Time.deltaTime * 6;
             diff_scale = Mathf.Abs(current_scale - target_scale);

@@ -178,8 +178,8 @@ public class CardTeamTests : GameTest
 		Assert.Contains("CardPowerUpManager/showAfterParameterText: 198%", shown);
 		Assert.Contains("CardPowerUpManager/showUseCoinInfoText: 103", shown);
 
-		Run("CardPowerUpManager.OnClickUseItems");
-		shown = Run("CardPowerUpCutinManager.OnClickPowerUpCutinEnd");
+		// The cut-in ends by itself, or at the tap.
+		shown = Run("CardPowerUpManager.OnClickUseItems", "CardPowerUpCutinManager.OnClickPowerUpCutinEnd");
 		Assert.Contains("CardPowerUpResultManager/beforeParameterText: 1", shown);
 		Assert.Contains("CardPowerUpResultManager/afterParameterText: 2", shown);
 		Assert.Equal(2, Data.getUser_Card(100101).skillLv);
