@@ -228,7 +228,7 @@ public class CardTeamTests : GameTest
 	public void ResetLoverSpendsTheResetItem()
 	{
 		HomePlayer();
-		Table(Account(), "Lovers")[2] = 3;
+		Table(Account(), "Lovers")[102] = 103;
 		Reload();
 		Run("StageSelectManager.OnClickTeamTop", "TeamTopManager.OnClickCard");
 		Assert.Contains("[show] CardManager/resetLoverButton", Run("CardSelectManager.OnClickCard 100201"));
@@ -237,9 +237,9 @@ public class CardTeamTests : GameTest
 		Assert.Contains("[show] CardManager/confirmResetLoverButton", shown);
 
 		Assert.Contains("[hide] CardManager/confirmResetLoverObject", Run("CardManager.OnClickConfirmResetLover"));
-		Assert.Equal(0, Data.getUser_Chara(2).loverCharaId);
+		Assert.Equal(0, Data.getUser_Chara(102).loverCharaId);
 		Assert.Equal(0, Data.getUser_Item(CSDEF.ITEM_RESETLOVER).haveN);
-		Assert.False(Table(Account(), "Lovers").Contains(2));
+		Assert.False(Table(Account(), "Lovers").Contains(102));
 		Assert.Contains("[hide] CardManager/resetLoverButton", Run("CardManager.OnClickCloseResetLover"));
 	}
 
