@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text.Json.Nodes;
+using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
@@ -27,17 +28,31 @@ public class AccountTests : GameTest
 		return Boot() + host.Run("TitleManager.OnClickStage");
 	}
 
-	// A new player whose tutorial battles up to the given step are won on the server, logged in again.
-	// (Winning a battle through the Battle scene is the battle issue's work; the server's clear stands in.)
+	// Wins a battle: before each move the enemies left are brought down to 1 HP, so the move's attacks end the wave.
+	string Win(params string[] moves)
+	{
+		string shown = "";
+		foreach (string move in moves) {
+			foreach (GameObject o in HeadlessHost.Find<BattleManager>().enemyPieceList)
+				if (o != null && o.activeSelf)
+					o.GetComponent<Piece>().setHp(1 - o.GetComponent<Piece>().getHp());
+			shown += Run(move);
+		}
+		return shown;
+	}
+
+	// A new player who has won the first tutorial battle (its moves on the marked cells), then is taken
+	// to the given step on the server and logged in again.
 	string TutorialPlayer(int progress)
 	{
 		NewPlayer();
-		host.Run("wait 1");
-		Server("/battle/clear", null, "quest_id", "10001");
-		Server("/account/tutorialProgress", null, "progress", progress.ToString());
-		// Step 2's team: the first quest's card in the second place.
-		if (progress > 2)
+		Win("drag 0 2 1", "drag 0 1 1", "drag 0 0 1", "drag 0 1 1", "drag 0 0 1");
+		Assert.Equal(2, Data.tutorialProgress);
+		// Past step 2, also step 2's team: the first quest's card in the second place.
+		if (progress > 2) {
+			Server("/account/tutorialProgress", null, "progress", progress.ToString());
 			Server("/party/setParty", null, "party_id", "1", "cards", "100101,117101,0,999999999,0,0");
+		}
 		return Relogin();
 	}
 
@@ -183,7 +198,11 @@ public class AccountTests : GameTest
 	[Fact]
 	public void TutorialStepsFiveToEightPostFromGachaTeamAndTheLastHelp()
 	{
-		string shown = TutorialPlayer(5);
+		TutorialPlayer(4);
+		Run("StageSelectManager.OnClickRegionButton 1", "click サモナーの心得", "click ケンジ", "QuestManager.OnClickQuestStart");
+		Win("drag 0 1 1", "drag 0 2 1", "drag 0 1 1", "drag 0 2 1");
+		Assert.Equal(5, Data.tutorialProgress);
+		string shown = Relogin();
 		Assert.Contains("homeHelpText: 「転光石」を手に入れました。", shown);
 
 		Run("StageSelectManager.OnClickGacha", "GachaManager.OnClickGacha1Select");
