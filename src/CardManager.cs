@@ -546,7 +546,7 @@ public class CardManager : MonoBehaviour {
 	public void OnClickLimitBreak()
 	{
 		Close ();
-		limitBreakManager.Open (cardId);
+		cardPowerUpManager.Open (cardId, CSDEF.ITEM_CARDLIMITBREAK);
 	}
 
 	//ResetLoverButton押下

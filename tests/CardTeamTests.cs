@@ -192,8 +192,8 @@ public class CardTeamTests : GameTest
 		HomePlayer();
 		SetCard(100201, "Lv", 20);
 		Reload();
-		Run("StageSelectManager.OnClickTeamTop", "TeamTopManager.OnClickLimitBreak");
-		string shown = Run("CardSelectManager.OnClickCard 100201");
+		Run("StageSelectManager.OnClickTeamTop", "TeamTopManager.OnClickCard", "CardSelectManager.OnClickCard 100201");
+		string shown = Run("CardManager.OnClickLimitBreak");
 		Assert.Contains("selectedItemImage[0]/ItemButtonText: 必要数 1\\n所持数 2", shown);
 		Assert.Contains("CardPowerUpManager/showAfterParameterText: 可能", shown);
 		// 2 * rarity 1 * 10^(0 + 2) coins
