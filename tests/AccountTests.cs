@@ -12,15 +12,6 @@ public class AccountTests : GameTest
 	{
 	}
 
-	// A server call as the given player (the current one when no key is given).
-	JsonNode Server(string path, string authKey = null, params string[] args)
-	{
-		var p = new Dictionary<string, string> { { "auth_key", authKey ?? HousamoAPI.GetAuthKey() } };
-		for (int i = 0; i + 1 < args.Length; i += 2)
-			p[args[i]] = args[i + 1];
-		return fixture.Server.Call(path, p);
-	}
-
 	// The app started again on this device and the title tapped.
 	string Relogin()
 	{
@@ -50,8 +41,8 @@ public class AccountTests : GameTest
 		Assert.Equal(2, Data.tutorialProgress);
 		// Past step 2, also step 2's team: the first quest's card in the second place.
 		if (progress > 2) {
-			Server("/account/tutorialProgress", null, "progress", progress.ToString());
-			Server("/party/setParty", null, "party_id", "1", "cards", "100101,117101,0,999999999,0,0");
+			Server("/account/tutorialProgress", "progress", progress.ToString());
+			Server("/party/setParty", "party_id", "1", "cards", "100101,117101,0,999999999,0,0");
 		}
 		return Relogin();
 	}
@@ -61,8 +52,8 @@ public class AccountTests : GameTest
 	{
 		NewPlayer();
 		host.Run("wait 1");
-		Server("/battle/clear", null, "quest_id", "10001");
-		Server("/battle/start", null, "quest_id", "10002", "party_number", "1", "friend_id", "100000103");
+		Server("/battle/clear", "quest_id", "10001");
+		Server("/battle/start", "quest_id", "10002", "party_number", "1", "friend_id", "100000103");
 
 		Assert.Contains("[show] TitleManager/continueBattleObject", Relogin());
 		string shown = Run("TitleManager.OnClickContinueBattle");
@@ -79,7 +70,7 @@ public class AccountTests : GameTest
 	{
 		NewPlayer();
 		host.Run("wait 1");
-		Server("/account/tutorialProgress", null, "progress", "8");
+		Server("/account/tutorialProgress", "progress", "8");
 
 		Assert.Contains("[show] TitleManager/continueBattleObject", Relogin());
 		string shown = Run("TitleManager.OnClickCancelContinueBattle");
@@ -93,8 +84,8 @@ public class AccountTests : GameTest
 	{
 		string key = fixture.Server.Call("/account/register", new Dictionary<string, string> {
 			{ "player_name", name }, { "body_type", "2" }, { "gender", "1" } })["authKey"].GetValue<string>();
-		Server("/account/tutorialProgress", key, "progress", "8");
-		return Server("/account/setPassword", key, "password", password)["inheritingCode"].GetValue<string>();
+		ServerAs(key, "/account/tutorialProgress", "progress", "8");
+		return ServerAs(key, "/account/setPassword", "password", password)["inheritingCode"].GetValue<string>();
 	}
 
 	[Fact]
@@ -171,7 +162,7 @@ public class AccountTests : GameTest
 		Assert.Equal(10001, Server("/battle/reserveCheck")["questId"].GetValue<int>());
 
 		// At progress 1 with no battle left, the first quest is started again.
-		Server("/battle/giveup", null, "quest_id", "10001");
+		Server("/battle/giveup", "quest_id", "10001");
 		Assert.Contains("[scene] Adv", Relogin());
 		Assert.Equal(10001, Server("/battle/reserveCheck")["questId"].GetValue<int>());
 	}

@@ -30,14 +30,6 @@ public class BattleTests : GameTest
 		return host.Settle();
 	}
 
-	Dictionary<string, string> Auth(params string[] pairs)
-	{
-		var args = new Dictionary<string, string> { { "auth_key", HousamoAPI.GetAuthKey() } };
-		for (int i = 0; i + 1 < pairs.Length; i += 2)
-			args[pairs[i]] = pairs[i + 1];
-		return args;
-	}
-
 	// A Home player in the first quest's battle, started from the quest list.
 	string StartFirstQuest()
 	{
@@ -104,12 +96,12 @@ public class BattleTests : GameTest
 		Assert.Contains("battleGameOverText: 仲間ユニットが全員倒れました。\\n転光石を使って復活しますか？\\n現在の所持数: " + stones + "個", WipeOut());
 		Assert.Contains("[hide] BattleManager/battleGameOver", Run("BattleManager.OnClickContinue"));
 		Assert.Equal(stones - 1, Data.getUser_Item(CSDEF.ITEM_FREESTONE).haveN);
-		Assert.Contains("{\"id\":2,\"num\":" + (stones - 1) + "}", fixture.Server.Call("/user/itemList", Auth()).ToJsonString());
+		Assert.Contains("{\"id\":2,\"num\":" + (stones - 1) + "}", Server("/user/itemList").ToJsonString());
 		Assert.Equal(Team(0).getMaxHp(), Team(0).getHp());
 
 		Assert.Contains("[show] BattleMenuManager/confirmGiveUpObject", Run("BattleManager.OnClickBattleMenu", "BattleMenuManager.OnClickGameOverEnd"));
 		Assert.Contains("[scene] Home", Run("BattleMenuManager.OnClickConfirmGameOverEnd"));
-		Assert.False(fixture.Server.Call("/battle/reserveCheck", Auth())["result"].GetValue<bool>());
+		Assert.False(Server("/battle/reserveCheck")["result"].GetValue<bool>());
 	}
 
 	[Fact]
@@ -129,8 +121,8 @@ public class BattleTests : GameTest
 	public void WinShowsTheResultsThenTheFirstClearBonusAndAFriendRequest()
 	{
 		HomePlayer();
-		fixture.Server.Call("/battle/start", Auth("quest_id", "10001", "party_number", "1"));
-		fixture.Server.Call("/battle/clear", Auth("quest_id", "10001"));
+		Server("/battle/start", "quest_id", "10001", "party_number", "1");
+		Server("/battle/clear", "quest_id", "10001");
 		Relaunch();
 		Boot();
 		Run("TitleManager.OnClickStage", "StageSelectManager.OnClickRegionButton 1", "click サモナーの心得", "click ケンジ", "QuestManager.OnClickQuestStart");
@@ -144,7 +136,7 @@ public class BattleTests : GameTest
 		Assert.Contains("BattleResultFirstClearBonusManager/iconPrefab_item(Clone)/BattleResultIconText: +5", Run("BattleResultManager.OnClickNext"));
 		Assert.Contains("BattleResultFriendRequestManager/supportBtnPrefab(Clone)/SupporPlayerNameText: ケンジ", Run("BattleResultFirstClearBonusManager.OnClickBattleResultEnd"));
 		Assert.Contains("[scene] Home", Run("BattleResultFriendRequestManager.OnClickFriendRequestOK"));
-		Assert.Equal("すでに戦友申請しています", fixture.Server.Call("/friend/sendRequest", Auth("player_id", "100000102"))["errorMessage"].GetValue<string>());
+		Assert.Equal("すでに戦友申請しています", Server("/friend/sendRequest", "player_id", "100000102")["errorMessage"].GetValue<string>());
 	}
 
 	[Fact]
@@ -241,7 +233,7 @@ public class BattleTests : GameTest
 		Assert.Contains("[hide] BattleManager/battleGameOver", shown);
 		Assert.DoesNotContain("[scene]", shown);
 		Assert.Equal(Team(0).getMaxHp(), Team(0).getHp());
-		Assert.True(fixture.Server.Call("/battle/reserveCheck", Auth())["result"].GetValue<bool>());
+		Assert.True(Server("/battle/reserveCheck")["result"].GetValue<bool>());
 	}
 
 	[Fact]

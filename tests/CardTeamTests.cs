@@ -59,8 +59,7 @@ public class CardTeamTests : GameTest
 
 	string ServerParty(int partyId)
 	{
-		return fixture.Server.Call("/party/list", new System.Collections.Generic.Dictionary<string, string> {
-			{ "auth_key", HousamoAPI.GetAuthKey() } })["parties"][partyId - 1]["members"].ToJsonString();
+		return Server("/party/list")["parties"][partyId - 1]["members"].ToJsonString();
 	}
 
 	[Fact]

@@ -31,8 +31,7 @@ public class FriendOptionTests : GameTest
 
 		Assert.Contains("[hide] FriendManager/FriendSearchResults", Run("click 申請"));
 		// The server has the request: a second one is refused.
-		var again = fixture.Server.Call("/friend/sendRequest", new Dictionary<string, string> {
-			{ "auth_key", HousamoAPI.GetAuthKey() }, { "player_id", "100000102" } });
+		var again = Server("/friend/sendRequest", "player_id", "100000102");
 		Assert.Equal("すでに戦友申請しています", again["errorMessage"].ToString());
 	}
 

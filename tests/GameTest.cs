@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using System.Text.Json.Nodes;
 using UnityEngine;
 using Xunit;
 
@@ -100,12 +102,26 @@ public abstract class GameTest
 	{
 		NewPlayer(name);
 		host.Run("wait 1");
-		fixture.Server.Call("/account/tutorialProgress", new System.Collections.Generic.Dictionary<string, string> {
-			{ "auth_key", HousamoAPI.GetAuthKey() }, { "progress", "8" } });
+		Server("/account/tutorialProgress", "progress", "8");
 		Relaunch();
 		string shown = Boot() + host.Run("TitleManager.OnClickStage");
 		// The tutorial's battle is still reserved: it is given up (J3).
 		return shown.Contains("[show] TitleManager/continueBattleObject") ? shown + host.Run("TitleManager.OnClickCancelContinueBattle") : shown;
+	}
+
+	// The player's own request to the server stand-in, as another session of the account would make it;
+	// args are name, value pairs.
+	protected JsonNode Server(string path, params string[] args)
+	{
+		return ServerAs(HousamoAPI.GetAuthKey(), path, args);
+	}
+
+	protected JsonNode ServerAs(string authKey, string path, params string[] args)
+	{
+		var form = new Dictionary<string, string> { { "auth_key", authKey } };
+		for (int i = 0; i + 1 < args.Length; i += 2)
+			form[args[i]] = args[i + 1];
+		return fixture.Server.Call(path, form);
 	}
 
 	protected string Run(params string[] lines)

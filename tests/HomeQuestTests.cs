@@ -13,15 +13,6 @@ public class HomeQuestTests : GameTest
 	{
 	}
 
-	// The player's own request to the server stand-in, as another session of the same account would make it.
-	JsonNode Server(string path, params string[] args)
-	{
-		var form = new Dictionary<string, string> { { "auth_key", HousamoAPI.GetAuthKey() } };
-		for (int i = 0; i < args.Length; i += 2)
-			form[args[i]] = args[i + 1];
-		return fixture.Server.Call(path, form);
-	}
-
 	// Quests played and cleared with party 1; the full recovery item is used when AP runs short.
 	void Cleared(params int[] questIds)
 	{
