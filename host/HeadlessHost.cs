@@ -19,19 +19,16 @@ public class HeadlessHost
 		{ "Battle", new[] { typeof(PieceManager), typeof(BattleManager) } },
 		{ "SetLover", new[] { typeof(SetLoverManager) } },
 	};
-	// What the scenes' panels hold that the code never sets up: "Manager.field" is shown from the start,
+	// What the scenes hold that the code never sets up (only hides): "Manager.field" is shown from the start,
 	// "Manager.field+Type" carries that manager.
 	static readonly Dictionary<string, string[]> panels = new Dictionary<string, string[]> {
+		{ "Title", new[] { "TitleManager.quickStartButton", "TitleManager.resetBundleButton" } },
 		{ "Battle", new[] { "BattleManager.fieldObject", "BattleManager.TeamStatusArea", "BattleManager.battleGameOver+GameOverManager" } },
 	};
 	// Tags the scenes give their root objects.
 	static readonly Dictionary<Type, string> tags = new Dictionary<Type, string> {
 		{ typeof(DataManager), "DataManager" },
 		{ typeof(StageSelectManager), "StageSelect" },
-	};
-	// Buttons a scene shows from the start, which only the code hides: Manager.field.
-	static readonly Dictionary<string, string[]> sceneShown = new Dictionary<string, string[]> {
-		{ "Title", new[] { "TitleManager.quickStartButton", "TitleManager.resetBundleButton" } },
 	};
 
 	readonly StringWriter transcript = new StringWriter();
@@ -59,39 +56,31 @@ public class HeadlessHost
 			var existing = Live(t).FirstOrDefault();
 			made.Add(existing ?? (Component)spawn.MakeGenericMethod(t).Invoke(null, new object[] { t.Name, false }));
 		}
-		string[] shown;
-		if (sceneShown.TryGetValue(name, out shown))
-			ShowQuietly(shown);
+		string[] list;
+		if (panels.TryGetValue(name, out list))
+			SetUpPanels(list);
 		foreach (Component c in made) {
 			string tag;
 			if (tags.TryGetValue(c.GetType(), out tag))
 				c.gameObject.tag = tag;
 			c.gameObject.SetActive(true);
 		}
-		string[] list;
-		if (panels.TryGetValue(name, out list)) {
-			foreach (string p in list) {
-				string[] parts = p.Split('+');
-				int dot = parts[0].IndexOf('.');
-				Component c = made.First(m => m.GetType().Name == parts[0].Substring(0, dot));
-				GameObject panel = (GameObject)c.GetType().GetField(parts[0].Substring(dot + 1)).GetValue(c);
-				if (parts.Length > 1)
-					panel.AddComponent(typeof(DataManager).Assembly.GetType(parts[1]));
-				else
-					panel.SetActive(true);
-			}
-		}
 	}
 
-	// Scene setup, not the code's doing: kept out of the transcript.
-	static void ShowQuietly(string[] fields)
+	// Scene setup, not the code's doing: done before the roots start, and kept out of the transcript.
+	static void SetUpPanels(string[] list)
 	{
 		TextWriter said = Player.Transcript;
 		Player.Transcript = null;
-		foreach (string p in fields) {
-			int dot = p.IndexOf('.');
-			Component c = Live(typeof(DataManager).Assembly.GetType(p.Substring(0, dot))).First();
-			((GameObject)c.GetType().GetField(p.Substring(dot + 1)).GetValue(c)).SetActive(true);
+		foreach (string p in list) {
+			string[] parts = p.Split('+');
+			int dot = parts[0].IndexOf('.');
+			Component c = Live(typeof(DataManager).Assembly.GetType(parts[0].Substring(0, dot))).First();
+			GameObject panel = (GameObject)c.GetType().GetField(parts[0].Substring(dot + 1)).GetValue(c);
+			if (parts.Length > 1)
+				panel.AddComponent(typeof(DataManager).Assembly.GetType(parts[1]));
+			else
+				panel.SetActive(true);
 		}
 		Player.Transcript = said;
 	}
