@@ -174,8 +174,8 @@ public class MessageBoxManager : MonoBehaviour{
                     continue;
                 }
                 // false skips the per-message list refresh and the one-second wait, and a single
-                // refresh of both lists runs after the loop. Messages already received are not
-                // claimed again and add nothing to the result lists.
+                // refresh of both lists runs after the loop. Messages with no present or one already
+                // received are not claimed and add nothing to the result lists.
                 yield return message.Receive(false);
                 // Delete only removes messages that are received or have no present, so a failed
                 // claim stays in the box.
@@ -407,12 +407,13 @@ public class MessageBoxManager : MonoBehaviour{
         }
 
         /// <summary>
-        /// Does nothing for an already received present, so nothing is added to the parent's lists.
+        /// Does nothing for a message with no present or an already received one, so nothing is
+        /// added to the parent's lists.
         /// The callback returns true for a refused claim too, and the outcome is carried by
         /// receiveResult.
         /// </summary>
         public IEnumerator Receive(bool doChainCall) {
-            if (!isPresentReceived) {
+            if (hasPresent && !isPresentReceived) {
                 bool receiveResult = false;
                 DataManager.Instance.AddCallAPI(HousamoAPIFactory.PostMessageReceive(this.messageId)
                     .setFuncSuccess(json => {

@@ -112,6 +112,18 @@ public class FriendOptionTests : GameTest
 	}
 
 	[Fact]
+	public void ReceiveAllClaimsOnlyPresentsAndLeavesTheNoticeUnclaimed()
+	{
+		HomePlayer();
+		Run("StageSelectManager.OnClickMessageBox");
+		string shown = Run("MessageBoxManager.OnClickAllReceiveButton");
+
+		Assert.Contains("以下のアイテムを受け取りました。", shown);
+		Assert.DoesNotContain("受け取りができませんでした", shown);
+		Assert.Empty(HeadlessHost.Find<MessageBoxManager>().receiveFailedList);
+	}
+
+	[Fact]
 	public void ProfileIsEdited()
 	{
 		HomePlayer();
