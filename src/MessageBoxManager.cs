@@ -95,7 +95,7 @@ public class MessageBoxManager : MonoBehaviour{
 
             string presentText = string.Empty;
             if (message.presentId != 0) {
-                presentText = DataManager.Instance.getMaster_Item(message.presentId).name + "×" + message.presentNum;
+                presentText = (message.presentType == Message.PresentType.CARD ? DataManager.Instance.getMaster_Card(message.presentId).name : DataManager.Instance.getMaster_Item(message.presentId).name) + "×" + message.presentNum;
             }
 
             clone.transform.FindChild("MessageText_L").GetComponent<Text>().text = string.Empty;

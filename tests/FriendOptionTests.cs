@@ -124,6 +124,13 @@ public class FriendOptionTests : GameTest
 	}
 
 	[Fact]
+	public void ACardPresentsRowShowsTheCardsName()
+	{
+		HomePlayer();
+		Assert.Contains("[text] messageButtonPrefab(Clone)/MessageText_R: 炎の術士×1", Run("StageSelectManager.OnClickMessageBox"));
+	}
+
+	[Fact]
 	public void ProfileIsEdited()
 	{
 		HomePlayer();
