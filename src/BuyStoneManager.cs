@@ -276,7 +276,7 @@ public class BuyStoneManager : Prime31.MonoBehaviourGUI
         yield return StartCoroutine(DataManager.Instance.buyStone(productId));
         // 購入完了通知
         bool isPurchaseSuccessful = false;
-        isPurchaseSuccessful = true;
+        isPurchaseSuccessful = DataManager.Instance.isBuyStoneSuccessful;
         if (isPurchaseSuccessful)
         {
             int paidAmount = 0;
@@ -291,9 +291,15 @@ public class BuyStoneManager : Prime31.MonoBehaviourGUI
                 PaidAmountModule.save();
             }
         }
+        else
+        {
+            //エラー表示
+            buyStoneErrorText.text = "購入できませんでした";
+            buyStoneError.SetActive(true);
+        }
         //フラグを解除
         DataManager.Instance.isPurchasingStone = false;
-        OnClickBack();
+        if (isPurchaseSuccessful) { OnClickBack(); }
         yield return null;
     }
 

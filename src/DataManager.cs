@@ -152,6 +152,7 @@ public class DataManager : MonoBehaviour
     public bool isPurchasingStone = false;
     public string testStringDataManager;
     public bool isPurchasingSuccess = false;
+    public bool isBuyStoneSuccessful = false;           // buyStoneでストアの購入が完了したか
 
     public bool isPlayingDropCutin = false;
     public string shopReceipt;
@@ -942,6 +943,7 @@ public class DataManager : MonoBehaviour
         );
 
         isPurchasingStone = false;
+        isBuyStoneSuccessful = isPurchaseSuccessful;
         if(googlePurchase != null)
         {
             shopReceipt = googlePurchase.originalJson;
