@@ -34,7 +34,7 @@ public class PaidAmountModule {
     	return _age;
     }
     public static string getExpiration() {
-    	return PaidAmountModule.get(PaidAmountModule.EXPIRATION_KEY, PaidAmountModule.getNowExpirationValue());
+    	return PaidAmountModule.get(PaidAmountModule.EXPIRATION_KEY, string.Empty);
     }
     public static int getPaidAmount() {
     	return PaidAmountModule.getNum(PaidAmountModule.PAID_AMOUNT_KEY, 0);
