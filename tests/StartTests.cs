@@ -41,6 +41,18 @@ public class StartTests : GameTest
 	}
 
 	[Fact]
+	public void NewPlayerWhoTapsNoSexRegistersAsOther()
+	{
+		Boot();
+		string shown = Run("TitleManager.OnClickStage", "TitleManager.OnClickButton", "PlayerSelectManager.OnClickStart",
+			"VoiceSelectManager.OnClickStart", "set NameEnterManager.playerNicknameField Taro", "NameEnterManager.OnClickStart");
+		Assert.Contains("PlayerConfirmationManager/playerSexText: 他", shown);
+
+		Assert.Contains("[scene] Battle", Run("PlayerConfirmationManager.OnClickStart"));
+		Assert.Equal(0, Data.user_Player.sex);
+	}
+
+	[Fact]
 	public void EmptyNameIsRefused()
 	{
 		Boot();

@@ -647,7 +647,7 @@ public class GameServer
 		{
 			return "名前は1文字以上10文字以内で入力してください";
 		}
-		if (gender < 1 || gender > 3)
+		if (gender < 0 || gender > 3)
 		{
 			return "性別が正しくありません";
 		}
