@@ -119,6 +119,19 @@ public class CardTeamTests : GameTest
 	}
 
 	[Fact]
+	public void PartyLeftBehindDoesNotBecomeThePartyInUse()
+	{
+		HomePlayer();
+		// Party 1 was played; party 2 is edited, then saved as the arrow leaves it.
+		Run("StageSelectManager.OnClickTeamTop", "TeamTopManager.OnClickTeam", "TeamManager.OnClickCurrentPartyChange 1",
+			"TeamManager.OnClickMember 1", "CardSelectManager.OnClickCard 100201");
+		Assert.Contains("SEND CARDS", Run("TeamManager.OnClickCurrentPartyChange -1"));
+
+		Reload();
+		Assert.Equal(1, Data.currentPartyId);
+	}
+
+	[Fact]
 	public void CardDetailsShowStatsSkillsProfileVoiceAndDiagram()
 	{
 		HomePlayer();

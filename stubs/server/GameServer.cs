@@ -1009,7 +1009,6 @@ public class GameServer
 		{
 			party.SupportPosition = support + 1;
 		}
-		a.SelectedParty = party.Id;
 		return Ok(PartyJson(party));
 	}
 
