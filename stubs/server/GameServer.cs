@@ -1069,6 +1069,12 @@ public class GameServer
 			int type = Data.Int(hit, "type");
 			int id = Data.Int(hit, "id");
 			bool isNew = type == 1 && !a.Cards.ContainsKey(id);
+			// An owned card drawn again: its weapon level rises as DataManager.getWeaponLvIncreaseByRarity says.
+			if (type == 1 && !isNew)
+			{
+				int rarity = Data.Int(data.Card(id), "rarity");
+				a.Cards[id].WeaponLv += rarity >= 5 ? 20 : rarity == 4 ? 5 : 1;
+			}
 			Grant(a, type, id, 1);
 			draws.Add(new JsonObject { ["id"] = id, ["type"] = type, ["isNew"] = isNew });
 		}
