@@ -89,8 +89,8 @@ public class FriendOptionTests : GameTest
 
 		string shown = Run("click ようこそ！");
 		Assert.Contains("ご登録ありがとうございます。", shown);
-		Assert.Contains("転光石（無償） x 10個を入手しました！", shown);
-		Assert.Equal(stones + 10, Data.getUser_Item(CSDEF.ITEM_FREESTONE).haveN);
+		Assert.Contains("転光石（無償） x 50個を入手しました！", shown);
+		Assert.Equal(stones + 50, Data.getUser_Item(CSDEF.ITEM_FREESTONE).haveN);
 		Assert.Contains("MessageBoxManager/countText: メッセージ数： 2", Run("MessageManager.OnClickOK"));
 
 		Run("click お知らせ");
@@ -106,7 +106,7 @@ public class FriendOptionTests : GameTest
 
 		Assert.Contains("以下のアイテムを受け取りました。", shown);
 		Assert.Contains("カード:1枚", shown);
-		Assert.Contains("転光石:10個", shown);
+		Assert.Contains("転光石:50個", shown);
 		Assert.Contains("MessageBoxManager/countText: メッセージ数： 0", shown);
 		Assert.True(Data.user_Card.ContainsKey(100601));
 	}
