@@ -140,6 +140,21 @@ public class BattleTests : GameTest
 	}
 
 	[Fact]
+	public void SecondTutorialQuestStartsEachTeamPieceOnItsOwnCell()
+	{
+		HomePlayer();
+		Server("/battle/start", "quest_id", "10001", "party_number", "1");
+		Server("/battle/clear", "quest_id", "10001");
+		Relaunch();
+		Boot();
+		Run("TitleManager.OnClickStage", "StageSelectManager.OnClickRegionButton 1", "click サモナーの心得", "click ケンジ", "QuestManager.OnClickQuestStart");
+
+		string[] cells = Battle.teamPieceList.Where(o => o.activeSelf).Select(o => o.GetComponent<Piece>().pos).Select(p => p.x + "," + p.y).ToArray();
+		Assert.Equal(4, cells.Length);
+		Assert.Equal(4, cells.Distinct().Count());
+	}
+
+	[Fact]
 	public void DamageFollowsTheWeaponAndTheElements()
 	{
 		NewPlayer();
