@@ -85,6 +85,19 @@ public class CardTeamTests : GameTest
 	}
 
 	[Fact]
+	public void TeamTopShowsTheArtItChangesToAndTheCardsVoice()
+	{
+		HomePlayer();
+		Run("StageSelectManager.OnClickTeamTop");
+
+		Assert.Contains("[image] TeamTopManager/fgImage: fg_kurogane01b", Run("TeamTopManager.OnClickFgChange"));
+		string shown = Run("TeamTopManager.OnClickBgChange");
+		Assert.Contains("[image] TeamTopManager/bgImage: sprite_bg_home01", shown);
+		Assert.Contains("[image] TeamTopManager/fgImage: fg_player01", shown);
+		Assert.Contains("[sound] voice_player1_", shown);
+	}
+
+	[Fact]
 	public void EditTeamTakesOutAndPutsInMembersAndSavesTheParty()
 	{
 		HomePlayer();

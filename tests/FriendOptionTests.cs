@@ -35,6 +35,15 @@ public class FriendOptionTests : GameTest
 		Assert.Equal("すでに戦友申請しています", again["errorMessage"].ToString());
 	}
 
+	[Fact]
+	public void FriendSearchTabShowsTheOwnPlayerId()
+	{
+		HomePlayer();
+		string id = Data.user_Player.playerId.ToString("#,0", System.Globalization.CultureInfo.InvariantCulture);
+
+		Assert.Contains("[text] FriendManager/FriendSearchMyPlayerId/Text: " + id, Run("StageSelectManager.OnClickFriend", "FriendManager.OnClickFriendSearch"));
+	}
+
 	[Theory]
 	[InlineData("123")]
 	[InlineData("999999999")]

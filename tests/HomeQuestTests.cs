@@ -157,6 +157,16 @@ public class HomeQuestTests : GameTest
 	}
 
 	[Fact]
+	public void RecoveryDialogShowsTheLabelsSetBeforeItOpened()
+	{
+		HomePlayer();
+		string shown = Run("StageSelectManager.OnClickShop", "ShopManager.OnClickStartApRecover");
+
+		Assert.Contains("[text] DataManager/recoverAPObject/explainText: アイテムを使用してAPを回復しますか？", shown);
+		Assert.Contains("[text] DataManager/recoverAPObject/useItemButtonText[3]: AP小回復薬を使用 AP+10 (残り3個)", shown);
+	}
+
+	[Fact]
 	public void LoveQuestWarnsWhenTheSecondCardIsItsChara()
 	{
 		HomeWith(10001, 10002, 11001, 13001, 13002);

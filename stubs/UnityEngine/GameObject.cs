@@ -77,11 +77,11 @@ namespace UnityEngine
 			{
 				Player.Say((value ? "[show] " : "[hide] ") + Player.PathOf(this));
 			}
-			SetActiveQuiet(value);
+			SetActiveQuiet(value, true);
 		}
 
-		// SetActive without the transcript line (scene setup).
-		internal void SetActiveQuiet(bool value)
+		// SetActive without the transcript line (scene setup); shown by the code, the texts now in view are said first.
+		internal void SetActiveQuiet(bool value, bool said = false)
 		{
 			if (m_active == value)
 			{
@@ -89,6 +89,16 @@ namespace UnityEngine
 			}
 			List<GameObject> wasActive = Player.ActiveIn(this);
 			m_active = value;
+			if (value && said)
+			{
+				foreach (UI.Text t in GetComponentsInChildren<UI.Text>())
+				{
+					if (t.text.Length > 0)
+					{
+						Player.Say("[text] " + Player.PathOf(t.m_gameObject) + ": " + t.text);
+					}
+				}
+			}
 			Player.RefreshTree(this);
 			Player.StopInactive(wasActive);
 		}

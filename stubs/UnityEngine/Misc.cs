@@ -281,7 +281,7 @@ namespace UnityEngine
 		}
 	}
 
-	// Plays nothing; isPlaying follows Play/Stop.
+	// Plays nothing; isPlaying follows Play/Stop; a clip played goes to the transcript: "[sound] clip name".
 	public class AudioSource : Behaviour
 	{
 		public AudioClip clip;
@@ -299,15 +299,18 @@ namespace UnityEngine
 		public void Play()
 		{
 			playing = true;
+			Heard(clip);
 		}
 
 		public void PlayScheduled(double time)
 		{
 			playing = true;
+			Heard(clip);
 		}
 
 		public void PlayOneShot(AudioClip clip)
 		{
+			Heard(clip);
 		}
 
 		public void Stop()
@@ -322,6 +325,15 @@ namespace UnityEngine
 
 		public static void PlayClipAtPoint(AudioClip clip, Vector3 position)
 		{
+			Heard(clip);
+		}
+
+		static void Heard(AudioClip clip)
+		{
+			if ((object)clip != null)
+			{
+				Player.Say("[sound] " + clip.name);
+			}
 		}
 	}
 

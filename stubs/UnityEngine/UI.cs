@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.UI: widgets as plain fields; Text writes what it shows to the transcript, Button.onClick is a working event.
+// Stand-in for UnityEngine.UI: widgets as plain fields; Text and Image write what they show to the transcript, Button.onClick is a working event.
 using System.Linq;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -22,8 +22,23 @@ namespace UnityEngine.UI
 
 	public class Image : MaskableGraphic
 	{
-		public Sprite sprite;
+		Sprite m_sprite;
 		public float fillAmount = 1f;
+
+		// A new sprite on an object in view goes to the transcript: "[image] path: sprite name".
+		public Sprite sprite
+		{
+			get { return m_sprite; }
+			set
+			{
+				string before = (object)m_sprite != null ? m_sprite.name : null;
+				m_sprite = value;
+				if ((object)value != null && value.name != before && m_gameObject != null && m_gameObject.activeInHierarchy)
+				{
+					Player.Say("[image] " + Player.PathOf(m_gameObject) + ": " + value.name);
+				}
+			}
+		}
 	}
 
 	public class Text : MaskableGraphic
@@ -117,14 +132,18 @@ namespace UnityEngine.UI
 	{
 		string m_text = "";
 
-		// The value is shown by the field's text component, here the Text on the same object.
+		// The value is shown by the field's text component: a Text on the same object or under it, a child "Text" made when the blank field has none.
 		public string text
 		{
 			get { return m_text; }
 			set
 			{
 				m_text = value ?? "";
-				Text shown = m_gameObject != null ? m_gameObject.GetComponents<Text>().FirstOrDefault() : null;
+				Text shown = m_gameObject != null ? m_gameObject.GetComponentsInChildren<Text>(true).FirstOrDefault() : null;
+				if (shown == null && m_gameObject != null)
+				{
+					shown = SceneData.MakeChild(m_gameObject, "Text", true).AddComponent<Text>();
+				}
 				if (shown != null)
 				{
 					shown.text = m_text;
