@@ -20,10 +20,11 @@ public class HeadlessHost
 		{ "SetLover", new[] { typeof(SetLoverManager) } },
 	};
 	// What the scenes hold that the code never sets up (only hides): "Manager.field" is shown from the start,
-	// "Manager.field+Type" carries that manager.
+	// "Manager.field+Type" carries that manager, "Manager.field#Tag" carries that tag.
 	static readonly Dictionary<string, string[]> panels = new Dictionary<string, string[]> {
 		{ "Title", new[] { "TitleManager.quickStartButton", "TitleManager.resetBundleButton" } },
-		{ "Battle", new[] { "BattleManager.fieldObject", "BattleManager.TeamStatusArea", "BattleManager.battleGameOver+GameOverManager" } },
+		{ "Battle", new[] { "BattleManager.fieldObject", "BattleManager.TeamStatusArea", "BattleManager.battleGameOver+GameOverManager",
+			"BattleMenuManager.dropObject", "BattleMenuManager.iconPrefab_item#Item" } },
 	};
 	// Tags the scenes give their root objects.
 	static readonly Dictionary<Type, string> tags = new Dictionary<Type, string> {
@@ -73,11 +74,13 @@ public class HeadlessHost
 		TextWriter said = Player.Transcript;
 		Player.Transcript = null;
 		foreach (string p in list) {
-			string[] parts = p.Split('+');
+			string[] parts = p.Split('+', '#');
 			int dot = parts[0].IndexOf('.');
 			Component c = Live(typeof(DataManager).Assembly.GetType(parts[0].Substring(0, dot))).First();
 			GameObject panel = (GameObject)c.GetType().GetField(parts[0].Substring(dot + 1)).GetValue(c);
-			if (parts.Length > 1)
+			if (p.Contains('#'))
+				panel.tag = parts[1];
+			else if (parts.Length > 1)
 				panel.AddComponent(typeof(DataManager).Assembly.GetType(parts[1]));
 			else
 				panel.SetActive(true);

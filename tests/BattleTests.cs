@@ -223,6 +223,22 @@ public class BattleTests : GameTest
 	}
 
 	[Fact]
+	public void BattleMenuShowsTheDropsSoFarOnceEach()
+	{
+		NewPlayer();
+		Enemy(0).setHp(-Enemy(0).getHp());
+		Run("drag 0 2 1");
+		Battle.enemyPieceList.ForEach(o => o.GetComponent<Piece>().setHp(-1000));
+		Run("drag 0 1 1");
+
+		string shown = Run("BattleManager.OnClickBattleMenu");
+		Assert.Contains("[text] BattleMenuManager/dropObject/iconPrefab_item(Clone)/BattleResultIconText: +3", shown);
+		Assert.Contains("[image] BattleMenuManager/dropObject/iconPrefab_item(Clone): icon_item_exp1", shown);
+		Run("BattleMenuManager.OnClickBattleMenuEnd", "BattleManager.OnClickBattleMenu");
+		Assert.Equal(1, HeadlessHost.Find<BattleMenuManager>().dropObject.transform.childCount);
+	}
+
+	[Fact]
 	public void TutorialLossRetriesWithoutGivingUp()
 	{
 		NewPlayer();
