@@ -95,6 +95,17 @@ public class HomeQuestTests : GameTest
 	}
 
 	[Fact]
+	public void QuestRowsShowClearedOnlyOnClearedQuests()
+	{
+		HomeWith(10001);
+		Server("/battle/start", "quest_id", "10002", "party_number", "1");	// played, not cleared
+		string[] rows = Run("StageSelectManager.Open", "StageSelectManager.OnClickRegionButton 1").Split("QuestNameText: ");
+
+		Assert.Contains("[show] QuestListManager/questButtonPrefab(Clone)/QuestClearedImage", rows.Single(r => r.StartsWith("はじまりの召喚")));
+		Assert.DoesNotContain("[show]", rows.Single(r => r.StartsWith("サモナーの心得")));
+	}
+
+	[Fact]
 	public void StartingAQuestSpendsApAndLoadsTheBattle()
 	{
 		HomeWith(10001, 10002);

@@ -136,7 +136,8 @@ namespace UnityEngine
 			return m_children.ToArray().GetEnumerator();
 		}
 
-		// The named child (a path "a/b" walks down); one the scene held, so it is made when absent (active).
+		// The named child (a path "a/b" walks down); one the scene held, so it is made when absent: hidden, as a badge
+		// the code shows, until the code reaches into it (GameObject.Reached).
 		public Transform Find(string name)
 		{
 			Transform t = this;
@@ -146,6 +147,7 @@ namespace UnityEngine
 				{
 					continue;
 				}
+				t.m_gameObject.Reached();
 				Transform found = null;
 				foreach (Transform c in t.m_children)
 				{
@@ -157,7 +159,8 @@ namespace UnityEngine
 				}
 				if ((object)found == null)
 				{
-					found = SceneData.MakeChild(t.m_gameObject, part, true).m_transform;
+					found = SceneData.MakeChild(t.m_gameObject, part, false).m_transform;
+					found.m_gameObject.madeHidden = true;
 				}
 				t = found;
 			}
@@ -181,6 +184,10 @@ namespace UnityEngine
 				return;
 			}
 			GameObject go = m_gameObject;
+			if ((object)p != null)
+			{
+				p.m_gameObject.Reached();
+			}
 			List<GameObject> wasActive = Player.ActiveIn(go);
 			if ((object)m_parent != null)
 			{

@@ -16,6 +16,8 @@ namespace UnityEngine
 		internal bool autoMade;
 		// Set while Destroy runs its callbacks.
 		internal bool dying;
+		// A child made hidden on request (Transform.Find) that the code has neither shown nor hidden yet.
+		internal bool madeHidden;
 
 		public string tag = "Untagged";
 
@@ -69,6 +71,12 @@ namespace UnityEngine
 
 		public void SetActive(bool value)
 		{
+			// A child made on request that the code hides was one the scene showed; one it shows, one the scene hid.
+			if (!value)
+			{
+				Reached();
+			}
+			madeHidden = false;
 			if (m_active == value || destroyed || dying)
 			{
 				return;
@@ -78,6 +86,20 @@ namespace UnityEngine
 				Player.Say((value ? "[show] " : "[hide] ") + Player.PathOf(this));
 			}
 			SetActiveQuiet(value, true);
+		}
+
+		// A child made on request that the code reaches into (a label, an image, a parent) is one the scene showed: shown, with its parents.
+		internal void Reached()
+		{
+			if (madeHidden)
+			{
+				madeHidden = false;
+				if ((object)m_transform.m_parent != null)
+				{
+					m_transform.m_parent.m_gameObject.Reached();
+				}
+				SetActiveQuiet(true);
+			}
 		}
 
 		// SetActive without the transcript line (scene setup); shown by the code, the texts now in view are said first.
@@ -111,6 +133,7 @@ namespace UnityEngine
 		// The first component of the type; when there is none, the scene is taken to have held one, so one is added.
 		public Component GetComponent(Type type)
 		{
+			Reached();
 			foreach (Component c in components)
 			{
 				if (!c.destroyed && type.IsInstanceOfType(c))
