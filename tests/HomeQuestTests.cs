@@ -235,7 +235,7 @@ public class HomeQuestTests : GameTest
 		HomeWith(10001, 10002, 11001, 13001, 13002);
 		Run("StageSelectManager.OnClickRegionButton 2", "QuestListManager.OnClickQuest 14001", "click ミナト");
 		string shown;
-		Utage.AdvEngine.holdScenario = true;
+		Environment.SetEnvironmentVariable("GAME_HOLD_STORY", "1");
 		try {
 			shown = Run("QuestManager.OnClickQuestStart");
 			Assert.Contains("[scene] Adv", shown);
@@ -244,7 +244,7 @@ public class HomeQuestTests : GameTest
 			Assert.DoesNotContain("[scene] Battle", shown);
 			shown = Run("AdvStarter.OnClickSkipButton");
 		} finally {
-			Utage.AdvEngine.holdScenario = false;
+			Environment.SetEnvironmentVariable("GAME_HOLD_STORY", null);
 		}
 		Assert.Contains("[scene] Battle", shown);
 

@@ -1,4 +1,4 @@
-// Stand-in for Utage (the scenario player): it plays no scenario: JumpScenario logs the label and ends the scenario at once (unless a test holds it), so the caller routes on as after a finished story.
+// Stand-in for Utage (the scenario player): it plays no scenario: JumpScenario logs the label and ends the scenario at once (unless the setting GAME_HOLD_STORY holds it), so the caller routes on as after a finished story.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -9,9 +9,6 @@ namespace Utage
 		private AdvParamManager param = new AdvParamManager();
 		private bool isEndScenario = false;
 		private string scenarioLabel;
-
-		// A test's own switch: while set, a scenario jumped to keeps playing until the game moves on, so its skip button can be pressed.
-		public static bool holdScenario;
 
 		public AdvParamManager Param
 		{
@@ -37,6 +34,8 @@ namespace Utage
 		public void JumpScenario(string label)
 		{
 			scenarioLabel = label;
+			// GAME_HOLD_STORY set: the scenario keeps playing until the game moves on, so its skip button can be pressed.
+			bool holdScenario = !string.IsNullOrEmpty(System.Environment.GetEnvironmentVariable("GAME_HOLD_STORY"));
 			Debug.Log("[adv] scenario " + label + (holdScenario ? " playing" : " skipped"));
 			isEndScenario = !holdScenario;
 		}
