@@ -95,6 +95,17 @@ public class HomeQuestTests : GameTest
 	}
 
 	[Fact]
+	public void QuestRowsShowClearedOnlyOnClearedQuests()
+	{
+		HomeWith(10001);
+		Server("/battle/start", "quest_id", "10002", "party_number", "1");	// played, not cleared
+		string[] rows = Run("StageSelectManager.Open", "StageSelectManager.OnClickRegionButton 1").Split("QuestNameText: ");
+
+		Assert.Contains("[show] QuestListManager/questButtonPrefab(Clone)/QuestClearedImage", rows.Single(r => r.StartsWith("はじまりの召喚")));
+		Assert.DoesNotContain("[show]", rows.Single(r => r.StartsWith("サモナーの心得")));
+	}
+
+	[Fact]
 	public void StartingAQuestSpendsApAndLoadsTheBattle()
 	{
 		HomeWith(10001, 10002);
@@ -157,6 +168,16 @@ public class HomeQuestTests : GameTest
 	}
 
 	[Fact]
+	public void RecoveryDialogShowsTheLabelsSetBeforeItOpened()
+	{
+		HomePlayer();
+		string shown = Run("StageSelectManager.OnClickShop", "ShopManager.OnClickStartApRecover");
+
+		Assert.Contains("[text] DataManager/recoverAPObject/explainText: アイテムを使用してAPを回復しますか？", shown);
+		Assert.Contains("[text] DataManager/recoverAPObject/useItemButtonText[3]: AP小回復薬を使用 AP+10 (残り3個)", shown);
+	}
+
+	[Fact]
 	public void LoveQuestWarnsWhenTheSecondCardIsItsChara()
 	{
 		HomeWith(10001, 10002, 11001, 13001, 13002);
@@ -214,7 +235,7 @@ public class HomeQuestTests : GameTest
 		HomeWith(10001, 10002, 11001, 13001, 13002);
 		Run("StageSelectManager.OnClickRegionButton 2", "QuestListManager.OnClickQuest 14001", "click ミナト");
 		string shown;
-		Utage.AdvEngine.holdScenario = true;
+		Environment.SetEnvironmentVariable("GAME_HOLD_STORY", "1");
 		try {
 			shown = Run("QuestManager.OnClickQuestStart");
 			Assert.Contains("[scene] Adv", shown);
@@ -223,7 +244,7 @@ public class HomeQuestTests : GameTest
 			Assert.DoesNotContain("[scene] Battle", shown);
 			shown = Run("AdvStarter.OnClickSkipButton");
 		} finally {
-			Utage.AdvEngine.holdScenario = false;
+			Environment.SetEnvironmentVariable("GAME_HOLD_STORY", null);
 		}
 		Assert.Contains("[scene] Battle", shown);
 
