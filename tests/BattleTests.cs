@@ -36,6 +36,17 @@ public class BattleTests : GameTest
 		return HomePlayer() + Run("StageSelectManager.OnClickRegionButton 1", "click はじまりの召喚", "QuestManager.OnClickQuestStart");
 	}
 
+	// A Home player who cleared the first quest, in the second quest's battle with ケンジ's support.
+	void StartSecondQuest()
+	{
+		HomePlayer();
+		Server("/battle/start", "quest_id", "10001", "party_number", "1");
+		Server("/battle/clear", "quest_id", "10001");
+		Relaunch();
+		Boot();
+		Run("TitleManager.OnClickStage", "StageSelectManager.OnClickRegionButton 1", "click サモナーの心得", "click ケンジ", "QuestManager.OnClickQuestStart");
+	}
+
 	// Every team piece falls; the next move's turn ends in a loss. Quest 10001 wants its first move to (2,1).
 	string WipeOut()
 	{
@@ -120,12 +131,7 @@ public class BattleTests : GameTest
 	[Fact]
 	public void WinShowsTheResultsThenTheFirstClearBonusAndAFriendRequest()
 	{
-		HomePlayer();
-		Server("/battle/start", "quest_id", "10001", "party_number", "1");
-		Server("/battle/clear", "quest_id", "10001");
-		Relaunch();
-		Boot();
-		Run("TitleManager.OnClickStage", "StageSelectManager.OnClickRegionButton 1", "click サモナーの心得", "click ケンジ", "QuestManager.OnClickQuestStart");
+		StartSecondQuest();
 		int lv = Data.getUser_Card(CSDEF.PLAYER_CARD1_ID).lv;
 
 		string shown = Win();
@@ -142,12 +148,7 @@ public class BattleTests : GameTest
 	[Fact]
 	public void SecondTutorialQuestStartsEachTeamPieceOnItsOwnCell()
 	{
-		HomePlayer();
-		Server("/battle/start", "quest_id", "10001", "party_number", "1");
-		Server("/battle/clear", "quest_id", "10001");
-		Relaunch();
-		Boot();
-		Run("TitleManager.OnClickStage", "StageSelectManager.OnClickRegionButton 1", "click サモナーの心得", "click ケンジ", "QuestManager.OnClickQuestStart");
+		StartSecondQuest();
 
 		string[] cells = Battle.teamPieceList.Where(o => o.activeSelf).Select(o => o.GetComponent<Piece>().pos).Select(p => p.x + "," + p.y).ToArray();
 		Assert.Equal(4, cells.Length);

@@ -118,16 +118,7 @@ public class FriendOptionTests : GameTest
 		Assert.Contains("転光石:50個", shown);
 		Assert.Contains("MessageBoxManager/countText: メッセージ数： 0", shown);
 		Assert.True(Data.user_Card.ContainsKey(100601));
-	}
-
-	[Fact]
-	public void ReceiveAllClaimsOnlyPresentsAndLeavesTheNoticeUnclaimed()
-	{
-		HomePlayer();
-		Run("StageSelectManager.OnClickMessageBox");
-		string shown = Run("MessageBoxManager.OnClickAllReceiveButton");
-
-		Assert.Contains("以下のアイテムを受け取りました。", shown);
+		// The notice has no present: it is not claimed, so no failure is listed.
 		Assert.DoesNotContain("受け取りができませんでした", shown);
 		Assert.Empty(HeadlessHost.Find<MessageBoxManager>().receiveFailedList);
 	}
