@@ -62,6 +62,13 @@ public class HomeQuestTests : GameTest
 	}
 
 	[Fact]
+	public void HomePlaysHomesMusic()
+	{
+		string shown = HomePlayer();
+		Assert.Contains("[sound] bgm_home", shown.Substring(shown.LastIndexOf("[scene] Home")));
+	}
+
+	[Fact]
 	public void BattleButtonStartsTheQuestBeingPreparedAfterTheCameraMove()
 	{
 		HomeWith(10001, 10002);

@@ -126,12 +126,13 @@ namespace UnityEngine
 			inFlight.Clear();
 		}
 
-		// No request: done at once with a blank bundle, and the version is recorded as cached.
+		// No request: a blank bundle, done no sooner than the next frame (as a request is); the version is recorded as cached.
 		public static WWW LoadFromCacheOrDownload(string url, int version)
 		{
 			WWW w = new WWW();
 			w.m_url = url;
-			w.done = true;
+			w.task = Task.CompletedTask;
+			inFlight.Add(w);
 			w.m_bundle = new AssetBundle();
 			w.m_bundle.m_name = url.Substring(url.LastIndexOf('/') + 1);
 			Caching.cached.Add(url + "#" + version);
