@@ -406,13 +406,15 @@ public class FriendManager : MonoBehaviour
 		{
 				this.targetPlayerId = request.playerId;
 				// Approving sends a friend request back to the requester. The confirmation text is
-				// shown whatever the result.
+				// shown only on success, so a failure's notice from SendFriendRequest stays.
 				StartCoroutine (SendFriendRequest (targetPlayerId, (result) => {
 						DataManager.Instance.user_FriendRequest = null;
 						Close ();
 						Open ();
-						confirmApprovalText.text = request.playerName + "を戦友承認しました。";
-						confirmApprovalObject.SetActive (true);
+						if (result) {
+								confirmApprovalText.text = request.playerName + "を戦友承認しました。";
+								confirmApprovalObject.SetActive (true);
+						}
 				}));
 		}
 
@@ -427,8 +429,10 @@ public class FriendManager : MonoBehaviour
 						DataManager.Instance.user_FriendRequest = null;
 						Close ();
 						Open ();
-						confirmApprovalText.text = request.playerName + "の戦友申請を却下しました。";
-						confirmApprovalObject.SetActive (true);
+						if (result) {
+								confirmApprovalText.text = request.playerName + "の戦友申請を却下しました。";
+								confirmApprovalObject.SetActive (true);
+						}
 				}));
 		}
 

@@ -1,5 +1,9 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Net;
+using System.Text;
+using System.Threading.Tasks;
 using Xunit;
 
 // J28-J31 friends, messages and profile; J32-J37 the options, web pages and develop tools: from Home.
@@ -87,6 +91,49 @@ public class FriendOptionTests : GameTest
 		Assert.Contains("FriendManager/confirmApprovalText: アオイの戦友申請を却下しました。", Run("click 却下"));
 		Assert.Empty(Data.user_FriendRequest);
 		Assert.False(Data.user_FriendPlayer != null && Data.user_FriendPlayer.ContainsKey(100000101));
+	}
+
+	// Runs the line with its first request answered ANSWER by another server, as a real server refusing it would; the rest go to the stand-in.
+	string RunRefused(string answer, string line)
+	{
+		string server = Environment.GetEnvironmentVariable("GAME_SERVER_URL");
+		HttpListener listener = new HttpListener();
+		string url = "http://127.0.0.1:" + GameServer.FreePort() + "/";
+		listener.Prefixes.Add(url);
+		listener.Start();
+		Task.Run(() => {
+			HttpListenerContext ctx = listener.GetContext();
+			Environment.SetEnvironmentVariable("GAME_SERVER_URL", server);
+			byte[] body = Encoding.UTF8.GetBytes(answer);
+			ctx.Response.OutputStream.Write(body, 0, body.Length);
+			ctx.Response.Close();
+		});
+		try
+		{
+			Environment.SetEnvironmentVariable("GAME_SERVER_URL", url.TrimEnd('/'));
+			return Run(line);
+		}
+		finally
+		{
+			Environment.SetEnvironmentVariable("GAME_SERVER_URL", server);
+			listener.Close();
+		}
+	}
+
+	[Fact]
+	public void RefusedApprovalOrRejectIsNotShownAsDone()
+	{
+		HomePlayer();
+		Run("StageSelectManager.OnClickFriend", "FriendManager.OnClickFriendApproval");
+
+		// The requester's friend list is full: its notice stays.
+		string shown = RunRefused("{\"result\":false,\"isFull\":true}", "click 承認");
+		Assert.Contains("FriendManager/confirmApprovalText: 相手の戦友数が上限に達していた為、申請できませんでした。", shown);
+		Assert.DoesNotContain("戦友承認しました", shown);
+
+		Run("FriendManager.OnClickConfirmApprovalObject");
+		Assert.DoesNotContain("却下しました", RunRefused("{\"result\":false,\"errorMessage\":\"error\"}", "click 却下"));
+		Assert.True(Data.user_FriendRequest.ContainsKey(100000101));
 	}
 
 	[Fact]
