@@ -77,7 +77,7 @@ public class OptionItemManager : MonoBehaviour {
             // "…".
             if (item.note.Length <= 7) {
                 obj.transform.FindChild("ItemText").GetComponent<Text>().text = item.note + "\n";
-            } else if (item.note.Length > 7 && item.note.Length < 13) {
+            } else if (item.note.Length > 7 && item.note.Length <= 13) {
                 obj.transform.FindChild("ItemText").GetComponent<Text>().text = item.note.Substring(0, 7) + "\n" + item.note.Substring(7);
             } else {
                 obj.transform.FindChild("ItemText").GetComponent<Text>().text = item.note.Substring(0, 7) + "\n" + item.note.Substring(7, 6) + "…";
