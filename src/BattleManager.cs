@@ -2437,6 +2437,7 @@ public class BattleManager : MonoBehaviour
             }
             popup.AddButton("CLOSE", null);
             popup.Show();
+            battleGameOverTapOnce = false;
 
             if (isNeedBuyStone)
             {

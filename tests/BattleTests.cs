@@ -129,6 +129,18 @@ public class BattleTests : GameTest
 	}
 
 	[Fact]
+	public void ContinueRefusedByTheServerCanBeTappedAgain()
+	{
+		StartFirstQuest();
+		WipeOut();
+		// Another session gives the battle up, so the server refuses the continue.
+		Server("/battle/giveup", "quest_id", Data.user_Quest.questId.ToString());
+
+		Assert.Contains("コンティニューに失敗しました", Run("BattleManager.OnClickContinue"));
+		Assert.Contains("コンティニューに失敗しました", Run("click CLOSE", "BattleManager.OnClickContinue"));
+	}
+
+	[Fact]
 	public void WinShowsTheResultsThenTheFirstClearBonusAndAFriendRequest()
 	{
 		StartSecondQuest();
