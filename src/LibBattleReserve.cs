@@ -16,13 +16,15 @@ public class LibBattleReserve
 		int phaseNo = phase.phaseNo;
 		int teamId = user_QuestSelect.teamId;
 		int num = user_QuestSelect.supportId;
-		// Only quest, phase, team and support ids are filled here; team, enemy and drop stay null,
-		// and ToSaveData reads their Length, so they must be set before serializing.
+		// ToSaveData reads the Length of team, enemy and drop, so they are set here before serializing.
 		LibBattleReserve.SaveInfo saveInfo = new LibBattleReserve.SaveInfo();
 		saveInfo.questId = questId;
 		saveInfo.phase = phaseNo;
 		saveInfo.teamId = teamId;
 		saveInfo.supportPlayerId = num;
+		saveInfo.team = mng.teamPieceList.ConvertAll(obj => LibBattleReserve.makeCharaInfo((obj == null) ? null : obj.GetComponent<Piece>(), false)).ToArray();
+		saveInfo.enemy = mng.enemyPieceList.ConvertAll(obj => LibBattleReserve.makeCharaInfo((obj == null) ? null : obj.GetComponent<Piece>(), true)).ToArray();
+		saveInfo.drop = DataManager.Instance.user_Quest.dropedList.ConvertAll(d => new LibBattleReserve.SaveInfo.Drop { id = d.itemId, type = (LibBattleReserve.SaveInfo.Drop.DropType)d.type, value = d.num }).ToArray();
 		// Returns the result of FileModule.save, so a false here means the battle was not stored
 		// and hasSaveFile may still report an older file.
 		return LibBattleReserve.SaveFile(saveInfo.ToSaveData());
@@ -163,13 +165,12 @@ public class LibBattleReserve
 			{
 				return null;
 			}
-			// teamId is written by ToSaveData but not read back here, so a loaded SaveInfo has
-			// teamId 0.
 			return new LibBattleReserve.SaveInfo
 			{
 				savedataVersion = json["savedataVersion"].AsInt,
 				questId = json["questId"].AsInt,
 				phase = json["phase"].AsInt,
+				teamId = json["teamId"].AsInt,
 				supportPlayerId = json["supportPlayerId"].AsInt,
 				supportIsFriend = json["supportIsFriend"].AsBool,
 				team = LibBattleReserve.SaveInfo.Chara.Load(json["team"].AsArray),

@@ -1781,7 +1781,9 @@ public class Piece : MonoBehaviour
 
     public static Vector3 getGridFormation(Vector3 originalPosition, bool isEnemy)
     {
-        Vector3 gridPosition = Piece.getGridPosition(originalPosition, isEnemy);
+        // A piece's position is its square's centre, measured from the lower-left square's centre;
+        // getGridPosition measures from that square's corner, so half a square is added first.
+        Vector3 gridPosition = Piece.getGridPosition(originalPosition + new Vector3(PieceManager.Instance.grid_size / 2f, PieceManager.Instance.grid_size / 2f, 0f), isEnemy);
         // Adding half a cell to a centre gives a 1-based index. For example, the centre of cell 2
         // yields 3.
         float num = (gridPosition.x + PieceManager.Instance.grid_size / 2f - PieceManager.Instance.getPosition_LowerLeft().x) / PieceManager.Instance.grid_size;

@@ -137,11 +137,11 @@ public class PieceManager : MonoBehaviour {
 	
 	// ユニット、エネミーが配置されている場所の座標取得
 	public Vector3 convertFormation2Position(Vector3 originalFormation){
-		// Formation coords are 1-based; subtracting half a square puts the point at the square's
-		// centre. Example with 5x6 and grid 100: lower-left is (-200,-250), so formation (1,1)
-		// gives (-250,-300).
-		float x = Instance.getPosition_LowerLeft ().x + originalFormation.x * Instance.grid_size - Instance.grid_size / 2;
-		float y = Instance.getPosition_LowerLeft ().y + originalFormation.y * Instance.grid_size - Instance.grid_size / 2;
+		// Formation coords are 1-based and the lower-left square's centre is the origin here, so one
+		// square is subtracted. Example with 5x6 and grid 100: lower-left is (-200,-250), so formation
+		// (1,1) gives (-200,-250).
+		float x = Instance.getPosition_LowerLeft ().x + originalFormation.x * Instance.grid_size - Instance.grid_size;
+		float y = Instance.getPosition_LowerLeft ().y + originalFormation.y * Instance.grid_size - Instance.grid_size;
 		Vector3 actualPosition = new Vector3 (x,y,0);
 		return(actualPosition);
 	}

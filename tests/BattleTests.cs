@@ -141,6 +141,22 @@ public class BattleTests : GameTest
 	}
 
 	[Fact]
+	public void BattleSavedMidwayLoadsBackItsTeamAndCells()
+	{
+		StartFirstQuest();
+
+		Assert.True(LibBattleReserve.Save(Battle));
+		LibBattleReserve.SaveInfo saved = LibBattleReserve.Load();
+
+		Assert.Equal(1, Data.user_QuestSelect.teamId);
+		Assert.Equal(Data.user_QuestSelect.teamId, saved.teamId);
+		Assert.Equal(Battle.teamPieceList.Count, saved.team.Length);
+		// The leader stands on (1,1); its saved cell converts back to where it stands.
+		LibBattleReserve.SaveInfo.Chara.Position cell = saved.team[0].pos;
+		Assert.Equal(Team(0).GetComponent<RectTransform>().anchoredPosition, (Vector2)PieceManager.Instance.convertFormation2Position(new Vector3(cell.x, cell.y, 0)));
+	}
+
+	[Fact]
 	public void WinShowsTheResultsThenTheFirstClearBonusAndAFriendRequest()
 	{
 		StartSecondQuest();
