@@ -342,6 +342,10 @@ public class BattleCutinManager : MonoBehaviour {
 
 		yield return new WaitForSeconds(0.5f);
 	
+		// The enemy portraits are destroyed, so a later charge skill shows only the enemies alive then.
+		foreach (Transform target in chargeCutinTargetObject.transform) {
+			Destroy (target.gameObject);
+		}
 		chargeCutinTargetObject.SetActive (false);
 		this.gameObject.SetActive(false);
 	}

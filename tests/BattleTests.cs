@@ -157,6 +157,18 @@ public class BattleTests : GameTest
 	}
 
 	[Fact]
+	public void ChargeSkillPortraitsLastOnlyTheirOwnCutin()
+	{
+		NewPlayer();
+		Team(0).setCp(100);
+		Run("drag 0 2 1");
+
+		// The charge skill fires on this turn and shows the one enemy left standing.
+		Assert.Contains("[image] chargeCutinTargetPrefab(Clone): fg_goblin01", Run("drag 0 2 1"));
+		Assert.Equal(0, PieceManager.Instance.cutin.GetComponent<BattleCutinManager>().chargeCutinTargetObject.transform.childCount);
+	}
+
+	[Fact]
 	public void WinShowsTheResultsThenTheFirstClearBonusAndAFriendRequest()
 	{
 		StartSecondQuest();
