@@ -108,10 +108,11 @@ public class PieceStatusManager : MonoBehaviour {
 	
 	// Use this for initialization
 	void Start () {
-		// With no piece yet, setIcon is not started here, so the icons are never drawn by this
-		// path.
-		if (piece==null)
+		// With no piece yet, setIcon is started anyway and waits until setPiece assigns one.
+		if (piece==null) {
+			StartCoroutine( setIcon() );
 			return;
+		}
 		if (piece.getIsSupport()&&!piece.getIsFriend()) {
 		    mpText.color=Color.gray;
 		} else {
@@ -137,8 +138,7 @@ public class PieceStatusManager : MonoBehaviour {
 		hpSlider.value = (float)piece.getHp()/(float)piece.getMaxHp();
 		if (piece.getIsFullCharge()) {
 			mpText.text = "100%";
-			// Once the full-charge frame is shown, it is never switched back to the normal frame,
-			// even if charge later drops.
+			// Each frame sprite is loaded once, when the charge crosses into or out of full charge.
 			if (mpwaku == MPwaku.team_fullcharge)
 				return;
 			// 枠を置き換え(チーム またはゲスト)フルチャージ
@@ -146,7 +146,7 @@ public class PieceStatusManager : MonoBehaviour {
 			mpwaku = MPwaku.team_fullcharge;
 		}else{
 			mpText.text = string.Format("{0}%", piece.getCp());
-			if (mpwaku == MPwaku.team_fullcharge)
+			if (mpwaku == MPwaku.team)
 				return;
 			// 枠を置き換え(チーム またはゲスト)
 			transform.FindChild("CharacterIcon").FindChild("BattleIconWakuImage").GetComponent<Image>().sprite = Resources.Load("Icons/icon_waku_team", typeof(Sprite)) as Sprite;
