@@ -113,6 +113,7 @@ public class BattleMenuManager : MonoBehaviour
             }
         }
 
+        isCompleted = false;
         StartCoroutine(ShowImage());
     }
 

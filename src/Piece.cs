@@ -1658,6 +1658,7 @@ public class Piece : MonoBehaviour
     // ダメージポップアップ
     private IEnumerator PopupNumberEffect(int damageValue, int damageStatusId, bool isOnlyCPChange)
     {
+        GameObject damageEffect = null;
         this.damageText.text = string.Empty;
         if (isOnlyCPChange && damageStatusId == 0)
         {
@@ -1691,9 +1692,9 @@ public class Piece : MonoBehaviour
         {
             // Only plain damage creates the hit effect. It is destroyed after the text animation
             // ends.
-            this.damageEffect = Instantiate(this.damageEffectPrefab, base.transform.position, Quaternion.identity) as GameObject;
-            this.damageEffect.transform.SetParent(base.transform, true);
-            this.damageEffect.transform.localPosition = new Vector3(0f, 0f, 0f);
+            damageEffect = Instantiate(this.damageEffectPrefab, base.transform.position, Quaternion.identity) as GameObject;
+            damageEffect.transform.SetParent(base.transform, true);
+            damageEffect.transform.localPosition = new Vector3(0f, 0f, 0f);
             BGMManager.Instance.PlaySE("se_damaged");
             this.damageText.color = Color.white;
             this.damageText.text += damageValue;
@@ -1717,7 +1718,7 @@ public class Piece : MonoBehaviour
         }
 
         yield return new WaitForSeconds(0.03f);
-        Destroy(this.damageEffect);
+        Destroy(damageEffect);
 
         yield return new WaitForSeconds(1f);
         this.damageText.text = string.Empty;

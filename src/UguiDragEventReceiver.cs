@@ -86,9 +86,8 @@ public class UguiDragEventReceiver : MonoBehaviour, IBeginDragHandler, IDragHand
 		//　カウントダウンが終了している場合は動かせない
 		if (!PieceManager.Instance.isCountingTime)
 		{
-			// Execution carries on after ending the drag, but OnEndDrag clears isPlayerMoving, so
-			// later calls return at the guard above.
 			OnEndDrag();
+			return;
 		}
 
 		// 範囲内にのみ移動可能
