@@ -129,6 +129,46 @@ public class BattleTests : GameTest
 	}
 
 	[Fact]
+	public void ContinueRefusedByTheServerCanBeTappedAgain()
+	{
+		StartFirstQuest();
+		WipeOut();
+		// Another session gives the battle up, so the server refuses the continue.
+		Server("/battle/giveup", "quest_id", Data.user_Quest.questId.ToString());
+
+		Assert.Contains("コンティニューに失敗しました", Run("BattleManager.OnClickContinue"));
+		Assert.Contains("コンティニューに失敗しました", Run("click CLOSE", "BattleManager.OnClickContinue"));
+	}
+
+	[Fact]
+	public void BattleSavedMidwayLoadsBackItsTeamAndCells()
+	{
+		StartFirstQuest();
+
+		Assert.True(LibBattleReserve.Save(Battle));
+		LibBattleReserve.SaveInfo saved = LibBattleReserve.Load();
+
+		Assert.Equal(1, Data.user_QuestSelect.teamId);
+		Assert.Equal(Data.user_QuestSelect.teamId, saved.teamId);
+		Assert.Equal(Battle.teamPieceList.Count, saved.team.Length);
+		// The leader stands on (1,1); its saved cell converts back to where it stands.
+		LibBattleReserve.SaveInfo.Chara.Position cell = saved.team[0].pos;
+		Assert.Equal(Team(0).GetComponent<RectTransform>().anchoredPosition, (Vector2)PieceManager.Instance.convertFormation2Position(new Vector3(cell.x, cell.y, 0)));
+	}
+
+	[Fact]
+	public void ChargeSkillPortraitsLastOnlyTheirOwnCutin()
+	{
+		NewPlayer();
+		Team(0).setCp(100);
+		Run("drag 0 2 1");
+
+		// The charge skill fires on this turn and shows the one enemy left standing.
+		Assert.Contains("[image] chargeCutinTargetPrefab(Clone): fg_goblin01", Run("drag 0 2 1"));
+		Assert.Equal(0, PieceManager.Instance.cutin.GetComponent<BattleCutinManager>().chargeCutinTargetObject.transform.childCount);
+	}
+
+	[Fact]
 	public void WinShowsTheResultsThenTheFirstClearBonusAndAFriendRequest()
 	{
 		StartSecondQuest();
