@@ -115,7 +115,11 @@ public class AdvStarter:MonoBehaviour
 				engine.Param.TrySetParameter ("playQuestCharaName", DataManager.Instance.getMaster_Chara (DataManager.Instance.user_Quest.charaId).name);
 
 				engine.Param.TrySetParameter ("playerSex", DataManager.Instance.user_Player.sex);
-				engine.Param.TrySetParameter ("teamLeaderSex", DataManager.Instance.getMaster_Chara (DataManager.Instance.getMaster_Card (DataManager.Instance.getCurrentUser_Team ().cardId [0]).charaId).name);
+				// The chara master holds no sex, so it is known only when the player's own card leads.
+				if (DataManager.Instance.getCurrentUser_Team ().cardId [0] == CSDEF.PLAYER_CARD1_ID)
+				{
+					engine.Param.TrySetParameter ("teamLeaderSex", DataManager.Instance.user_Player.sex);
+				}
 
 				// Sex values 1 and 2 get fixed call names; any other value uses the player's name
 				// with a suffix.
