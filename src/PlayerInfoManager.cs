@@ -135,7 +135,7 @@ public class PlayerInfoManager : MonoBehaviour {
 					int addAp = Mathf.FloorToInt(overSec / timeToRecoverAp1) + 1;  // number of items added
 
 					// next recover
-					long nextRecoverSeconds = overSec % timeToRecoverAp1;
+					long nextRecoverSeconds = timeToRecoverAp1 - overSec % timeToRecoverAp1;
 					if (nextRecoverSeconds <= 0) {
 						nextRecoverSeconds = timeToRecoverAp1;
 					}
