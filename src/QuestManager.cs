@@ -147,9 +147,9 @@ public class QuestManager : MonoBehaviour {
 			yield return new WaitForEndOfFrame();
 		}
 
-		// Keeps the party number between 1 and user_Team.Length - 1. For example, with Length 6
-		// and party 5, +1 stays at 5; with party 1, -1 stays at 1.
-		int setTeamN = Mathf.Min(Mathf.Max(DataManager.Instance.currentPartyId + teamNChangeN, 1), DataManager.Instance.user_Team.Length - 1);	// 前　後　スイッチ
+		// Keeps the party number between 1 and user_Team.Length. For example, with Length 6
+		// and party 6, +1 stays at 6; with party 1, -1 stays at 1.
+		int setTeamN = Mathf.Min(Mathf.Max(DataManager.Instance.currentPartyId + teamNChangeN, 1), DataManager.Instance.user_Team.Length);	// 前　後　スイッチ
 		Debug.Log("setTeamN " + setTeamN + " : " + DataManager.Instance.currentPartyId);
 		// At either end the number does not change, and the team is not redrawn.
 		if (setTeamN != DataManager.Instance.currentPartyId) {	// チーム番号が変わる場合
