@@ -40,18 +40,33 @@ public class QuestSupportManager : MonoBehaviour {
         this.gameObject.SetActive(true);
 
         questId = inputQuestId;
+        // Cleared before the list is built, so a support picked while loading waits until loading
+        // is done.
+        isCompleted = false;
 
         // Buttons from an earlier Open are destroyed first, so redrawing after a sort or filter
         // change does not duplicate them.
         resetImageObject();
 
         int friendNum = 0;
-        foreach (User_SupportPlayer user_SupportPlayer in DataManager.Instance.user_SupportPlayer.Values) {
+        // Ascending is the server's order; descending lists it from the end.
+        List<User_SupportPlayer> supportPlayers = new List<User_SupportPlayer>(DataManager.Instance.user_SupportPlayer.Values);
+        if (isAscendingSort == false) {
+            supportPlayers.Reverse();
+        }
+        foreach (User_SupportPlayer user_SupportPlayer in supportPlayers) {
             GameObject supportButtonClone;
             string imageName = "icon_none";
 
             int cardId = user_SupportPlayer.leaderCardId;
             Master_Card masterCard = DataManager.Instance.getMaster_Card(cardId);
+            // 表示しないelementならスキップ (a friend still counts in the total)
+            if (isFilteredElement[masterCard.elementId] == true) {
+                if (user_SupportPlayer.isFriend == true) {
+                    friendNum++;
+                }
+                continue;
+            }
             supportButtonClone = (GameObject)Instantiate(supportBtnPrefab);                                     // ボタンを生成
             supportButtonClone.transform.FindChild("SupportLockButton").gameObject.SetActive(false);
             if (user_SupportPlayer.isFriend == true) {
