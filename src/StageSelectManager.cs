@@ -83,6 +83,8 @@ public class StageSelectManager : MonoBehaviour {
 	}
 
 	private IEnumerator ShowImage() {
+		// Buttons from an earlier Open are destroyed first, so opening again does not add a second set.
+		DestroyRegion();
 		GameObject scrollRect = gameObject.transform.FindChild("Canvas-StageSelect-Back/MapMaskImage/MapScrollRect").gameObject;
 		List<Master_Region> regionList = DataManager.Instance.getMaster_RegionList();
 		bool isShownNext = false;
