@@ -32,7 +32,7 @@ public class OptionMemoryManager : MonoBehaviour {
         gameObject.SetActive(true);
 
         // The request is only queued before the type list is drawn, so clearedQuestIds may still
-        // be empty, or still filling, when a type is picked; isReady is never checked.
+        // be empty, or still filling, when a type is picked; such a pick is ignored until isReady.
         StartCoroutine(Connect_QuestList());
         ShowQuestTypeList();
     }
@@ -151,6 +151,7 @@ public class OptionMemoryManager : MonoBehaviour {
         // デバッグ用
         Debug.Log("OnClickQuestType");
 
+        if (isReady == false) return;
         ShowQuestList(questTypeId);
     }
 
