@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Text.Json.Nodes;
 using UnityEngine;
 using UnityEngine.UI;
@@ -59,6 +60,20 @@ public class HomeQuestTests : GameTest
 		Assert.Contains("[show] GachaManager", Run("QuestListManager.OnClickClose", "StageSelectManager.OnClickGacha"));
 		Assert.Contains("[show] MessageBoxManager", Run("StageSelectManager.Open", "StageSelectManager.OnClickMessageBox"));
 		Assert.Contains("[show] OptionManager", Run("StageSelectManager.Open", "StageSelectManager.OnClickOption"));
+		// Opened again and again, the map keeps one button a region.
+		Assert.Equal(new[] { 1, 24 }, Player.AllObjects.SelectMany(o => o.GetComponents<RegionButtonManager>()).Select(r => r.myRegionId).OrderBy(id => id));
+	}
+
+	[Fact]
+	public void ApOverdueByPartOfAnIntervalCountsDownWhatIsLeftOfIt()
+	{
+		HomeWith(10001, 10002, 12001);	// AP 17/20
+		// The app was closed for one interval and 50 s more: two points, and 550 s to the next.
+		Data.user_Player.nearRestApTime = DateTime.UtcNow.AddSeconds(-CSDEF.SEC_RECOVER_AP - 50);
+		string shown = Run("wait 10");
+
+		Assert.Equal(19, Data.user_Player.playerAp);
+		Assert.Matches("playerApTimeText: 9:(0[5-9]|10)", shown);
 	}
 
 	[Fact]
@@ -101,6 +116,37 @@ public class HomeQuestTests : GameTest
 		Assert.Equal(100000103, Data.user_QuestSelect.supportId);
 	}
 
+	// The support rows of the three players the server stand-in lists for everyone, top to bottom.
+	static string[] SupportRows()
+	{
+		Transform list = HeadlessHost.Find<QuestSupportManager>().scrollRect.transform;
+		return Enumerable.Range(0, list.childCount).Select(i => list.GetChild(i).FindChild("SupporPlayerNameText").GetComponent<Text>().text)
+			.Where(n => n == "ミナト" || n == "アオイ" || n == "ケンジ").ToArray();
+	}
+
+	[Fact]
+	public void SupportListFollowsSortAndFilterAndAPickWaitsForItsRedraw()
+	{
+		HomeWith(10001, 10002);
+		Run("StageSelectManager.OnClickRegionButton 1", "QuestListManager.OnClickQuest 12001");
+		Assert.Equal(new[] { "ミナト", "アオイ", "ケンジ" }, SupportRows());
+
+		Run("QuestSupportManager.OnClickChangeSort");
+		Assert.Equal(new[] { "ケンジ", "アオイ", "ミナト" }, SupportRows());
+		// Fire (element 1) hidden: ミナト's leader is of fire; the friend still counts.
+		string shown = Run("QuestSupportManager.OnClickOpenFilter", "QuestSupportManager.OnClickFilter 1", "QuestSupportManager.OnClickCloseFilter");
+		Assert.Equal(new[] { "ケンジ", "アオイ" }, SupportRows());
+		Assert.Contains("QuestSupportManager/totalFriendText: 1/10", shown);
+
+		// A support picked while the redrawn list still loads opens the quest once it has loaded.
+		QuestSupportManager support = HeadlessHost.Find<QuestSupportManager>();
+		support.OnClickChangeSort();
+		support.OnClickQuestSupport(12001, 100000102);
+		Assert.False(HeadlessHost.Find<QuestManager>().gameObject.activeSelf);
+		Assert.Contains("[show] QuestManager", Run("wait"));
+		Assert.Equal(100000102, Data.user_QuestSelect.supportId);
+	}
+
 	[Fact]
 	public void QuestRowsShowClearedOnlyOnClearedQuests()
 	{
@@ -118,6 +164,9 @@ public class HomeQuestTests : GameTest
 		HomeWith(10001, 10002);
 		Run("StageSelectManager.OnClickRegionButton 1", "QuestListManager.OnClickQuest 12001", "click ミナト");
 		Assert.Contains("TeamManager/teamTotalCostText: 16/40", Run("QuestManager.OnClickTeamNChange 1", "QuestManager.OnClickTeamNChange -1"));
+		Run(Enumerable.Repeat("QuestManager.OnClickTeamNChange 1", 5).ToArray());
+		Assert.Equal(6, Data.currentPartyId);	// the last of the six teams
+		Run(Enumerable.Repeat("QuestManager.OnClickTeamNChange -1", 5).ToArray());
 
 		string shown = Run("QuestManager.OnClickQuestStart");
 
@@ -249,6 +298,10 @@ public class HomeQuestTests : GameTest
 			Assert.Contains("[adv] scenario love_quest14001 playing", shown);
 			Assert.Contains("[show] AdvStarter/skipButton", shown);
 			Assert.DoesNotContain("[scene] Battle", shown);
+			// The story's command, sent to the game as the scenario player's SendMessage does: the player's card leads.
+			AdvStarter adv = HeadlessHost.Find<AdvStarter>();
+			typeof(AdvStarter).GetMethod("OnDoCommand", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(adv, new object[] { new Utage.AdvCommandSendMessage("SetParametersFromUnity") });
+			Assert.Equal(Data.user_Player.sex, adv.engine.Param.GetParameter("teamLeaderSex"));
 			shown = Run("AdvStarter.OnClickSkipButton");
 		} finally {
 			Environment.SetEnvironmentVariable("GAME_HOLD_STORY", null);
