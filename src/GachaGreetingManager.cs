@@ -196,9 +196,9 @@ public class GachaGreetingManager : MonoBehaviour {
 		}
 		Debug.Log ("loop end: i: "+i+", i_rep: "+i_rep+", DataManager.Instance.gachaResultId.Length: "+DataManager.Instance.gachaResultId.Length);
 
-		// Sitting on the last index or beyond counts as complete.
+		// Only moving past the last index counts as complete.
 		if (
-			i >= DataManager.Instance.gachaResultId.Length - 1
+			i >= DataManager.Instance.gachaResultId.Length
 		) {
 			isCompleted = true;
 			notStopGacha = true;
