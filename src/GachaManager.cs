@@ -367,7 +367,7 @@ public class GachaManager : MonoBehaviour {
 	}
 
 	private void OnClickGachaStart(int gachaId, int priceTypeId){
-		// Ignores repeat taps until the result is parsed and loading is set back to 0.
+		// Ignores repeat taps until the server's answer is handled and loading is set back to 0.
 		if(loading > 0) return;
 		loading++;
 		StartCoroutine(gachaStart_co(gachaId, priceTypeId));
@@ -390,8 +390,8 @@ public class GachaManager : MonoBehaviour {
 		yield return DataManager.Instance.GetGachaResult(gachaId, priceTypeId);
 		JSONNode gachaResult = DataManager.Instance.gachaResult;
 		
-		if( gachaResult == null ) yield break;
-		if( !gachaResult["result"].AsBool ) { ShowNoGachaResult(DataManager.Instance.gachaErrorMessage); yield break; }
+		if( gachaResult == null ) { loading = 0; yield break; }
+		if( !gachaResult["result"].AsBool ) { loading = 0; ShowNoGachaResult(DataManager.Instance.gachaErrorMessage); yield break; }
 		
 		List<JSONNode> resultDatas = new List<JSONNode>();
 		foreach (JSONNode drawData in gachaResult["drawCards"].Childs) {
