@@ -34,6 +34,7 @@ public class GachaResultManager : MonoBehaviour {
 		// The loading indicator is hidden in ShowGachaResultIcon once all sprites are assigned.
 		DataManager.Instance.ShowNowDownloadingObjects(true);
 		gameObject.SetActive(true);
+		isCompleted = false;
 
 		// Counts non-zero ids. This relies on results being packed from index 0 without gaps.
 		gachaTimes = 0;
