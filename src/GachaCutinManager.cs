@@ -87,8 +87,8 @@ public class GachaCutinManager : MonoBehaviour
         intensiveLineImage.GetComponent<RectTransform>().localScale = new Vector3(0.5f, 0.5f, 0.5f);
         yield return StartCoroutine(DataManager.Instance.GetSpriteOnImageFromBundle("sprite_bg_intensiveline", intensiveLineImage));
         yield return StartCoroutine(DataManager.Instance.GetSpriteOnImageFromBundle("sprite_gacha_get", resultGetTextImage));
-        // The rarity badge is looked up from the card master for the result currently shown.
-        yield return StartCoroutine(DataManager.Instance.GetSpriteOnImageFromBundle("sprite_gacha_rarity" + DataManager.Instance.getMaster_Card(DataManager.Instance.gachaResultId[currentShowGachaN]).rarity, resultGetRarityImage));
+        // The rarity badge is looked up from the card or item master for the result currently shown.
+        yield return StartCoroutine(DataManager.Instance.GetSpriteOnImageFromBundle("sprite_gacha_rarity" + (DataManager.Instance.gachaResultType[currentShowGachaN].Contains("card") ? DataManager.Instance.getMaster_Card(DataManager.Instance.gachaResultId[currentShowGachaN]).rarity : DataManager.Instance.getMaster_Item(DataManager.Instance.gachaResultId[currentShowGachaN]).rarity), resultGetRarityImage));
 
         
         gachaDeviceWeaponImage.gameObject.SetActive(false);
