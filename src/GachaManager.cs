@@ -85,6 +85,7 @@ public class GachaManager : MonoBehaviour {
 
 	public IEnumerator OpenAfterPlayBgm() {
 		DataManager.Instance.ShowNowDownloadingObjects(true);
+		isCompleted = false;
 		
 		List<JSONNode> gachaList = DataManager.Instance.gachaList;
 
