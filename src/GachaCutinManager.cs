@@ -148,9 +148,12 @@ public class GachaCutinManager : MonoBehaviour
 
         }
 
-        // The sprites are ready here, so the white overlay is cleared. On a later reveal it was
-        // set to 1 by the tap handler, and WhiteOut_Reverse fades it from whatever alpha it holds.
-        whiteOutImage.color = new Color(whiteOutImage.color.r, whiteOutImage.color.g, whiteOutImage.color.b, 0);
+        // The sprites are ready here, so the white overlay is cleared on the first reveal. On a
+        // later reveal it was set to 1 by the tap handler, and WhiteOut_Reverse fades it from there.
+        if (currentShowGachaN == 0)
+        {
+            whiteOutImage.color = new Color(whiteOutImage.color.r, whiteOutImage.color.g, whiteOutImage.color.b, 0);
+        }
 
         DataManager.Instance.ShowNowDownloadingObjects(false, string.Empty);
 
@@ -233,8 +236,12 @@ public class GachaCutinManager : MonoBehaviour
             //魔方陣影着地音
             BGMManager.Instance.PlaySE("se_warp");
 
-            // This fixed pause does not check the skip flag, so a skip still waits it out.
-            yield return new WaitForSeconds(1.5f); // 1.5f ぐらいが良いかな
+            // This pause ends early on a skip, as the loops do, so a skipped sequence is over
+            // before the next tap can start another.
+            for (float waited = 0f; waited < 1.5f && isPlayingGachaCutin; waited += Time.deltaTime) // 1.5f ぐらいが良いかな
+            {
+                yield return null;
+            }
         }
 
         yield return StartCoroutine(WhiteOut());
