@@ -127,8 +127,8 @@ public class DownloadAllBundlesManager : MonoBehaviour
 			
 			yield return DataManager.Instance.DoCacheBundle (bundleName, null);
 			
-			float downloadProgress = downloadCompletedCount * 100f/ downloadSummaryCount;
-			noteText.text = string.Format("現在、{0:##0.00}％ をダウンロード完了...\n({1}/{2})\n中断する時は下のボタンを押して下さい", downloadProgress, downloadCompletedCount, downloadSummaryCount);
+			float downloadProgress = (downloadCompletedCount + 1) * 100f/ downloadSummaryCount;
+			noteText.text = string.Format("現在、{0:##0.00}％ をダウンロード完了...\n({1}/{2})\n中断する時は下のボタンを押して下さい", downloadProgress, downloadCompletedCount + 1, downloadSummaryCount);
 			
 			downloadCompletedCount ++;
 
