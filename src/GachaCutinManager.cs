@@ -240,7 +240,7 @@ public class GachaCutinManager : MonoBehaviour
             // before the next tap can start another.
             for (float waited = 0f; waited < 1.5f && isPlayingGachaCutin; waited += Time.deltaTime) // 1.5f ぐらいが良いかな
             {
-                yield return null;
+                yield return new WaitForSeconds(Time.deltaTime);
             }
         }
 
