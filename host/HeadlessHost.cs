@@ -23,6 +23,7 @@ public class HeadlessHost
 	// "Manager.field+Type" carries that manager, "Manager.field#Tag" carries that tag.
 	static readonly Dictionary<string, string[]> panels = new Dictionary<string, string[]> {
 		{ "Title", new[] { "TitleManager.quickStartButton", "TitleManager.resetBundleButton" } },
+		{ "Home", new[] { "CardManager.iconObject", "CardManager.cardIconButtonPrefab#IconButton" } },
 		{ "Battle", new[] { "BattleManager.fieldObject", "BattleManager.TeamStatusArea", "BattleManager.battleGameOver+GameOverManager",
 			"BattleMenuManager.dropObject", "BattleMenuManager.iconPrefab_item#Item" } },
 	};
