@@ -449,6 +449,7 @@ public class CardManager : MonoBehaviour {
 
 		if (masterCard != null) {
 			//デッキタブのカード情報。
+			Close ();
 			Open (newCardId);
 		}
 
@@ -491,6 +492,7 @@ public class CardManager : MonoBehaviour {
 				DataManager.Instance.getUser_Card (cardId).lv = ((DataManager.Instance.getUser_Card (cardId).limitBreakLv + 1) * 20);
 			}
 
+			Close ();
 			Open (cardId);
 		} else {
 			Debug.Log ("限界突破不足です");
@@ -639,6 +641,7 @@ public class CardManager : MonoBehaviour {
 	public void OnClickCloseResetLover(){
 
 		confirmResetLoverObject.SetActive (false);
+		Close ();
 		Open (cardId);
 	}
 
