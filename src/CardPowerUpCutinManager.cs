@@ -166,12 +166,12 @@ public class CardPowerUpCutinManager : MonoBehaviour
         float current_alpha = 0f;
         float target_alpha = 1f;
         float diff_alpha = 0f;
-        // Shrinks at 3 per second from 3 toward 0.8 and stops within 0.05, which takes about 0.73
-        // s.
+        // Shrinks at 3 per second from 3 toward 0.8 and stops within 0.05 of it or past it, which
+        // takes about 0.73 s.
         while (diff_scale > 0.05f)
         {
             current_scale -= Time.deltaTime * 3;
-            diff_scale = Mathf.Abs(current_scale - target_scale);
+            diff_scale = current_scale - target_scale;
             itemiconObject.GetComponent<RectTransform>().localScale = new Vector3(current_scale, current_scale, current_scale);
             int i = 0;
             for (; i < itemIconImage.Length; i++) {
@@ -203,7 +203,7 @@ public class CardPowerUpCutinManager : MonoBehaviour
         while (diff_alpha > 0.05f)
         {
             current_alpha += Time.deltaTime * 4f;
-            diff_alpha = Mathf.Abs(target_alpha - current_alpha);
+            diff_alpha = target_alpha - current_alpha;
             magicCircle_in.color = new Color(magicCircle_in.color.r, magicCircle_in.color.g, magicCircle_in.color.b, current_alpha);
             magicCircle_out.color = new Color(magicCircle_out.color.r, magicCircle_out.color.g, magicCircle_out.color.b, current_alpha);
             yield return new WaitForSeconds(Time.deltaTime);
@@ -221,7 +221,7 @@ public class CardPowerUpCutinManager : MonoBehaviour
         while (diff_scale > 0.5f)
         {
             current_scale += Time.deltaTime * 6;
-            diff_scale = Mathf.Abs(current_scale - target_scale);
+            diff_scale = target_scale - current_scale;
             magicCircleObject.GetComponent<RectTransform>().localScale = new Vector3(current_scale, current_scale, current_scale);
             yield return new WaitForSeconds(Time.deltaTime);
         }
@@ -237,8 +237,8 @@ public class CardPowerUpCutinManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Fades the overlay in at 2 per second and stops once alpha is within 0.05 of 1, after about
-    /// half a second.
+    /// Fades the overlay in at 2 per second and stops once alpha is within 0.05 of 1 or past it,
+    /// after about half a second.
     /// </summary>
     public IEnumerator WhiteOut()
     {
@@ -248,7 +248,7 @@ public class CardPowerUpCutinManager : MonoBehaviour
         while (diff_alpha > 0.05f)
         {
             current_alpha += Time.deltaTime * 2f;
-            diff_alpha = Mathf.Abs(target_alpha - current_alpha);
+            diff_alpha = target_alpha - current_alpha;
             whiteOutImage.color = new Color(whiteOutImage.color.r, whiteOutImage.color.g, whiteOutImage.color.b, current_alpha);
             Debug.Log("current_alpha: " + current_alpha + ", diff_alpha: " + diff_alpha);
             yield return new WaitForSeconds(Time.deltaTime);
@@ -265,7 +265,7 @@ public class CardPowerUpCutinManager : MonoBehaviour
         while (diff_alpha > 0.05f)
         {
             current_alpha -= Time.deltaTime * 3f;
-            diff_alpha = Mathf.Abs(target_alpha - current_alpha);
+            diff_alpha = current_alpha - target_alpha;
             whiteOutImage.color = new Color(whiteOutImage.color.r, whiteOutImage.color.g, whiteOutImage.color.b, current_alpha);
             Debug.Log("current_alpha: " + current_alpha + ", diff_alpha: " + diff_alpha);
             yield return new WaitForSeconds(Time.deltaTime);
