@@ -488,15 +488,15 @@ public class CardSelectManager : MonoBehaviour
 								}
 						}
 						if (team.cardId [i] != 0) {
-								if ((tmp_cards_idx) < tmp_cards.Length) {
+								if ((tmp_cards_idx) < tmp_cards.Length || (i + 1) == team.supportPosition) {
 										
 										// The support card is copied in place at its own index,
-										// and then i is advanced past it. This keeps the support
-										// member from being moved by the packing.
+										// and the loop goes on to the next card. This keeps the
+										// support member from being moved by the packing.
 										if ((i + 1) == team.supportPosition) {
 												Debug.Log ("Skip i!");
 												tmp_cards [i] = team.cardId [i];
-												i++;
+												continue;
 										}
 										
 										Debug.Log ("i: " + i + ", tmp_cards_idx: " + tmp_cards_idx + ", tmp_cards: " + tmp_cards [0] + ", " + tmp_cards [1] + ", " + tmp_cards [2] + ", " + tmp_cards [3] + ", " + tmp_cards [4] + ", " + tmp_cards [5]);
