@@ -92,7 +92,7 @@ public class CharaDiagramManager : MonoBehaviour
 					totalN_charaIdWhoLovesMe++;
 				}
 			}
-			else if (chara.loverCharaId == showLoverCharaId)
+			else if (chara.loverCharaId == showLoverCharaId && chara.charaId != showCharaId)
 			{
 				if (totalN_charaIdWhoLovesMyLover < charaIdWhoLovesMyLover.Length)
 				{
@@ -217,6 +217,10 @@ public class CharaDiagramManager : MonoBehaviour
 			case 11:
 				cloneX = 0;
 				cloneY = -225;
+				// Whom the lover loves, when that is not the shown character.
+				charaId = DataManager.Instance.getUser_Chara(DataManager.Instance.getUser_Chara(showCharaId).loverCharaId).loverCharaId;
+				if (charaId == showCharaId)
+					charaId = 0;
 				if (charaId > 0)
 				{
 					Arrow_You_And_Other.gameObject.SetActive(true);
