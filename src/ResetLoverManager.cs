@@ -39,8 +39,11 @@ public class ResetLoverManager : MonoBehaviour
 		int haveItemN = DataManager.Instance.getUser_Item (CSDEF.ITEM_RESETLOVER).haveN;
 		string resetCharaName = DataManager.Instance.getMaster_Chara (resetCharaId).name;
 		//スペシャルカードなど　プレイヤーキャラ名を入れる
-		loverCharaId = 118;//karin
-		haveItemN = 1;
+		//develop時のみの仕様
+		if (DataManager.Instance.enableDevelopTest) {
+			loverCharaId = 118;//karin
+			haveItemN = 1;
+		}
 		// Ids below 100 name the player character, so the player's own name is used instead.
 		if (resetCharaId < 100)
 			resetCharaName = DataManager.Instance.user_Player.playerName;
