@@ -73,7 +73,7 @@ public class SkillSlotManager : MonoBehaviour {
 
 			iconButton.transform.SetParent (transform, false);
 
-			for (int j = 1; j < masterCard.skillId.Length; j++){
+			for (int j = 1; j < targetMasterCard.skillId.Length; j++){
 				int rows = 2;
 				int xj = 0;
 				int yj = 0;
