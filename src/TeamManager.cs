@@ -260,6 +260,7 @@ public class TeamManager : MonoBehaviour {
 	}
 
 	public IEnumerator ShowImage(){
+		isCompleted = false;
 		User_Team currentTeam = DataManager.Instance.getCurrentUser_Team();
 		for(int i=0;i<currentTeam.cardId.Length;i++){
 			int willSetCardId = currentTeam.cardId [i];
