@@ -208,9 +208,7 @@ public class TeamTopManager : MonoBehaviour {
 	// 前景変更
 	public void OnClickFgChange()
 	{
-		// This also runs ShowFgImage a second time through Reopen, so the variant advances twice
-		// per click.
-		StartCoroutine(ShowFgImage());
+		// Reopen runs ShowFgImage, which draws the next variant.
 		Reopen();
 	}
 	/// <summary>
