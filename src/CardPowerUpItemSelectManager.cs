@@ -66,6 +66,9 @@ public class CardPowerUpItemSelectManager : MonoBehaviour
         foreach (var masterItem in DataManager.Instance.getAllMaster_Item()) {
             if (masterItem.type != itemType)
                 continue;
+            // 表示しないelementならスキップ
+            if (isFilteredElement[masterItem.element])
+                continue;
 
             itemList.Add(masterItem);
         }
@@ -77,7 +80,7 @@ public class CardPowerUpItemSelectManager : MonoBehaviour
             var _y = DataManager.Instance.getMaster_Item(y.itemId);
             
             if (_x == null && _y == null) {
-                if (!isAscendingSort) {
+                if (isAscendingSort) {
                     return x.itemId - y.itemId;
                 }
                 return y.itemId - x.itemId;
