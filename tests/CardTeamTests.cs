@@ -95,6 +95,8 @@ public class CardTeamTests : GameTest
 		Assert.Contains("[image] TeamTopManager/bgImage: sprite_bg_home01", shown);
 		Assert.Contains("[image] TeamTopManager/fgImage: fg_player01", shown);
 		Assert.Contains("[sound] voice_player1_", shown);
+		// The next art of the same card, and one voice line with it.
+		Assert.Single(Run("TeamTopManager.OnClickFgChange").Split('\n'), l => l.StartsWith("[sound] voice_"));
 	}
 
 	[Fact]
@@ -145,6 +147,36 @@ public class CardTeamTests : GameTest
 	}
 
 	[Fact]
+	public void BackWaitsForTheCardsOfThePartySwitchedTo()
+	{
+		HomePlayer();
+		Run("StageSelectManager.OnClickTeamTop", "TeamTopManager.OnClickTeam");
+		// The arrow draws party 2 again; Back is pressed in the same frame, before its art is in.
+		Screen<TeamManager>().OnClickCurrentPartyChange(1);
+		Screen<TeamManager>().OnClickBack();
+		string shown = host.Settle();
+		Assert.Contains("CardCharaImage: fg_player01", shown.Substring(0, shown.IndexOf("[show] TeamTopManager")));
+	}
+
+	[Fact]
+	public void TakingOutAMemberBeforeAQuestPacksTheOthersAroundTheSupport()
+	{
+		HomePlayer();
+		SetCard(100401, "Lv", 1);
+		SetCard(100501, "Lv", 1);
+		Server("/party/setParty", "party_id", "1", "cards", "100101,100201,100301,999999999,100401,100501");
+		Server("/battle/start", "quest_id", "10001", "party_number", "1");
+		Server("/battle/clear", "quest_id", "10001");
+		Reload();
+		Run("StageSelectManager.Open", "StageSelectManager.OnClickRegionButton 1", "QuestListManager.OnClickQuest 10002", "click ミナト");
+		int support = Data.getCurrentUser_Team().cardId[3];
+
+		// Slot 5 taken out: slot 6's card moves up to it, past the support in slot 4.
+		Run("TeamManager.OnClickMember 4", "CardSelectManager.OnClickCard 0");
+		Assert.Equal(new[] { 100101, 100201, 100301, support, 100501, 0 }, Data.getCurrentUser_Team().cardId);
+	}
+
+	[Fact]
 	public void CardDetailsShowStatsSkillsProfileVoiceAndDiagram()
 	{
 		HomePlayer();
@@ -168,6 +200,43 @@ public class CardTeamTests : GameTest
 		Assert.Contains("[show] CharaDiagramManager", shown);
 		Assert.Contains("iconImageName = icon_player01", shown);
 		Assert.Contains("[show] CardManager/backButton", Run("CharaDiagramManager.OnClickBack"));
+	}
+
+	[Fact]
+	public void CardDetailsRebuildOneIconACardOfTheChara()
+	{
+		HomePlayer();
+		SetCard(100202, "Lv", 1);
+		// A lover, so the reset button is offered.
+		Table(Account(), "Lovers")[102] = 103;
+		Reload();
+		Run("StageSelectManager.OnClickTeamTop", "TeamTopManager.OnClickCard", "CardSelectManager.OnClickCard 100201");
+		Transform icons = Screen<CardManager>().iconObject.transform;
+		Assert.Equal(2, icons.childCount);
+
+		// The other card's icon, then the reset's confirmation closed: each opens the screen anew.
+		Run("CardManager.OnClickIcon 100202");
+		Assert.Equal(2, icons.childCount);
+		Run("CardManager.OnClickResetLover", "CardManager.OnClickCloseResetLover");
+		Assert.Equal(2, icons.childCount);
+	}
+
+	[Fact]
+	public void DiagramShowsWhomTheLoverLovesAndNotTheCharaAmongItsLoversAdmirers()
+	{
+		HomePlayer();
+		SetCard(100701, "Lv", 1);
+		// ナギ loves イワオ, who loves ホムラ.
+		Table(Account(), "Lovers")[107] = 108;
+		Table(Account(), "Lovers")[108] = 106;
+		Reload();
+		Run("StageSelectManager.OnClickTeamTop", "TeamTopManager.OnClickCard", "CardSelectManager.OnClickCard 100701");
+		string shown = Run("CardManager.OnClickOpenCharaDiagram");
+		// ホムラ at the foot, with the arrows to it; ナギ is not among those who love イワオ.
+		Assert.Contains("[log] i: 11, charaId: 106", shown);
+		Assert.Contains("Arrow_I_And_You: diagram_arrow_iloveyou_2way", shown);
+		Assert.DoesNotContain("[hide] CharaDiagramManager/Arrow_You_And_Other", shown);
+		Assert.Contains("[log] i: 16, charaId: 0", shown);
 	}
 
 	[Fact]
@@ -209,6 +278,31 @@ public class CardTeamTests : GameTest
 		Assert.Contains("CardPowerUpResultManager/afterParameterText: 2", shown);
 		Assert.Equal(2, Data.getUser_Card(100101).skillLv);
 		Assert.Equal(1, Data.getUser_Item(23).haveN);
+	}
+
+	[Fact]
+	public void CutinEndsByItselfOnASlowDevice()
+	{
+		HomePlayer();
+		Run("StageSelectManager.OnClickTeamTop", "TeamTopManager.OnClickCardLvUp", "CardSelectManager.OnClickCard 100201",
+			"CardPowerUpManager.OnClickItemIcon", "CardPowerUpItemSelectManager.OnClickSelectItem 12");
+		// 7.5 frames a second: each frame takes the fades and the shrink past the windows they stop in.
+		Time.timeScale = 8f;
+		Assert.Contains("[show] CardPowerUpResultManager", Run("CardPowerUpManager.OnClickUseItems"));
+	}
+
+	[Fact]
+	public void ItemFilterHidesTheItemsOfTheElement()
+	{
+		HomePlayer();
+		Table(Account(), "Items")[14] = 1;
+		Table(Account(), "Items")[15] = 1;
+		Reload();
+		Run("StageSelectManager.OnClickTeamTop", "TeamTopManager.OnClickCardLvUp", "CardSelectManager.OnClickCard 100201",
+			"CardPowerUpManager.OnClickItemIcon", "CardPowerUpItemSelectManager.OnClickOpenFilter", "CardPowerUpItemSelectManager.OnClickFilter 2");
+		string shown = Run("CardPowerUpItemSelectManager.OnClickCloseFilter");
+		Assert.Contains("IconButtonCharaImage: icon_item_expFire", shown);
+		Assert.DoesNotContain("icon_item_expWater", shown);
 	}
 
 	[Fact]
@@ -266,6 +360,20 @@ public class CardTeamTests : GameTest
 		Assert.Equal(0, Data.getUser_Item(CSDEF.ITEM_RESETLOVER).haveN);
 		Assert.False(Table(Account(), "Lovers").Contains(102));
 		Assert.Contains("[hide] CardManager/resetLoverButton", Run("CardManager.OnClickCloseResetLover"));
+	}
+
+	[Fact]
+	public void LoverResetScreenTellsNoLoverAndNoItem()
+	{
+		HomePlayer();
+		Assert.Contains("ResetLoverManager/noteText: ミズキからの恋愛感情は設定されていません。", Run("ResetLoverManager.Open 100201"));
+
+		Table(Account(), "Lovers")[102] = 103;
+		Table(Account(), "Items")[CSDEF.ITEM_RESETLOVER] = 0;
+		Reload();
+		string shown = Run("ResetLoverManager.Open 100201");
+		Assert.Contains("ResetLoverManager/noteText: アイテム不足のため、ミズキからモリヤへの恋愛感情リセットはできません", shown);
+		Assert.Contains("[hide] ResetLoverManager/resetLoverGoButton", shown);
 	}
 
 	bool GoEnabled()
