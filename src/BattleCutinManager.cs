@@ -423,7 +423,7 @@ public class BattleCutinManager : MonoBehaviour {
 		// takes about half a second.
 		while (diff_alpha > 0.05f) {
 			current_alpha += Time.deltaTime * 2;
-			diff_alpha = Mathf.Abs(target_alpha - current_alpha);
+			diff_alpha = target_alpha - current_alpha;
 			whiteOutImage.color = new Color(whiteOutImage.color.r, whiteOutImage.color.g, whiteOutImage.color.b, current_alpha);
 			yield return new WaitForSeconds (Time.deltaTime);
 		}
@@ -439,7 +439,7 @@ public class BattleCutinManager : MonoBehaviour {
 		float diff_alpha = Mathf.Abs(target_alpha - current_alpha);
 		while (diff_alpha > 0.05f) {
 			current_alpha -= Time.deltaTime * 3;
-			diff_alpha = Mathf.Abs(target_alpha - current_alpha);
+			diff_alpha = current_alpha - target_alpha;
 			whiteOutImage.color = new Color(whiteOutImage.color.r, whiteOutImage.color.g, whiteOutImage.color.b, current_alpha);
 			yield return new WaitForSeconds (Time.deltaTime);
 		}

@@ -201,7 +201,7 @@ public class GachaCutinManager : MonoBehaviour
         while (diff_alpha > 0.05f && isPlayingGachaCutin)
         {
             current_alpha += Time.deltaTime * 4;
-            diff_alpha = Mathf.Abs(target_alpha - current_alpha);
+            diff_alpha = target_alpha - current_alpha;
 
             magicCircle_in.color = new Color(magicCircle_in.color.r, magicCircle_in.color.g, magicCircle_in.color.b, current_alpha);
 
@@ -215,7 +215,7 @@ public class GachaCutinManager : MonoBehaviour
         while (diff_alpha > 0.05f && isPlayingGachaCutin)
         {
             current_alpha += Time.deltaTime * 4;
-            diff_alpha = Mathf.Abs(target_alpha - current_alpha);
+            diff_alpha = target_alpha - current_alpha;
 
             magicCircle_out.color = new Color(magicCircle_out.color.r, magicCircle_out.color.g, magicCircle_out.color.b, current_alpha);
 
@@ -263,7 +263,7 @@ public class GachaCutinManager : MonoBehaviour
         {
             current_scale += Time.deltaTime * 6;
             current_alpha += Time.deltaTime * 6;
-            diff_alpha = Mathf.Abs(target_alpha - current_alpha);
+            diff_alpha = target_alpha - current_alpha;
 
             intensiveLineImage.color = new Color(intensiveLineImage.color.r, intensiveLineImage.color.g, intensiveLineImage.color.b, current_alpha);
             intensiveLineImage.GetComponent<RectTransform>().localScale = new Vector3(current_scale, current_scale, current_scale);
@@ -283,7 +283,7 @@ public class GachaCutinManager : MonoBehaviour
         {
             current_scale += Time.deltaTime * 6;
             current_alpha += Time.deltaTime * 6;
-            diff_alpha = Mathf.Abs(target_alpha - current_alpha);
+            diff_alpha = target_alpha - current_alpha;
 
             intensiveLightImage.color = new Color(intensiveLightImage.color.r, intensiveLightImage.color.g, intensiveLightImage.color.b, current_alpha);
             intensiveLightImage.GetComponent<RectTransform>().localScale = new Vector3(current_scale, current_scale, current_scale);
@@ -335,7 +335,7 @@ public class GachaCutinManager : MonoBehaviour
         {
             // At 10 per second the result fades in over about 0.1 s.
             current_alpha += Time.deltaTime * 10;
-            diff_alpha = Mathf.Abs(target_alpha - current_alpha);
+            diff_alpha = target_alpha - current_alpha;
 
             gachaResultImage.color = new Color(gachaResultImage.color.r, gachaResultImage.color.g, gachaResultImage.color.b, current_alpha);
 
@@ -367,7 +367,7 @@ public class GachaCutinManager : MonoBehaviour
         while (diff_scale > 0.05f && isPlayingGachaCutin)
         {
             current_scale -= Time.deltaTime * 6;
-            diff_scale = Mathf.Abs(current_scale - target_scale);
+            diff_scale = current_scale - target_scale;
 
             magicCircleObject.GetComponent<RectTransform>().localScale = new Vector3(current_scale, current_scale, current_scale);
             yield return new WaitForSeconds(Time.deltaTime);
@@ -397,7 +397,7 @@ public class GachaCutinManager : MonoBehaviour
             current_scale2 += Time.deltaTime * 0.15f;  // 看板は大きくなりすぎると違和感
             current_alpha += Time.deltaTime * 1f;
             current_positionY -= Time.deltaTime * 3f;
-            diff_scale = Mathf.Abs(current_scale - target_scale);
+            diff_scale = target_scale - current_scale;
 
             signObject.GetComponent<RectTransform>().localScale = new Vector3(current_scale, current_scale, current_scale);
             keepOutImage.GetComponent<RectTransform>().localScale = new Vector3(current_scale2, current_scale2, current_scale2);
@@ -422,7 +422,7 @@ public class GachaCutinManager : MonoBehaviour
         {
             // At 2 per second the screen turns white in about 0.48 s.
             current_alpha += Time.deltaTime * 2f;
-            diff_alpha = Mathf.Abs(target_alpha - current_alpha);
+            diff_alpha = target_alpha - current_alpha;
 
             whiteOutImage.color = new Color(whiteOutImage.color.r, whiteOutImage.color.g, whiteOutImage.color.b, current_alpha);
             yield return new WaitForSeconds(Time.deltaTime);
@@ -442,7 +442,7 @@ public class GachaCutinManager : MonoBehaviour
         while (diff_alpha > 0.05f && isPlayingGachaCutin)
         {
             current_alpha -= Time.deltaTime * 3f;
-            diff_alpha = Mathf.Abs(target_alpha - current_alpha);
+            diff_alpha = current_alpha - target_alpha;
 
             whiteOutImage.color = new Color(whiteOutImage.color.r, whiteOutImage.color.g, whiteOutImage.color.b, current_alpha);
             yield return new WaitForSeconds(Time.deltaTime);
