@@ -33,6 +33,8 @@ public class LibCrypt {
 		byte[] srcdata = System.Text.Encoding.UTF8.GetBytes(data); 
 		byte[] encodeValue;
 
+		// The cipher is shared with Decrypt, which sets its own padding.
+		aes.Padding = PaddingMode.PKCS7;
 		using (ICryptoTransform encryptor = aes.CreateEncryptor(key_byte, iv_byte)) {
 			using (MemoryStream mst = new MemoryStream()) {
 				using (CryptoStream cs = new CryptoStream(mst, encryptor, CryptoStreamMode.Write)) {
@@ -75,6 +77,8 @@ public class LibCrypt {
 
 		destdata = new byte[srcdata.Length]; 
 
+		// Zero padding strips nothing, so both zero padded and PKCS7 padded data are read (see below).
+		aes.Padding = PaddingMode.Zeros;
 		ICryptoTransform decryptor = aes.CreateDecryptor(key_byte, iv_byte);
 
 		try { 
@@ -96,6 +100,17 @@ public class LibCrypt {
 				break;
 			} 
 		} 
+		// PKCS7 padding (Encrypt's): the last byte n, 1 to 16, repeated n times.
+		int padlen = destdata.Length > 0 ? destdata[destdata.Length - 1] : 0;
+		if (padlen >= 1 && padlen <= 16 && padlen <= destdata.Length) {
+			int padpos = destdata.Length - padlen;
+			while (padpos < destdata.Length && destdata[padpos] == padlen) {
+				padpos++;
+			}
+			if (padpos == destdata.Length) {
+				nullpos = destdata.Length - padlen - 1;
+			}
+		}
 
 		byte[] totalbyte = new byte[nullpos + 1];
 		System.Buffer.BlockCopy(destdata, 0, totalbyte, 0, nullpos + 1); 

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
+using System.Reflection;
 using System.Text;
 using System.Threading.Tasks;
 using SimpleJSON;
@@ -83,5 +84,18 @@ public class ClientApiTests
 
 		Assert.NotEqual(text, LibCrypt.Encrypt(text));
 		Assert.Equal(text, LibCrypt.Decrypt(LibCrypt.Encrypt(text)));
+	}
+
+	[Fact]
+	public void SavedTextReadsBackWhenAStartDecryptsFirst()
+	{
+		string text = "{\"cardId\":\"100101\",\"name\":\"主人公\"}";
+		FieldInfo aes = typeof(LibCrypt).GetField("aes", BindingFlags.NonPublic | BindingFlags.Static);
+		// One start saves (its first call is Encrypt); the next start reads it before any Encrypt.
+		aes.SetValue(null, null);
+		string saved = LibCrypt.Encrypt(text);
+		aes.SetValue(null, null);
+
+		Assert.Equal(text, LibCrypt.Decrypt(saved));
 	}
 }
