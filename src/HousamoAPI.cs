@@ -390,6 +390,9 @@ public class HousamoAPI {
 					_isOldVersion = true;
 					break;
 				}
+				if(svVerNumber < tcVerNumber) {
+					break;
+				}
 			}
 		}
 
@@ -628,12 +631,16 @@ public class HousamoAPI {
 			JSONArray jsonArray = json.AsArray;
 			int idx = 0;
 			foreach(JSONNode jsonData in jsonArray) {
-				_WriteMasterData(tableName, idx.ToString(), LibCrypt.Encrypt(jsonData.ToString()));
+				if(!_WriteMasterData(tableName, idx.ToString(), LibCrypt.Encrypt(jsonData.ToString()))) {
+					return false;
+				}
 				idx++;
 			}
 		} else {
 			foreach(KeyValuePair<string, JSONNode> kvp in jsonClass) {
-				_WriteMasterData(tableName, kvp.Key, LibCrypt.Encrypt(kvp.Value.ToString()));
+				if(!_WriteMasterData(tableName, kvp.Key, LibCrypt.Encrypt(kvp.Value.ToString()))) {
+					return false;
+				}
 			}
 		}
 		return true;

@@ -46,8 +46,8 @@ public class ClientApiTests
 		Assert.Equal("引き継ぎコードまたはパスワードが違います", answers[0]["errorMessage"].Value);
 	}
 
-	[Fact]
-	public void BodyThatIsNotJsonGivesJsonParseError()
+	// Sends the request to a server of the test's own that answers once with what answer writes.
+	HousamoAPI SendToOwnServer(Action<HttpListenerResponse> answer)
 	{
 		string server = Environment.GetEnvironmentVariable("GAME_SERVER_URL");
 		HttpListener listener = new HttpListener();
@@ -56,25 +56,51 @@ public class ClientApiTests
 		listener.Start();
 		Task.Run(() => {
 			HttpListenerContext ctx = listener.GetContext();
-			byte[] body = Encoding.UTF8.GetBytes("<html>Service Unavailable</html>");
-			ctx.Response.ContentType = "text/html";
-			ctx.Response.OutputStream.Write(body, 0, body.Length);
+			answer(ctx.Response);
 			ctx.Response.Close();
 		});
 		try
 		{
 			Environment.SetEnvironmentVariable("GAME_SERVER_URL", url.TrimEnd('/'));
-			HousamoAPI api = Send(HousamoAPIFactory.PostAccountReconnection("CODE", "pass"));
-
-			Assert.True(api.isDone);
-			Assert.Empty(answers);
-			Assert.Equal(new[] { "JSON_PARSE_ERROR: JSON parse error" }, errors);
+			return Send(HousamoAPIFactory.PostAccountReconnection("CODE", "pass"));
 		}
 		finally
 		{
 			Environment.SetEnvironmentVariable("GAME_SERVER_URL", server);
 			listener.Close();
 		}
+	}
+
+	static void Write(HttpListenerResponse response, string text)
+	{
+		byte[] body = Encoding.UTF8.GetBytes(text);
+		response.OutputStream.Write(body, 0, body.Length);
+	}
+
+	[Fact]
+	public void BodyThatIsNotJsonGivesJsonParseError()
+	{
+		HousamoAPI api = SendToOwnServer(response => {
+			response.ContentType = "text/html";
+			Write(response, "<html>Service Unavailable</html>");
+		});
+
+		Assert.True(api.isDone);
+		Assert.Empty(answers);
+		Assert.Equal(new[] { "JSON_PARSE_ERROR: JSON parse error" }, errors);
+	}
+
+	[Fact]
+	public void ClientNewerInAnEarlierPartIsNotTakenAsOld()
+	{
+		// This client is 1.0.6: 0.9.9 is older, though its later parts are larger.
+		HousamoAPI api = SendToOwnServer(response => {
+			response.Headers.Add("ClientVersion", "0.9.9");
+			Write(response, "{\"result\":true}");
+		});
+
+		Assert.True(api.isDone);
+		Assert.Single(answers);
 	}
 
 	[Fact]
