@@ -49,7 +49,7 @@ public class BattleResultManager : MonoBehaviour {
 			resultText.text += "カード経験値 +" + quest.exp + "\n";
 
 			// The server has granted these; the local values follow until the next refresh. A rank
-			// row without rankExpMax would never end AddRankExp's loop, so it is skipped.
+			// row without rankExpMax would rank up for no exp in AddRankExp, so it is skipped.
 			int addedRank = 0;
 			if (DataManager.Instance.getMaster_Rank(DataManager.Instance.user_Player.playerRank).rankExpMax > 0) {
 				addedRank = DataManager.Instance.AddRankExp(quest.rankExp);

@@ -2735,7 +2735,8 @@ public class DataManager : MonoBehaviour
             user_Player.playerRank = 1;
         }
         Master_Rank masterRank = Instance.getMaster_Rank(Instance.user_Player.playerRank);
-        while (masterRank.rankExpMax <= Instance.user_Player.playerRankExp)
+        // The last rank of the table has no next row to rank up to.
+        while (masterRank.rankExpMax <= Instance.user_Player.playerRankExp && !Instance.getMaster_Rank(Instance.user_Player.playerRank + 1).isEmpty)
         {
             Instance.user_Player.playerRankExp =  Instance.user_Player.playerRankExp - masterRank.rankExpMax;
             Instance.user_Player.playerRank ++;

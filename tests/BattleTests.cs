@@ -281,4 +281,18 @@ public class BattleTests : GameTest
 		Assert.Equal(22, Data.user_Player.playerMaxAp);
 		Assert.Equal(22, Data.user_Player.playerAp);
 	}
+
+	[Fact]
+	public void RankExpStopsAtTheLastRank()
+	{
+		Boot();
+		Data.user_Player.playerRank = 30;
+		Data.user_Player.playerRankExp = 0;
+
+		// Rank 30 is the table's last: the exp is kept, as the server keeps it.
+		Assert.Equal(0, Data.AddRankExp(2000));
+
+		Assert.Equal(30, Data.user_Player.playerRank);
+		Assert.Equal(2000, Data.user_Player.playerRankExp);
+	}
 }
