@@ -631,10 +631,9 @@ public class HousamoAPIFactory {
 		for(int i = 0; i < team.cardId.Length; i++)  {
 			cardIds[i] = team.cardId[i];
 		}
-		if(team.supportPosition < team.cardId.Length)  {
+		if(team.supportPosition <= team.cardId.Length)  {
 			// The support slot is 1-based: supportPosition 1 replaces cardIds[0]. The copy is
-			// edited so team.cardId itself keeps the real card id. The condition admits only
-			// positions below the array length, so the last slot is never replaced.
+			// edited so team.cardId itself keeps the real card id.
 			cardIds[team.supportPosition - 1] = 999999999;
 		}
 

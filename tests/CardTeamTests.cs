@@ -132,6 +132,19 @@ public class CardTeamTests : GameTest
 	}
 
 	[Fact]
+	public void SupportInTheLastSlotIsSentAsTheSupport()
+	{
+		HomePlayer();
+		object party = ((Array)Account().GetType().GetField("Parties").GetValue(Account())).GetValue(0);
+		party.GetType().GetField("SupportPosition").SetValue(party, 6);
+		Reload();
+		Run("StageSelectManager.OnClickTeamTop", "TeamTopManager.OnClickTeam", "TeamManager.OnClickTeamBreak", "TeamManager.OnClickConfirmTeamBreak");
+
+		Assert.Contains("SEND CARDS 100101,0,0,0,0,999999999", Run("TeamManager.OnClickCurrentPartyChange -1"));
+		Assert.Equal("[{\"positionId\":1,\"cardId\":100101}]", ServerParty(1));
+	}
+
+	[Fact]
 	public void PartyLeftBehindDoesNotBecomeThePartyInUse()
 	{
 		HomePlayer();

@@ -991,10 +991,6 @@ public class GameServer
 			return Fail("カードの指定が正しくありません");
 		}
 		int support = cards.IndexOf(SUPPORT_SLOT);
-		if (support == 5)
-		{
-			return Fail("サポートの位置が正しくありません");
-		}
 		List<int> owned = cards.Where(c => c != 0 && c != SUPPORT_SLOT).ToList();
 		if (owned.Any(c => !a.Cards.ContainsKey(c)))
 		{
