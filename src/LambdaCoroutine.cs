@@ -5,11 +5,16 @@ public class LambdaCoroutine
 {
 	static private readonly MonoBehaviour mMonoBehaviour;
 
+	// The engine adds no bare MonoBehaviour, so the coroutines run on this one.
+	private class Runner : MonoBehaviour
+	{
+	}
+
 	static LambdaCoroutine()
 	{
 		GameObject gameObj = new GameObject ("LambdaCoroutine");
 		GameObject.DontDestroyOnLoad (gameObj);
-		mMonoBehaviour = gameObj.AddComponent<MonoBehaviour> ();
+		mMonoBehaviour = gameObj.AddComponent<Runner> ();
 	}
 
 	static public void CallWaitForFrames(int frames, System.Action act)

@@ -103,8 +103,7 @@ public class MasterDatas {
 	}
 
 	/// <summary>
-	/// Only public instance properties are set. A double property needs data that is already a
-	/// boxed double, because a boxed int throws InvalidCastException on the cast.
+	/// Only public instance properties are set.
 	/// </summary>
 	public void SetProperty(string key, System.Object data)
 	{
@@ -124,7 +123,7 @@ public class MasterDatas {
 		}
 		else if (pi.PropertyType == typeof(double))
 		{
-			pi.SetValue(this, (double)data, null);
+			pi.SetValue(this, Convert.ToDouble(data), null);
 		}
 	}
 	

@@ -30,8 +30,8 @@ public class BaseModel<T> {
 		}
 		else if (field.FieldType == typeof(double))
 		{
-			// An unboxing cast works only for a boxed double. A boxed int or long throws.
-			field.SetValue(this, (double)data);
+			// A boxed int or long is converted as well as a boxed double.
+			field.SetValue(this, System.Convert.ToDouble(data));
 		}
 	}
 
@@ -58,7 +58,7 @@ public class BaseModel<T> {
 		}
 		else if (field.PropertyType == typeof(double))
 		{
-			field.SetValue(this, (double)data, null);
+			field.SetValue(this, System.Convert.ToDouble(data), null);
 		}
 	}
 }
