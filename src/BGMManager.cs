@@ -75,6 +75,8 @@ public class BGMManager : MonoBehaviour {
 		Stop();
 
 		loopAudio.clip = loopPart;
+		// The loop source no longer holds the last loop loaded by name.
+		NowLoading = null;
 
 		double time = AudioSettings.dspTime;
 		loopAudio.PlayScheduled(time);

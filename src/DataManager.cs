@@ -298,7 +298,7 @@ public class DataManager : MonoBehaviour
             {
                 if(loadSpriteRenderer.GetComponent<SpriteRenderer>() != null)
                 {
-                    loadSpriteRenderer.GetComponent<SpriteRenderer>().sprite = bundle.LoadAsset(resourceName, typeof(Sprite)) as Sprite;
+                    loadSpriteRenderer.GetComponent<SpriteRenderer>().sprite = bundle.LoadAsset(realResourceName, typeof(Sprite)) as Sprite;
                 }
             }
         }
@@ -359,7 +359,7 @@ public class DataManager : MonoBehaviour
             }
             string realResourceName = getResourceRealName(resourceName);
             AssetBundle bundle = bundleObject[resourceName];
-            AudioSource[] audioSources = loadAudioSource.GetComponents<AudioSource>();
+            AudioSource[] audioSources = loadAudioSource != null ? loadAudioSource.GetComponents<AudioSource>() : new AudioSource[0];
             if(audioSourceIdx >= 2)
             {
                 if(audioSources.Length > audioSourceIdx)
@@ -1843,7 +1843,7 @@ public class DataManager : MonoBehaviour
         int totalCost = 0;
         for (var i = 0; i < Instance.user_Team[0].cardId.Length; i++)
         {
-            if (i != getCurrentUser_Team().supportPosition - 1)
+            if (i != instance.user_Team[teamId].supportPosition - 1)
             {
                 //足し算を始める。
                 int cardId = instance.user_Team[teamId].cardId[i];
@@ -1911,7 +1911,7 @@ public class DataManager : MonoBehaviour
 
         if (skillOrderN < 0 || piece == null) // クエストのスキルボタンは-1を渡してOPENスキル取得してるっぽいので一時的に回避コード追加
         {
-            if (enableOepnSkillTest)
+            if (enableOepnSkillTest || piece == null)
             {
                 return outText;
             }

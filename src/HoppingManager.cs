@@ -45,6 +45,8 @@ public class HoppingManager : MonoBehaviour {
 				GetComponent<RectTransform> ().localPosition = new Vector2(GetComponent<RectTransform> ().localPosition.x, (float)current_Y);
 				yield return new WaitForSeconds(Time.deltaTime * 2.0f);
 			}
+			// The last step fell below the start: it lands back on it.
+			GetComponent<RectTransform> ().localPosition = new Vector2(GetComponent<RectTransform> ().localPosition.x, (float)original_Y);
             // v0 goes 30, 24, 19.2, and so on. 30*0.8^n drops below 0.5 at n=19, so there are 19
             // bounces.
             v0 = v0 * AttenuationRate;

@@ -14,8 +14,8 @@ public static class TimeLib {
 	}
 
 	public static bool isDayPassed( DateTime now, DateTime source,int borderHour ) {
-		DateTime border = source.AddDays(1);
-		DateTime rebornDateTime = new DateTime( border.Year, border.Month, border.Day, 0, 0, 0, DateTimeKind.Utc );
+		DateTime border = source.AddHours(-borderHour).AddDays(1);
+		DateTime rebornDateTime = new DateTime( border.Year, border.Month, border.Day, borderHour, 0, 0, DateTimeKind.Utc );
 		if ( rebornDateTime < now ) {
 			return true;
 		}
