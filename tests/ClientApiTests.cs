@@ -5,7 +5,6 @@ using System.IO;
 using System.Net;
 using System.Reflection;
 using System.Text;
-using System.Threading.Tasks;
 using SimpleJSON;
 using UnityEngine;
 using Xunit;
@@ -49,26 +48,7 @@ public class ClientApiTests
 	// Sends the request to a server of the test's own that answers once with what answer writes.
 	HousamoAPI SendToOwnServer(Action<HttpListenerResponse> answer)
 	{
-		string server = Environment.GetEnvironmentVariable("GAME_SERVER_URL");
-		HttpListener listener = new HttpListener();
-		string url = "http://127.0.0.1:" + GameServer.FreePort() + "/";
-		listener.Prefixes.Add(url);
-		listener.Start();
-		Task.Run(() => {
-			HttpListenerContext ctx = listener.GetContext();
-			answer(ctx.Response);
-			ctx.Response.Close();
-		});
-		try
-		{
-			Environment.SetEnvironmentVariable("GAME_SERVER_URL", url.TrimEnd('/'));
-			return Send(HousamoAPIFactory.PostAccountReconnection("CODE", "pass"));
-		}
-		finally
-		{
-			Environment.SetEnvironmentVariable("GAME_SERVER_URL", server);
-			listener.Close();
-		}
+		return GameTest.AnswerOnce(answer, () => Send(HousamoAPIFactory.PostAccountReconnection("CODE", "pass")));
 	}
 
 	static void Write(HttpListenerResponse response, string text)

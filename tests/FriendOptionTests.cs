@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Net;
 using System.Text;
-using System.Threading.Tasks;
 using Xunit;
 
 // J28-J31 friends, messages and profile; J32-J37 the options, web pages and develop tools: from Home.
@@ -93,31 +91,13 @@ public class FriendOptionTests : GameTest
 		Assert.False(Data.user_FriendPlayer != null && Data.user_FriendPlayer.ContainsKey(100000101));
 	}
 
-	// Runs the line with its first request answered ANSWER by another server, as a real server refusing it would; the rest go to the stand-in.
+	// Runs the line with its first request answered ANSWER by another server; the rest go to the stand-in.
 	string RunRefused(string answer, string line)
 	{
-		string server = Environment.GetEnvironmentVariable("GAME_SERVER_URL");
-		HttpListener listener = new HttpListener();
-		string url = "http://127.0.0.1:" + GameServer.FreePort() + "/";
-		listener.Prefixes.Add(url);
-		listener.Start();
-		Task.Run(() => {
-			HttpListenerContext ctx = listener.GetContext();
-			Environment.SetEnvironmentVariable("GAME_SERVER_URL", server);
+		return AnswerOnce(response => {
 			byte[] body = Encoding.UTF8.GetBytes(answer);
-			ctx.Response.OutputStream.Write(body, 0, body.Length);
-			ctx.Response.Close();
-		});
-		try
-		{
-			Environment.SetEnvironmentVariable("GAME_SERVER_URL", url.TrimEnd('/'));
-			return Run(line);
-		}
-		finally
-		{
-			Environment.SetEnvironmentVariable("GAME_SERVER_URL", server);
-			listener.Close();
-		}
+			response.OutputStream.Write(body, 0, body.Length);
+		}, () => Run(line));
 	}
 
 	[Fact]

@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Net;
 using System.Reflection;
 using System.Text.Json.Nodes;
+using System.Threading.Tasks;
 using UnityEngine;
 using Xunit;
 
@@ -122,6 +124,33 @@ public abstract class GameTest
 		for (int i = 0; i + 1 < args.Length; i += 2)
 			form[args[i]] = args[i + 1];
 		return fixture.Server.Call(path, form);
+	}
+
+	// Runs during with the client pointed at a server of the test's own that answers the first request with what
+	// answer writes, as a real server refusing it would; the requests after it go to the stand-in.
+	public static T AnswerOnce<T>(Action<HttpListenerResponse> answer, Func<T> during)
+	{
+		string server = Environment.GetEnvironmentVariable("GAME_SERVER_URL");
+		HttpListener listener = new HttpListener();
+		string url = "http://127.0.0.1:" + GameServer.FreePort() + "/";
+		listener.Prefixes.Add(url);
+		listener.Start();
+		Task.Run(() => {
+			HttpListenerContext ctx = listener.GetContext();
+			Environment.SetEnvironmentVariable("GAME_SERVER_URL", server);
+			answer(ctx.Response);
+			ctx.Response.Close();
+		});
+		try
+		{
+			Environment.SetEnvironmentVariable("GAME_SERVER_URL", url.TrimEnd('/'));
+			return during();
+		}
+		finally
+		{
+			Environment.SetEnvironmentVariable("GAME_SERVER_URL", server);
+			listener.Close();
+		}
 	}
 
 	protected string Run(params string[] lines)
