@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Reflection;
-using System.Text;
 using SimpleJSON;
 using UnityEngine;
 using Xunit;
@@ -51,18 +50,12 @@ public class ClientApiTests
 		return GameTest.AnswerOnce(answer, () => Send(HousamoAPIFactory.PostAccountReconnection("CODE", "pass")));
 	}
 
-	static void Write(HttpListenerResponse response, string text)
-	{
-		byte[] body = Encoding.UTF8.GetBytes(text);
-		response.OutputStream.Write(body, 0, body.Length);
-	}
-
 	[Fact]
 	public void BodyThatIsNotJsonGivesJsonParseError()
 	{
 		HousamoAPI api = SendToOwnServer(response => {
 			response.ContentType = "text/html";
-			Write(response, "<html>Service Unavailable</html>");
+			GameTest.Write(response, "<html>Service Unavailable</html>");
 		});
 
 		Assert.True(api.isDone);
@@ -76,7 +69,7 @@ public class ClientApiTests
 		// This client is 1.0.6: 0.9.9 is older, though its later parts are larger.
 		HousamoAPI api = SendToOwnServer(response => {
 			response.Headers.Add("ClientVersion", "0.9.9");
-			Write(response, "{\"result\":true}");
+			GameTest.Write(response, "{\"result\":true}");
 		});
 
 		Assert.True(api.isDone);

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Text;
 using Xunit;
 
 // J28-J31 friends, messages and profile; J32-J37 the options, web pages and develop tools: from Home.
@@ -94,10 +93,7 @@ public class FriendOptionTests : GameTest
 	// Runs the line with its first request answered ANSWER by another server; the rest go to the stand-in.
 	string RunRefused(string answer, string line)
 	{
-		return AnswerOnce(response => {
-			byte[] body = Encoding.UTF8.GetBytes(answer);
-			response.OutputStream.Write(body, 0, body.Length);
-		}, () => Run(line));
+		return AnswerOnce(response => Write(response, answer), () => Run(line));
 	}
 
 	[Fact]

@@ -153,6 +153,12 @@ public abstract class GameTest
 		}
 	}
 
+	public static void Write(HttpListenerResponse response, string text)
+	{
+		byte[] body = System.Text.Encoding.UTF8.GetBytes(text);
+		response.OutputStream.Write(body, 0, body.Length);
+	}
+
 	protected string Run(params string[] lines)
 	{
 		string shown = "";
