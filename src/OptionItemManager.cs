@@ -68,8 +68,7 @@ public class OptionItemManager : MonoBehaviour {
 
             //表記処理-ここから---
             string imageName = "icon_item_" + item.filename;
-            var _text = itemInListPrefab;
-            var obj = Instantiate(_text);
+            var obj = Instantiate(itemInListPrefab);
             obj.transform.SetParent(scrollRect.transform, false);
             obj.transform.FindChild("ItemNameText").GetComponent<Text>().text = (item.name + " ");
             // The note is shown as at most two lines: 7 characters, then up to 6 more with "…" if
