@@ -105,28 +105,28 @@ public class OptionMemoryManager : MonoBehaviour {
 
         DestroyAllButtons();
 
-        List<Master_Quest> _qs = new List<Master_Quest>();
+        List<Master_Quest> quests = new List<Master_Quest>();
 
         foreach (int qId in clearedQuestIds)
         {
             Debug.Log("SHOW? questId: " + qId);
 
-            Master_Quest _q = DataManager.Instance.getMaster_Quest(qId);
-            if (_q == null) { continue; }
+            Master_Quest quest = DataManager.Instance.getMaster_Quest(qId);
+            if (quest == null) { continue; }
 
             // Quests with charaId 0 are left out, and every listed quest needs a Master_Chara for
             // its icon.
-            if (_q.charaId == 0) continue;
+            if (quest.charaId == 0) continue;
 
-            if (_q.questType != questTypeId) continue;
+            if (quest.questType != questTypeId) continue;
 
-            _qs.Add(_q);
+            quests.Add(quest);
         }
 
         // Sorted by questId so the list order does not depend on the server's order.
-        _qs.Sort((a, b) => a.questId - b.questId);
+        quests.Sort((a, b) => a.questId - b.questId);
 
-        foreach (Master_Quest quest in _qs) {
+        foreach (Master_Quest quest in quests) {
             var questButton = Instantiate(questButtonPrefab);
             string questTypeName = Master_QuestInfo.ConvertQuestTypeToString(quest.questType);
 
@@ -172,13 +172,13 @@ public class OptionMemoryManager : MonoBehaviour {
     public void DestroyAllButtons() {
         // Besides the tracked buttons, every object tagged QuestButton or IconButton in the whole
         // scene is destroyed, not just this list's.
-        var obj = GameObject.FindGameObjectsWithTag("QuestButton");
-        foreach (GameObject childButton in obj) {
+        var questButtons = GameObject.FindGameObjectsWithTag("QuestButton");
+        foreach (GameObject childButton in questButtons) {
             Destroy(childButton);
         }
 
-        var obj2 = GameObject.FindGameObjectsWithTag("IconButton");
-        foreach (GameObject iconButton in obj2) {
+        var iconButtons = GameObject.FindGameObjectsWithTag("IconButton");
+        foreach (GameObject iconButton in iconButtons) {
             Destroy(iconButton);
         }
 
