@@ -511,10 +511,8 @@ public class FriendManager : MonoBehaviour
 						clone.transform.SetParent (scrollRect.transform, false);
 
 						// フレンド申請削除OKイベント
-						User_FriendPlayer friend_n = friend;
 						Action<Button.ButtonClickedEvent, int> FriendDeleteAct = (onclk, friendId) => {
-								int playerId = friendId;
-								onclk.AddListener (() => OnClickFriendDeleteOK (playerId));		//フレンド申請削除ボタンのラッパー
+								onclk.AddListener (() => OnClickFriendDeleteOK (friendId));		//フレンド申請削除ボタンのラッパー
 						};
 						FriendDeleteAct (clone.transform.FindChild ("SupportActionButton").gameObject.GetComponent<Button> ().onClick, friend.playerId);
 
@@ -580,7 +578,6 @@ public class FriendManager : MonoBehaviour
 						clone.transform.SetParent (scrollRect.transform, false);
 
 						// フレンド申請承認OKイベント
-						User_FriendRequest request_n = request;
 						Action<Button.ButtonClickedEvent, User_FriendRequest> ApprovalOK = (onclk, f_req) => {
 								// Each listener gets its own User_FriendRequest built from the
 								// row's request, not the dictionary entry itself.
@@ -593,8 +590,8 @@ public class FriendManager : MonoBehaviour
 								User_FriendRequest friend = new User_FriendRequest (f_req);
 								onclk.AddListener (() => OnClickFriendRequestReject (friend));		//フレンド申請キャンセルボタンのラッパー
 						};
-						ApprovalOK (clone.transform.FindChild ("SupportActionButton").gameObject.GetComponent<Button> ().onClick, request_n);
-						ApprovalNG (clone.transform.FindChild ("SupportCancelButton").gameObject.GetComponent<Button> ().onClick, request_n);
+						ApprovalOK (clone.transform.FindChild ("SupportActionButton").gameObject.GetComponent<Button> ().onClick, request);
+						ApprovalNG (clone.transform.FindChild ("SupportCancelButton").gameObject.GetComponent<Button> ().onClick, request);
 
 						clones.Add (new ImageGameObject (imageName, clone));
 				}
