@@ -19,10 +19,10 @@ public class ParticleEffect : MonoBehaviour
 	{
 		// Restarts on every enable, so a pooled effect that is turned on again hides itself once
 		// more after playing.
-		base.StartCoroutine(this.StartPatricle());
+		base.StartCoroutine(this.StartParticle());
 	}
 
-	private IEnumerator StartPatricle()
+	private IEnumerator StartParticle()
 	{
 		// Waits one frame per check until the system stops playing; if it never stops, the object
 		// stays active.

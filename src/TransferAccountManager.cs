@@ -64,13 +64,13 @@ public class TransferAccountManager : MonoBehaviour {
 	{
 		string inheritingCode = inputInheritingCode.text;
 		string password = inputPassword.text;
-		StartCoroutine(SendTrasferAccount(inheritingCode, password));
+		StartCoroutine(SendTransferAccount(inheritingCode, password));
 	}
 
 	// ************************
 	//  アカウント引き継ぎ機能（特殊チェック）
 	// ************************
-	private IEnumerator SendTrasferAccount(string inheritingCode, string password)
+	private IEnumerator SendTransferAccount(string inheritingCode, string password)
 	{
 		DataManager.Instance.AddCallAPI(
 			HousamoAPIFactory
