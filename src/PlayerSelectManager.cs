@@ -126,7 +126,7 @@ public class PlayerSelectManager : MonoBehaviour {
 
 			for( int i = 0; i < playerBodytypes.Length; i++ )
 			{
-				clone[ i ] =  (GameObject)Instantiate(cardButtonNoBorderPrefab, new Vector3( ( -900 ) + i * ( 2250 / clone.Length ), -140f, 0f), Quaternion.identity);
+				clone[ i ] =  Instantiate(cardButtonNoBorderPrefab, new Vector3( ( -900 ) + i * ( 2250 / clone.Length ), -140f, 0f), Quaternion.identity);
 				clone[ i ].transform.SetParent( scrollRect.transform, false );
 
 				int imageSize_x = 0;
@@ -206,9 +206,9 @@ public class PlayerSelectManager : MonoBehaviour {
 
 	public void DestroyAllButtons()
 	{   // 使い終わったらオブジェクトを破棄
-		GameObject[] musicButtonObjects =  GameObject.FindGameObjectsWithTag("CardButton");
-		foreach (GameObject musicButtonObject in musicButtonObjects) {
-			Destroy (musicButtonObject);
+		GameObject[] cardButtonObjects =  GameObject.FindGameObjectsWithTag("CardButton");
+		foreach (GameObject cardButtonObject in cardButtonObjects) {
+			Destroy (cardButtonObject);
 		}
 
 		// Must run before clone is nulled; a null array makes the next ShowImage rebuild all
