@@ -11,7 +11,7 @@ public class GameCamera : MonoBehaviour {
 		// 0.462. The target is larger, so the viewport width is 0.82 at x=0.09, which gives side
 		// bars.
 		float targetAspect = gameHeight / gameWidth;
-		float windowAspect = (float)Screen.height / (float)Screen.width ;
+		float windowAspect = (float)Screen.height / Screen.width ;
 		float scaleHeight;
  
 		Camera cam = GetComponent<Camera>();
