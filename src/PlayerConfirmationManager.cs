@@ -154,7 +154,7 @@ public class PlayerConfirmationManager : MonoBehaviour {
 			// is skipped.
 			if(DataManager.Instance.enableDevelopTest){
 				// 開発用テストONの場合はチュートリアル終了済みとして扱う
-				yield return StartCoroutine( DataManager.Instance.PostSetTutorialProgress(8) );
+				yield return StartCoroutine( DataManager.Instance.PostSetTutorialProgress(CSDEF.TUTORIAL_FINISHED) );
 				SceneManager.LoadScene("Home");
 			} else {
 				// バトル情報送信
