@@ -14,8 +14,8 @@ public class BugFixCanvasInCanvas : MonoBehaviour {
 	/// </summary>
 	void Start() 
 	{
-		Canvas parent = GetComponent<Canvas>();
+		Canvas canvas = GetComponent<Canvas>();
 
-		parent.sortingOrder = parent.sortingOrder;
+		canvas.sortingOrder = canvas.sortingOrder;
 	}
 }
