@@ -294,7 +294,7 @@ public class GachaManager : MonoBehaviour {
 		// instead of the draw board.
 		if(targetItemHaveN >= 5){
 			List<JSONNode> gachaList = DataManager.Instance.gachaList;
-			int gachaId = (int)gachaList[currentGachaArrayN]["gachaId"].AsInt;
+			int gachaId = gachaList[currentGachaArrayN]["gachaId"].AsInt;
 			OnClickGachaSelect_Sub(gachaId, 1);	// 石1つ：1
 		} else {
 			DataManager.Instance.ShowBuyStoneObjects();
@@ -304,7 +304,7 @@ public class GachaManager : MonoBehaviour {
 	// チケットガチャ1を引くを押したとき
 	public void OnClickGacha1SelectWithTicket() {
 		List<JSONNode> gachaList = DataManager.Instance.gachaList;
-		int gachaId = (int)gachaList[currentGachaArrayN]["gachaId"].AsInt;
+		int gachaId = gachaList[currentGachaArrayN]["gachaId"].AsInt;
 		// Price type 3 is one ticket. The held amount is checked in OnClickGachaSelect_Sub against
 		// the price data.
 		OnClickGachaSelect_Sub(gachaId, 3);		//召喚の書１つ：3
@@ -316,7 +316,7 @@ public class GachaManager : MonoBehaviour {
 		// 50 stones for a ten-draw (price type 2).
 		if(targetItemHaveN >= 50){
 			List<JSONNode> gachaList = DataManager.Instance.gachaList;
-		    int gachaId = (int)gachaList[currentGachaArrayN]["gachaId"].AsInt;
+		    int gachaId = gachaList[currentGachaArrayN]["gachaId"].AsInt;
 			OnClickGachaSelect_Sub(gachaId, 2);		//石50
 		} else {
 			DataManager.Instance.ShowBuyStoneObjects();
@@ -402,7 +402,7 @@ public class GachaManager : MonoBehaviour {
 		for(int i = 0; i < resultDatas.Count; i++) {
 			// Results fill the shared arrays from index 0, so the server must return no more cards
 			// than the array length.
-			DataManager.Instance.gachaResultId[i] = (int)resultDatas[i]["id"].AsInt;
+			DataManager.Instance.gachaResultId[i] = resultDatas[i]["id"].AsInt;
 
 			string type = string.Empty;
 			// Server type codes: 1 is a card and 2 is an item. Any other code is stored as "none".

@@ -65,7 +65,7 @@ public class GachaResultManager : MonoBehaviour {
 			Debug.Log("ガチャ生成 i = "+i);
 
 			// アイコンを規定の位置に生成
-			clone[ i ] = ( GameObject )Instantiate ( iconButtonPrefab, new Vector3 (cloneX, cloneY, 0), Quaternion.identity);
+			clone[ i ] = Instantiate ( iconButtonPrefab, new Vector3 (cloneX, cloneY, 0), Quaternion.identity);
 			clone[ i ].transform.SetParent ( cardObject.transform, false);
 
 			// アイテムだった場合
