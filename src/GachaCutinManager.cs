@@ -384,7 +384,7 @@ public class GachaCutinManager : MonoBehaviour
     {
         
         float current_scale = 1.0f;
-        float current_scale2 = 1.0f;
+        float current_keepOutScale = 1.0f;
         float target_scale = 1.3f;
         float current_alpha = 0f;
         float diff_scale = Mathf.Abs(current_scale - target_scale);
@@ -394,13 +394,13 @@ public class GachaCutinManager : MonoBehaviour
         {
             current_scale += Time.deltaTime * 0.3f;  // 矢印は大きい方がかっこいい
             // The keep-out tape is the one that grows more slowly.
-            current_scale2 += Time.deltaTime * 0.15f;  // 看板は大きくなりすぎると違和感
+            current_keepOutScale += Time.deltaTime * 0.15f;  // 看板は大きくなりすぎると違和感
             current_alpha += Time.deltaTime * 1f;
             current_positionY -= Time.deltaTime * 3f;
             diff_scale = target_scale - current_scale;
 
             signObject.GetComponent<RectTransform>().localScale = new Vector3(current_scale, current_scale, current_scale);
-            keepOutImage.GetComponent<RectTransform>().localScale = new Vector3(current_scale2, current_scale2, current_scale2);
+            keepOutImage.GetComponent<RectTransform>().localScale = new Vector3(current_keepOutScale, current_keepOutScale, current_keepOutScale);
             
             buildingImage.GetComponent<RectTransform>().localPosition = new Vector2(buildingImage.GetComponent<RectTransform>().localPosition.x, buildingImage.GetComponent<RectTransform>().localPosition.y + current_positionY);
             yield return new WaitForSeconds(Time.deltaTime);

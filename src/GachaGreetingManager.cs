@@ -168,17 +168,17 @@ public class GachaGreetingManager : MonoBehaviour {
 				&& notStopGacha
 			) {
 				setLastIndex = false;
-				bool overlap = true;
+				bool notOverlapped = true;
 				// j starts at 1, so index 0 is never compared.
 				for ( int j=1; j<i_rep; j++ ) {
 					if ( DataManager.Instance.gachaResultId[j] == DataManager.Instance.gachaResultId[i_rep] ) {
-						overlap = false;
+						notOverlapped = false;
 						Debug.Log ("Overlapped!");
 					}
 				}
 				// On a match, this presents that result and ends the scan by pushing i_rep to the
 				// length. Setting notStopGacha to false keeps Close_co from starting.
-				if ( overlap ) {
+				if ( notOverlapped ) {
 					notStopGacha = false;
 					isCompleted = false;
 					i = i_rep;

@@ -18,14 +18,14 @@ public class GachaSelectAnimation : MonoBehaviour {
 	CanvasRenderer coverBG;
 
 	Vector3 initButtonPosition;
-	Vector3 initButtonPosition2;
+	Vector3 initCancelButtonPosition;
 	/// <summary>
 	/// Rest positions are captured once, so each OnEnable offset is measured from them and repeated
 	/// opens do not drift.
 	/// </summary>
 	private void Awake() {
 		initButtonPosition = gachaButton.transform.localPosition;
-		initButtonPosition2 = cancelButton.transform.localPosition;
+		initCancelButtonPosition = cancelButton.transform.localPosition;
 	}
 
 	/// <summary>
@@ -57,7 +57,7 @@ public class GachaSelectAnimation : MonoBehaviour {
 
 		iTween.MoveTo(
 			cancelButton.gameObject,
-			iTween.Hash("position", initButtonPosition2, "islocal", true, "time", 0.3f, "delay", 0.4f, "easetype", iTween.EaseType.easeOutQuart)
+			iTween.Hash("position", initCancelButtonPosition, "islocal", true, "time", 0.3f, "delay", 0.4f, "easetype", iTween.EaseType.easeOutQuart)
 		);
 	}
 
