@@ -112,8 +112,8 @@ public class BuyStoneManager : Prime31.MonoBehaviourGUI
     public void Refesh()
     {
         //所持数
-        int stoneId = 1;
-        int freeStoneId = 2;
+        int stoneId = CSDEF.ITEM_STONE;
+        int freeStoneId = CSDEF.ITEM_FREESTONE;
 
         //所持数の取得
         int stoneN = DataManager.Instance.getUser_Item(stoneId).haveN;
