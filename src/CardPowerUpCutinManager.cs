@@ -134,7 +134,7 @@ public class CardPowerUpCutinManager : MonoBehaviour
         // The icon starts half a screen height above the centre and eases down toward 0.
         cardIconImage.rectTransform.localPosition = new Vector3(0, Screen.height / 2, 0);
 
-        Vector3 To = new Vector3(0, (0), 0);
+        Vector3 To = new Vector3(0, 0, 0);
         Vector3 diff_v3 = To - cardIconImage.rectTransform.localPosition;
         // Each step moves 4.5% of the remaining distance, so it slows as it nears the centre. From
         // 640 away, the first step is 28.8 and the next about 27.5.

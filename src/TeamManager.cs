@@ -113,7 +113,7 @@ public class TeamManager : MonoBehaviour {
 			User_Card currentUser_Card = DataManager.Instance.getUser_Card (willSetCardId); 
 
 			charaId = currentMaster_Card.charaId;
-			int lv = (int)currentUser_Card.lv;
+			int lv = currentUser_Card.lv;
 			//if it is not the support position
 			if(currentTeam.supportPosition-1 != i){
 
