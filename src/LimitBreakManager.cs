@@ -41,8 +41,8 @@ public class LimitBreakManager : MonoBehaviour {
 		limitBreakItemId = new int[5];
 
 
-		limitBreakItemUseN[1] = 100 * DataManager.Instance.getMaster_Card(powerUpCardId).rarity * (int)Math.Pow(10, (double)DataManager.Instance.getUser_Card (powerUpCardId).limitBreakLv);
-		limitBreakItemId [1] = 3;
+		limitBreakItemUseN[1] = 100 * DataManager.Instance.getMaster_Card(powerUpCardId).rarity * (int)Math.Pow(10, DataManager.Instance.getUser_Card (powerUpCardId).limitBreakLv);
+		limitBreakItemId [1] = CSDEF.ITEM_COIN;
 
 		limitBreakItemUseN[2] = DataManager.Instance.getMaster_Card (powerUpCardId).rarity * (DataManager.Instance.getUser_Card (powerUpCardId).limitBreakLv + 1);
 		if (DataManager.Instance.getUser_Card (powerUpCardId).limitBreakLv == 0) {
