@@ -36,10 +36,10 @@ public class SkillSlotManager : MonoBehaviour {
 	/// </summary>
 	void showAllSkill () {
 		int count = 0;
-		int targetMasterCardId = DataManager.Instance.getMaster_Card (cardId).charaId;
+		int targetCharaId = DataManager.Instance.getMaster_Card (cardId).charaId;
 		Master_Card masterCard = DataManager.Instance.getMaster_Card (cardId);
 
-		Master_CharaCardRelation charaCardRelation = DataManager.Instance.getMaster_CharaCardRelation(targetMasterCardId);
+		Master_CharaCardRelation charaCardRelation = DataManager.Instance.getMaster_CharaCardRelation(targetCharaId);
 		for (int i = 0; i < charaCardRelation.cardIds.Length; i++) {
 			if (charaCardRelation.cardIds[i] == cardId){
 				continue;
