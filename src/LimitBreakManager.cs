@@ -186,8 +186,8 @@ public class LimitBreakManager : MonoBehaviour {
 //--------------　ボタン制御　ここまで　-----------------
 
 	private void DestroyItem(){
-		GameObject[] dungeonItemList = GameObject.FindGameObjectsWithTag ("Item");
-		foreach (GameObject item in dungeonItemList) {
+		GameObject[] itemObjects = GameObject.FindGameObjectsWithTag ("Item");
+		foreach (GameObject item in itemObjects) {
 			GameObject.Destroy (item);
 		}
 	}
