@@ -180,10 +180,10 @@ public class CharaDiagramManager : MonoBehaviour
 			case 7:
 				cloneX = -293;
 				cloneY = 175;
-				Master_CharaCardRelation relation1 = DataManager.Instance.getMaster_CharaCardRelation(showCharaId);
+				Master_CharaCardRelation beFriendRelation = DataManager.Instance.getMaster_CharaCardRelation(showCharaId);
 				// Only the first listed character is shown; an empty list leaves the slot unknown.
-				if (relation1.diagramBeFriend.Length > 0)
-					charaId = relation1.diagramBeFriend[0];
+				if (beFriendRelation.diagramBeFriend.Length > 0)
+					charaId = beFriendRelation.diagramBeFriend[0];
 				break;
 				
 			case 8:
@@ -191,17 +191,17 @@ public class CharaDiagramManager : MonoBehaviour
 				cloneY = 178;
 				if (DataManager.Instance.getUser_Chara(showCharaId).loverCharaId == 0)
 					break;
-				relation1 = DataManager.Instance.getMaster_CharaCardRelation(DataManager.Instance.getUser_Chara(showCharaId).loverCharaId);
-				if (relation1.diagramBeFriend.Length > 0)
-					charaId = relation1.diagramBeFriend[0];
+				beFriendRelation = DataManager.Instance.getMaster_CharaCardRelation(DataManager.Instance.getUser_Chara(showCharaId).loverCharaId);
+				if (beFriendRelation.diagramBeFriend.Length > 0)
+					charaId = beFriendRelation.diagramBeFriend[0];
 				break;
 				
 			case 9:
 				cloneX = -295;
 				cloneY = -225;
-				Master_CharaCardRelation relation2 = DataManager.Instance.getMaster_CharaCardRelation(showCharaId);
-				if (relation2.diagramBeHate.Length > 0)
-					charaId = relation2.diagramBeHate[0];
+				Master_CharaCardRelation beHateRelation = DataManager.Instance.getMaster_CharaCardRelation(showCharaId);
+				if (beHateRelation.diagramBeHate.Length > 0)
+					charaId = beHateRelation.diagramBeHate[0];
 				break;
 				
 			case 10:
@@ -209,9 +209,9 @@ public class CharaDiagramManager : MonoBehaviour
 				cloneY = -225;
 				if (DataManager.Instance.getUser_Chara(showCharaId).loverCharaId == 0)
 					break;
-				relation2 = DataManager.Instance.getMaster_CharaCardRelation(DataManager.Instance.getUser_Chara(showCharaId).loverCharaId);
-				if (relation2.diagramBeHate.Length > 0)
-					charaId = relation2.diagramBeHate[0];
+				beHateRelation = DataManager.Instance.getMaster_CharaCardRelation(DataManager.Instance.getUser_Chara(showCharaId).loverCharaId);
+				if (beHateRelation.diagramBeHate.Length > 0)
+					charaId = beHateRelation.diagramBeHate[0];
 				break;
 				
 			case 11:
