@@ -438,8 +438,8 @@ public class CardManager : MonoBehaviour {
 	}
 
 	//アイコンボタン押下
-	public void OnClickIcon(int iconOrder){
-		StartCoroutine ("SetCard", iconOrder);
+	public void OnClickIcon(int iconCardId){
+		StartCoroutine ("SetCard", iconCardId);
 	}
 
 	//アイコン押下
