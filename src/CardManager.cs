@@ -144,7 +144,6 @@ public class CardManager : MonoBehaviour {
 	IEnumerator ShowCharaIcon(int cardId){
 		int i = 0;
 
-		int j = 1;
 		relation = DataManager.Instance.getMaster_CharaCardRelation (charaId);
 
 		string iconImageName = "icon_donothave";
@@ -192,7 +191,6 @@ public class CardManager : MonoBehaviour {
 
 			//ParentのScrollviewに追加
 			clone.transform.SetParent (iconObject.transform, false);
-			j++;
 		}
 		yield return null;
 	}
