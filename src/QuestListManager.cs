@@ -59,24 +59,24 @@ public class QuestListManager : MonoBehaviour {
         }
 
         GameObject[] iconButtonObjects = GameObject.FindGameObjectsWithTag("IconButton");
-        foreach (GameObject questButtonObject in iconButtonObjects)
+        foreach (GameObject iconButtonObject in iconButtonObjects)
         {
-            Destroy(questButtonObject);
+            Destroy(iconButtonObject);
         }
         bool isHasMain = false;
         bool hasQuest = false;
-        foreach (Master_QuestInfo x in DataManager.Instance.getMaster_QuestInfoByRegionId(inputRegionId))
+        foreach (Master_QuestInfo questInfo in DataManager.Instance.getMaster_QuestInfoByRegionId(inputRegionId))
         {
-            if (!x.isOpen)
+            if (!questInfo.isOpen)
                 continue;
-            if (!DataManager.Instance.GetIsQuestPlayable(x.questId))
+            if (!DataManager.Instance.GetIsQuestPlayable(questInfo.questId))
             {
                 continue;
             }
 
             hasQuest = true;
 
-            Master_Quest quest =  DataManager.Instance.getMaster_Quest(x.questId);
+            Master_Quest quest =  DataManager.Instance.getMaster_Quest(questInfo.questId);
             Debug.Log(string.Format("quest.questType: {0}, quest.name: {1}", quest.questType, quest.name));
             if (quest.questType == CSDEF.QUESTTYPE_MAIN)
             {
@@ -141,11 +141,11 @@ public class QuestListManager : MonoBehaviour {
 
                 // A quest never played shows "new"; a played and cleared one shows "cleared";
                 // played but not cleared shows neither.
-                if (!x.isPlayed)
+                if (!questInfo.isPlayed)
                 {
                     btnObj.transform.FindChild("QuestNewImage").gameObject.SetActive(true);
                 }
-                else if (x.isCleared)
+                else if (questInfo.isCleared)
                 {
                     btnObj.transform.FindChild("QuestClearedImage").gameObject.SetActive(true);
                 }

@@ -194,9 +194,9 @@ public class StageSelectManager : MonoBehaviour {
 	}
 
 	public void OnClickBattle() {
-		float takekickTime = 2.0f;
+		float cameraAnimationTime = 2.0f;
 		// OpenBattle runs 2.1 seconds after the click.
-		Invoke("OpenBattle", takekickTime+0.1f);
+		Invoke("OpenBattle", cameraAnimationTime+0.1f);
 	}
 
 	// カメラ演出のあと、クエスト準備画面の開始ボタンと同じく出撃する
