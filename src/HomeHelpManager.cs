@@ -13,8 +13,6 @@ public class HomeHelpManager : MonoBehaviour {
 		// is already showing.
 		this.gameObject.SetActive(false);
 		this.gameObject.SetActive(true);
-		int	BUFcardID1 = DataManager.Instance.getCurrentUser_Team().cardId[1];
-		int BUFcardID2 = DataManager.Instance.getCurrentUser_Team().cardId[2];
 
 		// Hints depend on both the tutorial step and the current mode name. A step or mode that
 		// matches no branch leaves the panel's previous visibility and text unchanged.

@@ -21,7 +21,6 @@ public class ItemAlertManager : MonoBehaviour
 			allItems.Add (data);
 		}
 		int[] itemKeys = DataManager.Instance.getUser_Item_Keys ();
-		List<Master_Item> haveStrItems = new List<Master_Item>();
 		foreach( int key in itemKeys ) {
 			User_Item item = DataManager.Instance.getUser_Item(key);
 			// Type 2 items count as experience items and type 3 as skill items. Other types are

@@ -42,8 +42,6 @@ public class PlayerInfoManager : MonoBehaviour {
 	public IEnumerator ShowImage () {
 
 		// プレイヤーのアイコン
-		int playerCardId = CSDEF.PLAYER_CARD1_ID;
-
 		// 主人公のボディタイプに行った画像をセットする
 		string imageName = "icon_player01_bodytype" + DataManager.Instance.user_Player.bodyType;
 		yield return StartCoroutine( DataManager.Instance.GetSpriteOnImageFromBundle( imageName , playerImage.GetComponent<Image>()) );
@@ -99,7 +97,7 @@ public class PlayerInfoManager : MonoBehaviour {
 		playerRankExpText.text = (master_PlayerRank.rankExpMax-DataManager.Instance.user_Player.playerRankExp) + "";	// 次にレベルまでの経験値
 		playerApText.text = string.Empty + DataManager.Instance.user_Player.playerAp +"/"+ master_PlayerRank.apMax;				//行動力
 		// Worked example: 40 exp out of a rank maximum of 200 gives a slider value of 0.2.
-		playerRankExpSlider.value = (float)DataManager.Instance.user_Player.playerRankExp/(float)master_PlayerRank.rankExpMax;	// 次のランクまでの経験値をスライダーで
+		playerRankExpSlider.value = (float)DataManager.Instance.user_Player.playerRankExp/master_PlayerRank.rankExpMax;	// 次のランクまでの経験値をスライダーで
 		playerApSlider.value = DataManager.Instance.user_Player.playerAp/(float)master_PlayerRank.apMax;				// 行動力をスライダーで
 	}
 

@@ -107,7 +107,6 @@ public class QuestListManager : MonoBehaviour {
             // worldPositionStays false.
             btnObj.transform.SetParent(base.transform, false);
             string imageName = "";
-            string questTypeStr = Master_QuestInfo.ConvertQuestTypeToString(quest.questType);
             {
                 btnObj.transform.FindChild("QuestNameText").GetComponent<Text>().text = quest.name;
                 switch (quest.questType)
@@ -260,8 +259,7 @@ public class QuestListManager : MonoBehaviour {
         {
             // サポートリスト取得
             {
-                IEnumerator supportGetCo = DataManager.Instance.GetQuestSupportList(questId);
-                yield return supportGetCo;
+                yield return DataManager.Instance.GetQuestSupportList(questId);
             }
 
             // クエストサポート編成

@@ -205,7 +205,6 @@ public class QuestManager : MonoBehaviour {
 
 	// OnClickQuestStart_coで呼ばれる
 	public IEnumerator Connect_QuestStart(){
-		int partyId = DataManager.Instance.currentPartyId;
 		User_QuestSelect userQuestSelect = DataManager.Instance.user_QuestSelect;
 		yield return StartCoroutine(DataManager.Instance.PostBattleStart(userQuestSelect.questId, userQuestSelect.teamId, userQuestSelect.supportId));
 		yield return null;
