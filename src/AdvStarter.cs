@@ -123,11 +123,11 @@ public class AdvStarter:MonoBehaviour
 
 				// Sex values 1 and 2 get fixed call names; any other value uses the player's name
 				// with a suffix.
-				if (DataManager.Instance.user_Player.sex == 1)
+				if (DataManager.Instance.user_Player.sex == CSDEF.USERSTATUS_SEX_MEN)
 				{
 					engine.Param.TrySetParameter ("callnameByChara", "おにいちゃん");
 				}
-				else if (DataManager.Instance.user_Player.sex == 2)
+				else if (DataManager.Instance.user_Player.sex == CSDEF.USERSTATUS_SEX_WOMEN)
 				{	
 					engine.Param.TrySetParameter ("callnameByChara", "おねえちゃん");
 				}

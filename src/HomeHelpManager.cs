@@ -224,7 +224,7 @@ public class HomeHelpManager : MonoBehaviour {
 		// Only the last tutorial step advances progress on close. The progress post finishes
 		// before the login request starts, so the login sees the updated step.
 		if(DataManager.Instance.tutorialProgress == 7) {
-			yield return StartCoroutine(DataManager.Instance.PostSetTutorialProgress(8));
+			yield return StartCoroutine(DataManager.Instance.PostSetTutorialProgress(CSDEF.TUTORIAL_FINISHED));
 			//BGM読み込み待ち対策によるチュートリアル修復ロジック。
 			yield return StartCoroutine(DataManager.Instance.GetAccountLogin());
 		}

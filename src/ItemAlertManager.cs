@@ -25,9 +25,9 @@ public class ItemAlertManager : MonoBehaviour
 			User_Item item = DataManager.Instance.getUser_Item(key);
 			// Type 2 items count as experience items and type 3 as skill items. Other types are
 			// ignored.
-			if ( DataManager.Instance.getMaster_Item(item.itemId).type == 2 ) {
+			if ( DataManager.Instance.getMaster_Item(item.itemId).type == CSDEF.ITEM_CARDLVUP ) {
 				ex2Sum += item.haveN;
-			} else if ( DataManager.Instance.getMaster_Item(item.itemId).type == 3 ) {
+			} else if ( DataManager.Instance.getMaster_Item(item.itemId).type == CSDEF.ITEM_CARDSKILLUP ) {
 				ex3Sum += item.haveN;
 			}
 		}
