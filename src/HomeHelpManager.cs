@@ -192,13 +192,13 @@ public class HomeHelpManager : MonoBehaviour {
 			{
 				// A null result means there is no bonus message to show, so the panel stays
 				// hidden.
-				string dt = DataManager.Instance.GetIsLoginBonusPopupShown();
-				if(dt != null) {
+				string loginBonusMessage = DataManager.Instance.GetIsLoginBonusPopupShown();
+				if(loginBonusMessage != null) {
 					// The bonus is marked viewed and then cleared, so each message appears once
 					// and does not come back when the screen reopens.
 					DataManager.Instance.user_LoginBonus.isViewed = true;
 					helpObjectsOn();
-					homeHelpText.text = dt;
+					homeHelpText.text = loginBonusMessage;
 					DataManager.Instance.user_LoginBonus.Clear();
 				}
 			}

@@ -24,14 +24,14 @@ public class HoppingManager : MonoBehaviour {
     private IEnumerator Hopping() {
 		double original_Y = GetComponent<RectTransform> ().localPosition.y;
         //初速度
-		double v0 = 30.0f;
+		double initialVelocity = 30.0f;
         //減衰率  
         double AttenuationRate = 0.8f;
         //重力加速度
         double g = -9.8f;
 
         //下に落ちるまだ跳ねる
-		while (v0 > 0.5){
+		while (initialVelocity > 0.5){
 			// Each bounce is a parabola from the current y that ends when y falls back below it.
 			// Time runs 10x faster than real time.
 			double target_Y = GetComponent<RectTransform> ().localPosition.y;
@@ -41,15 +41,15 @@ public class HoppingManager : MonoBehaviour {
 				//時間の更新
 				totalTime += Time.deltaTime * 10.0f;
 				//位置の更新
-				current_Y = (v0 * (float)totalTime) + (0.5 * g * Mathf.Pow((float)totalTime, 2)) + target_Y;
+				current_Y = (initialVelocity * (float)totalTime) + (0.5 * g * Mathf.Pow((float)totalTime, 2)) + target_Y;
 				GetComponent<RectTransform> ().localPosition = new Vector2(GetComponent<RectTransform> ().localPosition.x, (float)current_Y);
 				yield return new WaitForSeconds(Time.deltaTime * 2.0f);
 			}
 			// The last step fell below the start: it lands back on it.
 			GetComponent<RectTransform> ().localPosition = new Vector2(GetComponent<RectTransform> ().localPosition.x, (float)original_Y);
-            // v0 goes 30, 24, 19.2, and so on. 30*0.8^n drops below 0.5 at n=19, so there are 19
+            // initialVelocity goes 30, 24, 19.2, and so on. 30*0.8^n drops below 0.5 at n=19, so there are 19
             // bounces.
-            v0 = v0 * AttenuationRate;
+            initialVelocity = initialVelocity * AttenuationRate;
 		}
         yield return null;
     }

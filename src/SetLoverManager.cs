@@ -50,8 +50,8 @@ public class SetLoverManager : MonoBehaviour
 
 		clone2.transform.SetParent (this.transform, false);
 
-		string card1Name = "fg_" + DataManager.Instance.getMaster_Chara (chara1Id).filename + "01b";
-		yield return StartCoroutine (DataManager.Instance.GetSpriteOnImageFromBundle (card1Name, charaImage));
+		string charaImageName = "fg_" + DataManager.Instance.getMaster_Chara (chara1Id).filename + "01b";
+		yield return StartCoroutine (DataManager.Instance.GetSpriteOnImageFromBundle (charaImageName, charaImage));
 
 		//SYSTEM画像表示
 		yield return StartCoroutine (DataManager.Instance.GetSpriteOnImageFromBundle ("sprite_bg_system_setlover", bgImage));
