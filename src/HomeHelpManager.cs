@@ -13,8 +13,6 @@ public class HomeHelpManager : MonoBehaviour {
 		// is already showing.
 		this.gameObject.SetActive(false);
 		this.gameObject.SetActive(true);
-		int	BUFcardID1 = DataManager.Instance.getCurrentUser_Team().cardId[1];
-		int BUFcardID2 = DataManager.Instance.getCurrentUser_Team().cardId[2];
 
 		// Hints depend on both the tutorial step and the current mode name. A step or mode that
 		// matches no branch leaves the panel's previous visibility and text unchanged.
@@ -194,13 +192,13 @@ public class HomeHelpManager : MonoBehaviour {
 			{
 				// A null result means there is no bonus message to show, so the panel stays
 				// hidden.
-				string dt = DataManager.Instance.GetIsLoginBonusPopupShown();
-				if(dt != null) {
+				string loginBonusMessage = DataManager.Instance.GetIsLoginBonusPopupShown();
+				if(loginBonusMessage != null) {
 					// The bonus is marked viewed and then cleared, so each message appears once
 					// and does not come back when the screen reopens.
 					DataManager.Instance.user_LoginBonus.isViewed = true;
 					helpObjectsOn();
-					homeHelpText.text = dt;
+					homeHelpText.text = loginBonusMessage;
 					DataManager.Instance.user_LoginBonus.Clear();
 				}
 			}
@@ -226,7 +224,7 @@ public class HomeHelpManager : MonoBehaviour {
 		// Only the last tutorial step advances progress on close. The progress post finishes
 		// before the login request starts, so the login sees the updated step.
 		if(DataManager.Instance.tutorialProgress == 7) {
-			yield return StartCoroutine(DataManager.Instance.PostSetTutorialProgress(8));
+			yield return StartCoroutine(DataManager.Instance.PostSetTutorialProgress(CSDEF.TUTORIAL_FINISHED));
 			//BGM読み込み待ち対策によるチュートリアル修復ロジック。
 			yield return StartCoroutine(DataManager.Instance.GetAccountLogin());
 		}

@@ -21,14 +21,13 @@ public class ItemAlertManager : MonoBehaviour
 			allItems.Add (data);
 		}
 		int[] itemKeys = DataManager.Instance.getUser_Item_Keys ();
-		List<Master_Item> haveStrItems = new List<Master_Item>();
 		foreach( int key in itemKeys ) {
 			User_Item item = DataManager.Instance.getUser_Item(key);
 			// Type 2 items count as experience items and type 3 as skill items. Other types are
 			// ignored.
-			if ( DataManager.Instance.getMaster_Item(item.itemId).type == 2 ) {
+			if ( DataManager.Instance.getMaster_Item(item.itemId).type == CSDEF.ITEM_CARDLVUP ) {
 				ex2Sum += item.haveN;
-			} else if ( DataManager.Instance.getMaster_Item(item.itemId).type == 3 ) {
+			} else if ( DataManager.Instance.getMaster_Item(item.itemId).type == CSDEF.ITEM_CARDSKILLUP ) {
 				ex3Sum += item.haveN;
 			}
 		}
