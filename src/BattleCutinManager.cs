@@ -158,7 +158,7 @@ public class BattleCutinManager : MonoBehaviour {
 		}
 
 		chargeCutin1FgImage.rectTransform.sizeDelta = new Vector2(this.imageSize_x, this.imageSize_y);
-		chargeCutin1Object.GetComponent<RectTransform>().localPosition = (Vector2)new Vector2(0,0);
+		chargeCutin1Object.GetComponent<RectTransform>().localPosition = new Vector2(0,0);
 		chargeCutin1Object.GetComponent<CanvasGroup>().alpha = 0f;
 		chargeCutinSkillTitleText.text = "偽装展開 Lv" + DataManager.Instance.getUser_Card(cardId).weaponLv;
 		chargeCutinSkillNameText.text =  DataManager.Instance.getMaster_Card (cardId).chargeSkillName;
@@ -171,7 +171,7 @@ public class BattleCutinManager : MonoBehaviour {
 		yield return StartCoroutine (DataManager.Instance.ShowLargeCard(cardId, chargeCutin1FgImage, 1.0f, isSupport)); // fg
 		// The offset is applied after ShowLargeCard, since that call may set the image's position
 		// itself.
-		chargeCutin1FgImage.rectTransform.localPosition = (Vector2)new Vector2(chargeCutin1FgImage.rectTransform.localPosition.x - 180,chargeCutin1FgImage.rectTransform.localPosition.y + shiftY); 
+		chargeCutin1FgImage.rectTransform.localPosition = new Vector2(chargeCutin1FgImage.rectTransform.localPosition.x - 180,chargeCutin1FgImage.rectTransform.localPosition.y + shiftY); 
 		chargeCutin1FgImage.rectTransform.localScale = new Vector3 (this.multScale, this.multScale, this.multScale);
 		chargeCutinSkillNameImage.gameObject.SetActive(true); // 必殺技名
 		skillChargeEffectObject1.SetActive(true); // star
@@ -252,47 +252,47 @@ public class BattleCutinManager : MonoBehaviour {
 							if(allShowN % 2 == 1) {
 								showPosition_X = 0f;
 							} else {
-								showPosition_X = (float)-160;
+								showPosition_X = -160f;
 							}
 							break;
 						case 1:
 							if(allShowN % 2 == 1) {
-								showPosition_X = (float)-320;
+								showPosition_X = -320f;
 							} else {
-								showPosition_X = (float)160;
+								showPosition_X = 160f;
 							}
 							break;
 						case 2:
 							if(allShowN % 2 == 1) {
-								showPosition_X = (float)320;
+								showPosition_X = 320f;
 							} else {
-								showPosition_X = (float)-480;
+								showPosition_X = -480f;
 							}
 							break;
 						case 3:
 							if(allShowN % 2 == 1) {
-								showPosition_X = (float)-640;
+								showPosition_X = -640f;
 							} else {
-								showPosition_X = (float)480;
+								showPosition_X = 480f;
 							}
 							break;
 						default:
 							if(allShowN % 2 == 1) {
-								showPosition_X = (float)640;
+								showPosition_X = 640f;
 							} else {
-								showPosition_X = (float)0;
+								showPosition_X = 0f;
 							}
 							break;
 					}
 					GameObject clone3D = (GameObject)Instantiate (chargeCutinTargetPrefab,  new Vector3 (showPosition_X, 0, 0), Quaternion.identity);
 					int targetCardId = obj.GetComponent<Piece> ().getCardId ();
 					string targetImageName = "fg_" + DataManager.Instance.getMaster_Card (targetCardId).filename;
-					float targetImageSize_x = (float)640;
-					float targetImageSize_y = (float)904;
+					float targetImageSize_x = 640f;
+					float targetImageSize_y = 904f;
 					// Uses the same "01" test as the caster to pick wide or tall size.
 					if (targetImageName.IndexOf ("01") < 1) {
-						targetImageSize_x = (float)904;
-						targetImageSize_y = (float)640;
+						targetImageSize_x = 904f;
+						targetImageSize_y = 640f;
 					} 
 					clone3D.GetComponent<Image>().rectTransform.sizeDelta = new Vector2(targetImageSize_x, targetImageSize_y);
 					// Each portrait waits for its sprite, so enemies appear one at a time behind
