@@ -180,7 +180,7 @@ public class Piece : MonoBehaviour
     {
         PieceManager pieceManager = PieceManager.Instance;
         Vector2 position_LowerLeft = pieceManager.getPosition_LowerLeft();
-        return new Vector2(position_LowerLeft.x + (float) pos.x * pieceManager.grid_size, position_LowerLeft.y + (float) pos.y * pieceManager.grid_size);
+        return new Vector2(position_LowerLeft.x + pos.x * pieceManager.grid_size, position_LowerLeft.y + pos.y * pieceManager.grid_size);
     }
 
     // Use this for initialization
@@ -196,12 +196,12 @@ public class Piece : MonoBehaviour
     private void Update()
     {
         // Set Current HP
-        float value_Hp = (float) this.hp / (float) this.maxHp;
-        ((Component) this.hpSlider).GetComponent<Slider>().value = value_Hp;
+        float value_Hp = (float) this.hp / this.maxHp;
+        this.hpSlider.GetComponent<Slider>().value = value_Hp;
 
         // Set Current CP 0～1
-        float value_Cp = (float) this.cp / 100f;
-        ((Component) this.cpSlider).GetComponent<Slider>().value = value_Cp;
+        float value_Cp = this.cp / 100f;
+        this.cpSlider.GetComponent<Slider>().value = value_Cp;
 
         if (this.isPieceMoving)
         {
@@ -214,7 +214,7 @@ public class Piece : MonoBehaviour
             {
                 this.moveElapsedTime += Time.deltaTime;
                 RectTransform component_RectTransform = this.GetComponent<RectTransform>();
-                if ((double) this.moveElapsedTime > (double) Piece.MOVE_ANIMATION_SEC)
+                if (this.moveElapsedTime > Piece.MOVE_ANIMATION_SEC)
                 {
                     component_RectTransform.anchoredPosition = this.newPosition;
                     this.oldPosition = null;
@@ -322,9 +322,9 @@ public class Piece : MonoBehaviour
         this.cardWeaponLv = member.weaponLv;
         this.cardLimitBreakLv = member.limitBreakLv;
         this.maxHp = DataManager.Instance.getCardHp(this.cardId, this.cardLv);
-        this.hp = (int) this.maxHp;
+        this.hp = this.maxHp;
         this.cp = 0;
-        this.size = new Vector2((float) DataManager.Instance.getMaster_Card(this.cardId).iconSizeX, (float) DataManager.Instance.getMaster_Card(this.cardId).iconSizeY);
+        this.size = new Vector2(DataManager.Instance.getMaster_Card(this.cardId).iconSizeX, DataManager.Instance.getMaster_Card(this.cardId).iconSizeY);
         this.updateSkillList();
         base.StartCoroutine(this.setIcon());
     }
@@ -356,14 +356,14 @@ public class Piece : MonoBehaviour
             this.maxHp = DataManager.Instance.getCardHp(this.cardId, this.cardLv);
         }
 
-        this.hp = (int) this.maxHp;
+        this.hp = this.maxHp;
         this.cp = 0;
         if (enemy.atk > 0)
         {
             this.atk = enemy.atk;
         }
 
-        this.size = new Vector2((float) DataManager.Instance.getMaster_Card(this.cardId).iconSizeX, (float) DataManager.Instance.getMaster_Card(this.cardId).iconSizeY);
+        this.size = new Vector2(DataManager.Instance.getMaster_Card(this.cardId).iconSizeX, DataManager.Instance.getMaster_Card(this.cardId).iconSizeY);
         this.updateSkillList();
         base.StartCoroutine(this.setIcon());
     }
@@ -595,7 +595,7 @@ public class Piece : MonoBehaviour
     /// </summary>
     public void setCp(int changeCp)
     {
-        float fluctuation = (float) this.cp * (UnityEngine.Random.value / 5f);
+        float fluctuation = this.cp * (UnityEngine.Random.value / 5f);
         // The percentage bonus is 0 when CP is 0, or when Random.value is 0. In that case a flat
         // bonus is drawn instead: +2 with about 10% chance, +1 with about 40%, and 0 otherwise.
         if (Mathf.Abs(fluctuation) <= 0f)
@@ -682,7 +682,7 @@ public class Piece : MonoBehaviour
     public UnityEngine.Vector2 getMoveArea()
     {
         int cardSP = DataManager.Instance.getCardSp(this.cardId, this.cardLv);
-        Vector2 area = new Vector2((float) cardSP, (float) cardSP);
+        Vector2 area = new Vector2(cardSP, cardSP);
         foreach (int skillId in this.learnSkillList)
         {
             Master_Skill skill = DataManager.Instance.getMaster_Skill(skillId);
@@ -691,7 +691,7 @@ public class Piece : MonoBehaviour
                 continue;
             }
 
-            area += new Vector2((float) skill.addSp_h, (float) skill.addSp_v);
+            area += new Vector2(skill.addSp_h, skill.addSp_v);
         }
 
         return area;
@@ -1751,10 +1751,10 @@ public class Piece : MonoBehaviour
         int n = 0;
         for (int i = 1; i < DataManager.Instance.user_Quest.maxColumn; i++)
         {
-            if (Mathf.Abs(originalPosition.x - (PieceManager.Instance.getPosition_LowerLeft().x + (float) i * PieceManager.Instance.grid_size) - PieceManager.Instance.grid_size / 2f) < Mathf.Abs(originalPosition.x - (PieceManager.Instance.getPosition_LowerLeft().x + (float) n * PieceManager.Instance.grid_size) - PieceManager.Instance.grid_size / 2f))
+            if (Mathf.Abs(originalPosition.x - (PieceManager.Instance.getPosition_LowerLeft().x + i * PieceManager.Instance.grid_size) - PieceManager.Instance.grid_size / 2f) < Mathf.Abs(originalPosition.x - (PieceManager.Instance.getPosition_LowerLeft().x + n * PieceManager.Instance.grid_size) - PieceManager.Instance.grid_size / 2f))
             {
                 n = i;
-                x = PieceManager.Instance.getPosition_LowerLeft().x + (float) n * PieceManager.Instance.grid_size + PieceManager.Instance.grid_size / 2f;
+                x = PieceManager.Instance.getPosition_LowerLeft().x + n * PieceManager.Instance.grid_size + PieceManager.Instance.grid_size / 2f;
             }
         }
 
@@ -1769,10 +1769,10 @@ public class Piece : MonoBehaviour
 
         for (int j = startLine; j < endLine; j++)
         {
-            if (Mathf.Abs(originalPosition.y - (PieceManager.Instance.getPosition_LowerLeft().y + (float) j * PieceManager.Instance.grid_size) - PieceManager.Instance.grid_size / 2f) < Mathf.Abs(originalPosition.y - (PieceManager.Instance.getPosition_LowerLeft().y + (float) n * PieceManager.Instance.grid_size) - PieceManager.Instance.grid_size / 2f))
+            if (Mathf.Abs(originalPosition.y - (PieceManager.Instance.getPosition_LowerLeft().y + j * PieceManager.Instance.grid_size) - PieceManager.Instance.grid_size / 2f) < Mathf.Abs(originalPosition.y - (PieceManager.Instance.getPosition_LowerLeft().y + n * PieceManager.Instance.grid_size) - PieceManager.Instance.grid_size / 2f))
             {
                 n = j;
-                y = PieceManager.Instance.getPosition_LowerLeft().y + (float) n * PieceManager.Instance.grid_size + PieceManager.Instance.grid_size / 2f;
+                y = PieceManager.Instance.getPosition_LowerLeft().y + n * PieceManager.Instance.grid_size + PieceManager.Instance.grid_size / 2f;
             }
         }
 
