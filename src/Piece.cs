@@ -665,14 +665,12 @@ public class Piece : MonoBehaviour
     /// </summary>
     public int getSp()
     {
-        int? nullable = this.sp;
-        if (!nullable.HasValue)
+        if (!this.sp.HasValue)
         {
             this.sp = DataManager.Instance.getCardSp(this.cardId, this.cardLv);
         }
 
-        int? nullable2 = this.sp;
-        return (nullable2 != null) ? nullable2.GetValueOrDefault() : 0;
+        return this.sp ?? 0;
     }
 
     /// <summary>
@@ -707,14 +705,12 @@ public class Piece : MonoBehaviour
     /// </summary>
     public int getAtk()
     {
-        int? nullable = this.atk;
-        if (!nullable.HasValue)
+        if (!this.atk.HasValue)
         {
             this.atk = DataManager.Instance.getCardAtk(this.cardId, this.cardLv);
         }
 
-        int? nullable2 = this.atk;
-        return (nullable2 != null) ? nullable2.GetValueOrDefault() : 0;
+        return this.atk ?? 0;
     }
 
     public Vector2 getSize()
@@ -1341,7 +1337,7 @@ public class Piece : MonoBehaviour
             this.PlayCardVoice("damaged");
 
             // ダメージ発動(演出込)
-            yield return StartCoroutine(this.Damaged(newDamageValue, 10, 0));
+            yield return StartCoroutine(this.Damaged(newDamageValue, CSDEF.TIMING_DAMAGED, 0));
 
             // 与/被ダメージ後の処理
             yield return StartCoroutine(this.OpenSkill(CSDEF.TIMING_AFTERDAMAGED, attackTarget, 0));
