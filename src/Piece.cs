@@ -1024,9 +1024,9 @@ public class Piece : MonoBehaviour
         Debug.Log("特攻＆特防チェック開始: "+this.getName() + "の攻撃！ Lv="+this.cardLv );
         bool isSuisideAttackable = false;
         bool isReducedWeaponAvailable = false;
-        int isReducedWeaponSkillId = 0;
-        float isSuisideAttackMult = 1f;
-        float isReducedWeaponMult = 1f;
+        int reducedWeaponSkillId = 0;
+        float suisideAttackMult = 1f;
+        float reducedWeaponMult = 1f;
 
         Debug.Log("this.learnSkillList: "+ this.learnSkillList.Count);
         // Anti-skill bonus: each of the attacker's skills whose antiSkillId matches one of the
@@ -1055,8 +1055,8 @@ public class Piece : MonoBehaviour
                     if (attackingSkill.antiSkillId == targetSkillId)
                     {
                         isSuisideAttackable = true;
-                        isSuisideAttackMult *= attackingSkill.mult / 100f;
-                        Debug.Log("特攻...isSuisideAttackMult: " + isSuisideAttackMult);
+                        suisideAttackMult *= attackingSkill.mult / 100f;
+                        Debug.Log("特攻...suisideAttackMult: " + suisideAttackMult);
                     }
                 }
             }
@@ -1072,22 +1072,22 @@ public class Piece : MonoBehaviour
             if (attackingWeaponId == targetSkill.reduceWeaponId)
             {
                 isReducedWeaponAvailable = true;
-                isReducedWeaponSkillId = targetSkill.skillId;
-                isReducedWeaponMult *= targetSkill.mult / 100f;
+                reducedWeaponSkillId = targetSkill.skillId;
+                reducedWeaponMult *= targetSkill.mult / 100f;
             }
         }
 
         if (isSuisideAttackable)
         {
-            damageMult = damageMult * isSuisideAttackMult;
+            damageMult = damageMult * suisideAttackMult;
             yield return StartCoroutine(OpenSkill(CSDEF.TIMING_SUISIDEATTACK, attackTarget, 0));
         }
 
         if (isReducedWeaponAvailable)
         {
-            Debug.Log("isReducedWeaponMult: " + isReducedWeaponMult);
-            damageMult = damageMult * isReducedWeaponMult;
-            yield return StartCoroutine(PieceManager.Instance.PlayCutin(targetPiece, isReducedWeaponSkillId, false, targetPiece.gameObject.transform.localPosition));
+            Debug.Log("reducedWeaponMult: " + reducedWeaponMult);
+            damageMult = damageMult * reducedWeaponMult;
+            yield return StartCoroutine(PieceManager.Instance.PlayCutin(targetPiece, reducedWeaponSkillId, false, targetPiece.gameObject.transform.localPosition));
         }
 
         float weaponAtkMult = DataManager.Instance.getMaster_Weapon(attackingWeaponId).atkMult;
@@ -1783,9 +1783,9 @@ public class Piece : MonoBehaviour
         Vector3 gridPosition = Piece.getGridPosition(originalPosition + new Vector3(PieceManager.Instance.grid_size / 2f, PieceManager.Instance.grid_size / 2f, 0f), isEnemy);
         // Adding half a cell to a centre gives a 1-based index. For example, the centre of cell 2
         // yields 3.
-        float num = (gridPosition.x + PieceManager.Instance.grid_size / 2f - PieceManager.Instance.getPosition_LowerLeft().x) / PieceManager.Instance.grid_size;
-        float num2 = (gridPosition.y + PieceManager.Instance.grid_size / 2f - PieceManager.Instance.getPosition_LowerLeft().y) / PieceManager.Instance.grid_size;
-        return new Vector3(num, num2, 0f);
+        float formationX = (gridPosition.x + PieceManager.Instance.grid_size / 2f - PieceManager.Instance.getPosition_LowerLeft().x) / PieceManager.Instance.grid_size;
+        float formationY = (gridPosition.y + PieceManager.Instance.grid_size / 2f - PieceManager.Instance.getPosition_LowerLeft().y) / PieceManager.Instance.grid_size;
+        return new Vector3(formationX, formationY, 0f);
     }
 
     public bool GetSkillActivated(int skillOrderN)
@@ -1804,9 +1804,9 @@ public class Piece : MonoBehaviour
 
         // The value falls in 0–98, so a rate of 99 or 100 always fires, and rate r fires with
         // probability r/99.
-        int sec = Mathf.FloorToInt(UnityEngine.Random.value * 99f);
+        int roll = Mathf.FloorToInt(UnityEngine.Random.value * 99f);
 
-        if (sec < this.getSkillRate2Use(skillId) || DataManager.Instance.enableSkill100Test)
+        if (roll < this.getSkillRate2Use(skillId) || DataManager.Instance.enableSkill100Test)
         {
             return true;
         }
