@@ -339,7 +339,7 @@ public class BattleManager : MonoBehaviour
             var teamPiece = teamPieceObj.GetComponent<Piece>();
 
             // バトルに参加するメンバー
-            if (i < 4)
+            if (i < maxTeamN)
             {
                 teamPieceObj.SetActive(true);
                 teamStatus.SetActive(true);
@@ -448,12 +448,12 @@ public class BattleManager : MonoBehaviour
             battleInfo.EnemyPieceList.Add(piece);
             // The rect is sized in grid cells times grid_size, so enemies larger than one cell
             // cover several cells.
-            _enemyClone.GetComponent<RectTransform>().sizeDelta = (Vector2)piece.getSize() * PieceManager.Instance.grid_size;
+            _enemyClone.GetComponent<RectTransform>().sizeDelta = piece.getSize() * PieceManager.Instance.grid_size;
         }
 
         DataManager.Instance.ShowNowDownloadingObjects(false, string.Empty);
         nextPhase = BattleInfo.ProcessPhase.MySetup;
-        yield return new WaitForFixedUpdate(); ;
+        yield return new WaitForFixedUpdate();
     }
 
     /// <summary>
@@ -819,7 +819,7 @@ public class BattleManager : MonoBehaviour
 
             // 移動パス検索
             Piece targetPiece = null;
-            var targetHateList = new List<TargetHate>(); ;
+            var targetHateList = new List<TargetHate>();
             foreach (var tObj in teamPieceList)
             {
                 if (tObj == null)
@@ -1326,7 +1326,7 @@ public class BattleManager : MonoBehaviour
             var teamPiece = teamPieceObj.GetComponent<Piece>();
 
             // バトルに参加するメンバー
-            if (i < 4)
+            if (i < maxTeamN)
             {
                 teamPieceObj.SetActive(true);
                 teamStatus.SetActive(true);
@@ -1531,7 +1531,7 @@ public class BattleManager : MonoBehaviour
     public User_Quest.Phase.Enemy.Position InitEnemyPosition(int orderN, User_Quest.Phase phase)
     {
         var enemyN = phase.enemies.Count;
-        var fLine = battleInfo.questInfo.maxRow;
+        var maxY = battleInfo.questInfo.maxRow;
         var maxX = battleInfo.questInfo.maxColumn;
 
         var label = battleInfo.questInfo.label;
@@ -1585,7 +1585,7 @@ public class BattleManager : MonoBehaviour
                     else if (orderN == 2)
                     {
                         x = maxX / 2 + 1;
-                        y = fLine / 2;
+                        y = maxY / 2;
                     }
                     break;
             }
@@ -1660,7 +1660,7 @@ public class BattleManager : MonoBehaviour
         }
 
         // 通常敵配置
-        int areaN = maxX * (fLine- (int)PieceManager.Instance.frontLine) / enemyN;
+        int areaN = maxX * (maxY- (int)PieceManager.Instance.frontLine) / enemyN;
         int seed = UnityEngine.Random.Range(areaN * orderN + 1, (areaN * orderN) + areaN);
         if (phase != null)
         {
@@ -1981,7 +1981,7 @@ public class BattleManager : MonoBehaviour
         }
         else if (effectFilename.Contains("status"))
         {
-            GameObject killedEffect = Instantiate(
+            GameObject statusEffect = Instantiate(
                 prefab,
                 iconPosition,    // 無回転で初期位置
                 Quaternion.identity
