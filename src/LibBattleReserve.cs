@@ -15,13 +15,13 @@ public class LibBattleReserve
 		int questId = user_QuestSelect.questId;
 		int phaseNo = phase.phaseNo;
 		int teamId = user_QuestSelect.teamId;
-		int num = user_QuestSelect.supportId;
+		int supportId = user_QuestSelect.supportId;
 		// ToSaveData reads the Length of team, enemy and drop, so they are set here before serializing.
 		LibBattleReserve.SaveInfo saveInfo = new LibBattleReserve.SaveInfo();
 		saveInfo.questId = questId;
 		saveInfo.phase = phaseNo;
 		saveInfo.teamId = teamId;
-		saveInfo.supportPlayerId = num;
+		saveInfo.supportPlayerId = supportId;
 		saveInfo.team = mng.teamPieceList.ConvertAll(obj => LibBattleReserve.makeCharaInfo((obj == null) ? null : obj.GetComponent<Piece>(), false)).ToArray();
 		saveInfo.enemy = mng.enemyPieceList.ConvertAll(obj => LibBattleReserve.makeCharaInfo((obj == null) ? null : obj.GetComponent<Piece>(), true)).ToArray();
 		saveInfo.drop = DataManager.Instance.user_Quest.dropedList.ConvertAll(d => new LibBattleReserve.SaveInfo.Drop { id = d.itemId, type = (LibBattleReserve.SaveInfo.Drop.DropType)d.type, value = d.num }).ToArray();
@@ -47,7 +47,7 @@ public class LibBattleReserve
 		chara.skillLv = piece.getCardSkillLv();
 		chara.weaponLv = piece.getCardWeaponLv();
 		chara.cp = piece.getCp();
-		chara.pos = LibBattleReserve.SaveInfo.Chara.Position.VectorToPosition(((Component)piece).GetComponent<RectTransform>().anchoredPosition, isEnemy);
+		chara.pos = LibBattleReserve.SaveInfo.Chara.Position.VectorToPosition(piece.GetComponent<RectTransform>().anchoredPosition, isEnemy);
 		// sp is written as the fixed value 1 rather than read from the piece.
 		chara.sp = 1;
 		List<LibBattleReserve.SaveInfo.Chara.BuffDebuff> list = new List<LibBattleReserve.SaveInfo.Chara.BuffDebuff>();
@@ -111,7 +111,7 @@ public class LibBattleReserve
 		/// </summary>
 		private const int SAVEDATA_VERSION = 1;
 
-		public int savedataVersion = 1;
+		public int savedataVersion = SAVEDATA_VERSION;
 
 		public int questId;
 
@@ -142,7 +142,7 @@ public class LibBattleReserve
 		public string ToSaveData()
 		{
 			string text = string.Empty;
-			text += string.Format("\"savedataVersion\":{0},", 1);
+			text += string.Format("\"savedataVersion\":{0},", SAVEDATA_VERSION);
 			text += string.Format("\"questId\":{0},", this.questId);
 			text += string.Format("\"phase\":{0},", this.phase);
 			text += string.Format("\"teamId\":{0},", this.teamId);
@@ -499,10 +499,10 @@ public class LibBattleReserve
 				if (json != null)
 				{
 					drop.id = json["id"].AsInt;
-					int num = json["type"].AsInt;
+					int typeValue = json["type"].AsInt;
 					// A stored type outside the enum, such as 5, falls back to NONE instead of an
 					// undefined enum value.
-					drop.type = ((!Enum.IsDefined(typeof(LibBattleReserve.SaveInfo.Drop.DropType), num)) ? LibBattleReserve.SaveInfo.Drop.DropType.NONE : ((LibBattleReserve.SaveInfo.Drop.DropType)Enum.ToObject(typeof(LibBattleReserve.SaveInfo.Drop.DropType), num)));
+					drop.type = ((!Enum.IsDefined(typeof(LibBattleReserve.SaveInfo.Drop.DropType), typeValue)) ? LibBattleReserve.SaveInfo.Drop.DropType.NONE : ((LibBattleReserve.SaveInfo.Drop.DropType)Enum.ToObject(typeof(LibBattleReserve.SaveInfo.Drop.DropType), typeValue)));
 					drop.value = json["value"].AsInt;
 				}
 				return drop;
