@@ -126,16 +126,16 @@ public class BattleStatusManager : MonoBehaviour {
     this.SkillSlotInfoTitleText.text = "ADDITIONAL SKILL";
     this.SkillSlotInfoText.text = "？？？";
 
-    string skillSlotImageName;
-    skillSlotImageName = DataManager.Instance.getMaster_Weapon(weaponId).filename;
-    this.cardWeaponImage.GetComponent<Image>().sprite = Resources.Load("Icons/Weapon/icon_weapon_" + skillSlotImageName, typeof(Sprite)) as Sprite;
+    string weaponImageName;
+    weaponImageName = DataManager.Instance.getMaster_Weapon(weaponId).filename;
+    this.cardWeaponImage.GetComponent<Image>().sprite = Resources.Load("Icons/Weapon/icon_weapon_" + weaponImageName, typeof(Sprite)) as Sprite;
     this.cardElementImage.GetComponent<Image>().sprite = Resources.Load("Icons/Element/icon_element_" + DataManager.Instance.getMaster_Element(elementId).filename, typeof(Sprite)) as Sprite;
 
     // The normal attack range uses the card's weapon, and the charge attack range uses the
     // charge-skill weapon, which can differ.
-    this.normalAttackRangeImage.GetComponent<Image>().sprite = Resources.Load("Icons/Weapon/range_weapon_" + skillSlotImageName, typeof(Sprite)) as Sprite;
-    string SkillslotImageName = DataManager.Instance.getMaster_Weapon(chargeSkillweaponId).filename;
-    this.chargeAttackRangeImage.GetComponent<Image>().sprite = Resources.Load("Icons/Weapon/range_weapon_" + SkillslotImageName, typeof(Sprite)) as Sprite;
+    this.normalAttackRangeImage.GetComponent<Image>().sprite = Resources.Load("Icons/Weapon/range_weapon_" + weaponImageName, typeof(Sprite)) as Sprite;
+    string chargeSkillWeaponImageName = DataManager.Instance.getMaster_Weapon(chargeSkillweaponId).filename;
+    this.chargeAttackRangeImage.GetComponent<Image>().sprite = Resources.Load("Icons/Weapon/range_weapon_" + chargeSkillWeaponImageName, typeof(Sprite)) as Sprite;
   }
 
   private IEnumerator ShowImage(int cardId) {
