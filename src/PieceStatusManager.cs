@@ -135,7 +135,7 @@ public class PieceStatusManager : MonoBehaviour {
 		hpText.text = string.Format("{0}/{1}", piece.getHp(),piece.getMaxHp());
 		// Slider value is HP as a fraction, e.g. 30/120 gives 0.25. A max HP of 0 would divide by
 		// zero.
-		hpSlider.value = (float)piece.getHp()/(float)piece.getMaxHp();
+		hpSlider.value = (float)piece.getHp()/piece.getMaxHp();
 		if (piece.getIsFullCharge()) {
 			mpText.text = "100%";
 			// Each frame sprite is loaded once, when the charge crosses into or out of full charge.
@@ -179,8 +179,7 @@ public class PieceStatusManager : MonoBehaviour {
 		int pieceCountStatus=0;
 		// Status ids are scanned in master order, so icons fill the slots from the left in that
 		// order.
-		int master_statusLeni = (int)DataManager.Instance.master_Status.Length;
-		for (int i=0; i<master_statusLeni; ++i) {
+		for (int i=0; i<DataManager.Instance.master_Status.Length; ++i) {
 			if( piece.getStatusFlag(i) == true ){
 				// A status flag with zero turns left gets no icon.
 				if( piece.getStatusTurn(i) > 0 ){
