@@ -17,10 +17,8 @@ public class GameOverManager : MonoBehaviour {
         }
         else
         {
-            int useItemId1 = CSDEF.ITEM_STONE;
-            int useItemId2 = CSDEF.ITEM_FREESTONE;
             // Both stone item kinds count toward the displayed total.
-            int stoneNum = DataManager.Instance.getUser_Item(useItemId1).haveN + DataManager.Instance.getUser_Item(useItemId2).haveN;
+            int stoneNum = DataManager.Instance.getUser_Item(CSDEF.ITEM_STONE).haveN + DataManager.Instance.getUser_Item(CSDEF.ITEM_FREESTONE).haveN;
             battleGameOverText.text = "仲間ユニットが全員倒れました。\n転光石を使って復活しますか？\n現在の所持数: " + stoneNum + "個";
             this.transform.FindChild("ContinueButton").gameObject.SetActive(true);
         }
