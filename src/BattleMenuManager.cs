@@ -56,7 +56,7 @@ public class BattleMenuManager : MonoBehaviour
 
             //表示先
             int dis_i = index;
-            int i = index;;
+            int i = index;
 
             //位置調整
             int WNum = 4;
