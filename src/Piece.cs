@@ -180,7 +180,7 @@ public class Piece : MonoBehaviour
     {
         PieceManager pieceManager = PieceManager.Instance;
         Vector2 position_LowerLeft = pieceManager.getPosition_LowerLeft();
-        return new Vector2(position_LowerLeft.x + (float) pos.x * pieceManager.grid_size, position_LowerLeft.y + (float) pos.y * pieceManager.grid_size);
+        return new Vector2(position_LowerLeft.x + pos.x * pieceManager.grid_size, position_LowerLeft.y + pos.y * pieceManager.grid_size);
     }
 
     // Use this for initialization
@@ -196,12 +196,12 @@ public class Piece : MonoBehaviour
     private void Update()
     {
         // Set Current HP
-        float value_Hp = (float) this.hp / (float) this.maxHp;
-        ((Component) this.hpSlider).GetComponent<Slider>().value = value_Hp;
+        float value_Hp = (float) this.hp / this.maxHp;
+        this.hpSlider.GetComponent<Slider>().value = value_Hp;
 
         // Set Current CP 0～1
-        float value_Cp = (float) this.cp / 100f;
-        ((Component) this.cpSlider).GetComponent<Slider>().value = value_Cp;
+        float value_Cp = this.cp / 100f;
+        this.cpSlider.GetComponent<Slider>().value = value_Cp;
 
         if (this.isPieceMoving)
         {
@@ -214,7 +214,7 @@ public class Piece : MonoBehaviour
             {
                 this.moveElapsedTime += Time.deltaTime;
                 RectTransform component_RectTransform = this.GetComponent<RectTransform>();
-                if ((double) this.moveElapsedTime > (double) Piece.MOVE_ANIMATION_SEC)
+                if (this.moveElapsedTime > Piece.MOVE_ANIMATION_SEC)
                 {
                     component_RectTransform.anchoredPosition = this.newPosition;
                     this.oldPosition = null;
@@ -322,9 +322,9 @@ public class Piece : MonoBehaviour
         this.cardWeaponLv = member.weaponLv;
         this.cardLimitBreakLv = member.limitBreakLv;
         this.maxHp = DataManager.Instance.getCardHp(this.cardId, this.cardLv);
-        this.hp = (int) this.maxHp;
+        this.hp = this.maxHp;
         this.cp = 0;
-        this.size = new Vector2((float) DataManager.Instance.getMaster_Card(this.cardId).iconSizeX, (float) DataManager.Instance.getMaster_Card(this.cardId).iconSizeY);
+        this.size = new Vector2(DataManager.Instance.getMaster_Card(this.cardId).iconSizeX, DataManager.Instance.getMaster_Card(this.cardId).iconSizeY);
         this.updateSkillList();
         base.StartCoroutine(this.setIcon());
     }
@@ -356,14 +356,14 @@ public class Piece : MonoBehaviour
             this.maxHp = DataManager.Instance.getCardHp(this.cardId, this.cardLv);
         }
 
-        this.hp = (int) this.maxHp;
+        this.hp = this.maxHp;
         this.cp = 0;
         if (enemy.atk > 0)
         {
             this.atk = enemy.atk;
         }
 
-        this.size = new Vector2((float) DataManager.Instance.getMaster_Card(this.cardId).iconSizeX, (float) DataManager.Instance.getMaster_Card(this.cardId).iconSizeY);
+        this.size = new Vector2(DataManager.Instance.getMaster_Card(this.cardId).iconSizeX, DataManager.Instance.getMaster_Card(this.cardId).iconSizeY);
         this.updateSkillList();
         base.StartCoroutine(this.setIcon());
     }
@@ -595,7 +595,7 @@ public class Piece : MonoBehaviour
     /// </summary>
     public void setCp(int changeCp)
     {
-        float fluctuation = (float) this.cp * (UnityEngine.Random.value / 5f);
+        float fluctuation = this.cp * (UnityEngine.Random.value / 5f);
         // The percentage bonus is 0 when CP is 0, or when Random.value is 0. In that case a flat
         // bonus is drawn instead: +2 with about 10% chance, +1 with about 40%, and 0 otherwise.
         if (Mathf.Abs(fluctuation) <= 0f)
@@ -665,14 +665,12 @@ public class Piece : MonoBehaviour
     /// </summary>
     public int getSp()
     {
-        int? nullable = this.sp;
-        if (!nullable.HasValue)
+        if (!this.sp.HasValue)
         {
             this.sp = DataManager.Instance.getCardSp(this.cardId, this.cardLv);
         }
 
-        int? nullable2 = this.sp;
-        return (nullable2 != null) ? nullable2.GetValueOrDefault() : 0;
+        return this.sp ?? 0;
     }
 
     /// <summary>
@@ -682,7 +680,7 @@ public class Piece : MonoBehaviour
     public UnityEngine.Vector2 getMoveArea()
     {
         int cardSP = DataManager.Instance.getCardSp(this.cardId, this.cardLv);
-        Vector2 area = new Vector2((float) cardSP, (float) cardSP);
+        Vector2 area = new Vector2(cardSP, cardSP);
         foreach (int skillId in this.learnSkillList)
         {
             Master_Skill skill = DataManager.Instance.getMaster_Skill(skillId);
@@ -691,7 +689,7 @@ public class Piece : MonoBehaviour
                 continue;
             }
 
-            area += new Vector2((float) skill.addSp_h, (float) skill.addSp_v);
+            area += new Vector2(skill.addSp_h, skill.addSp_v);
         }
 
         return area;
@@ -707,14 +705,12 @@ public class Piece : MonoBehaviour
     /// </summary>
     public int getAtk()
     {
-        int? nullable = this.atk;
-        if (!nullable.HasValue)
+        if (!this.atk.HasValue)
         {
             this.atk = DataManager.Instance.getCardAtk(this.cardId, this.cardLv);
         }
 
-        int? nullable2 = this.atk;
-        return (nullable2 != null) ? nullable2.GetValueOrDefault() : 0;
+        return this.atk ?? 0;
     }
 
     public Vector2 getSize()
@@ -1028,9 +1024,9 @@ public class Piece : MonoBehaviour
         Debug.Log("特攻＆特防チェック開始: "+this.getName() + "の攻撃！ Lv="+this.cardLv );
         bool isSuisideAttackable = false;
         bool isReducedWeaponAvailable = false;
-        int isReducedWeaponSkillId = 0;
-        float isSuisideAttackMult = 1f;
-        float isReducedWeaponMult = 1f;
+        int reducedWeaponSkillId = 0;
+        float suisideAttackMult = 1f;
+        float reducedWeaponMult = 1f;
 
         Debug.Log("this.learnSkillList: "+ this.learnSkillList.Count);
         // Anti-skill bonus: each of the attacker's skills whose antiSkillId matches one of the
@@ -1059,8 +1055,8 @@ public class Piece : MonoBehaviour
                     if (attackingSkill.antiSkillId == targetSkillId)
                     {
                         isSuisideAttackable = true;
-                        isSuisideAttackMult *= attackingSkill.mult / 100f;
-                        Debug.Log("特攻...isSuisideAttackMult: " + isSuisideAttackMult);
+                        suisideAttackMult *= attackingSkill.mult / 100f;
+                        Debug.Log("特攻...suisideAttackMult: " + suisideAttackMult);
                     }
                 }
             }
@@ -1076,22 +1072,22 @@ public class Piece : MonoBehaviour
             if (attackingWeaponId == targetSkill.reduceWeaponId)
             {
                 isReducedWeaponAvailable = true;
-                isReducedWeaponSkillId = targetSkill.skillId;
-                isReducedWeaponMult *= targetSkill.mult / 100f;
+                reducedWeaponSkillId = targetSkill.skillId;
+                reducedWeaponMult *= targetSkill.mult / 100f;
             }
         }
 
         if (isSuisideAttackable)
         {
-            damageMult = damageMult * isSuisideAttackMult;
+            damageMult = damageMult * suisideAttackMult;
             yield return StartCoroutine(OpenSkill(CSDEF.TIMING_SUISIDEATTACK, attackTarget, 0));
         }
 
         if (isReducedWeaponAvailable)
         {
-            Debug.Log("isReducedWeaponMult: " + isReducedWeaponMult);
-            damageMult = damageMult * isReducedWeaponMult;
-            yield return StartCoroutine(PieceManager.Instance.PlayCutin(targetPiece, isReducedWeaponSkillId, false, targetPiece.gameObject.transform.localPosition));
+            Debug.Log("reducedWeaponMult: " + reducedWeaponMult);
+            damageMult = damageMult * reducedWeaponMult;
+            yield return StartCoroutine(PieceManager.Instance.PlayCutin(targetPiece, reducedWeaponSkillId, false, targetPiece.gameObject.transform.localPosition));
         }
 
         float weaponAtkMult = DataManager.Instance.getMaster_Weapon(attackingWeaponId).atkMult;
@@ -1341,7 +1337,7 @@ public class Piece : MonoBehaviour
             this.PlayCardVoice("damaged");
 
             // ダメージ発動(演出込)
-            yield return StartCoroutine(this.Damaged(newDamageValue, 10, 0));
+            yield return StartCoroutine(this.Damaged(newDamageValue, CSDEF.TIMING_DAMAGED, 0));
 
             // 与/被ダメージ後の処理
             yield return StartCoroutine(this.OpenSkill(CSDEF.TIMING_AFTERDAMAGED, attackTarget, 0));
@@ -1751,10 +1747,10 @@ public class Piece : MonoBehaviour
         int n = 0;
         for (int i = 1; i < DataManager.Instance.user_Quest.maxColumn; i++)
         {
-            if (Mathf.Abs(originalPosition.x - (PieceManager.Instance.getPosition_LowerLeft().x + (float) i * PieceManager.Instance.grid_size) - PieceManager.Instance.grid_size / 2f) < Mathf.Abs(originalPosition.x - (PieceManager.Instance.getPosition_LowerLeft().x + (float) n * PieceManager.Instance.grid_size) - PieceManager.Instance.grid_size / 2f))
+            if (Mathf.Abs(originalPosition.x - (PieceManager.Instance.getPosition_LowerLeft().x + i * PieceManager.Instance.grid_size) - PieceManager.Instance.grid_size / 2f) < Mathf.Abs(originalPosition.x - (PieceManager.Instance.getPosition_LowerLeft().x + n * PieceManager.Instance.grid_size) - PieceManager.Instance.grid_size / 2f))
             {
                 n = i;
-                x = PieceManager.Instance.getPosition_LowerLeft().x + (float) n * PieceManager.Instance.grid_size + PieceManager.Instance.grid_size / 2f;
+                x = PieceManager.Instance.getPosition_LowerLeft().x + n * PieceManager.Instance.grid_size + PieceManager.Instance.grid_size / 2f;
             }
         }
 
@@ -1769,10 +1765,10 @@ public class Piece : MonoBehaviour
 
         for (int j = startLine; j < endLine; j++)
         {
-            if (Mathf.Abs(originalPosition.y - (PieceManager.Instance.getPosition_LowerLeft().y + (float) j * PieceManager.Instance.grid_size) - PieceManager.Instance.grid_size / 2f) < Mathf.Abs(originalPosition.y - (PieceManager.Instance.getPosition_LowerLeft().y + (float) n * PieceManager.Instance.grid_size) - PieceManager.Instance.grid_size / 2f))
+            if (Mathf.Abs(originalPosition.y - (PieceManager.Instance.getPosition_LowerLeft().y + j * PieceManager.Instance.grid_size) - PieceManager.Instance.grid_size / 2f) < Mathf.Abs(originalPosition.y - (PieceManager.Instance.getPosition_LowerLeft().y + n * PieceManager.Instance.grid_size) - PieceManager.Instance.grid_size / 2f))
             {
                 n = j;
-                y = PieceManager.Instance.getPosition_LowerLeft().y + (float) n * PieceManager.Instance.grid_size + PieceManager.Instance.grid_size / 2f;
+                y = PieceManager.Instance.getPosition_LowerLeft().y + n * PieceManager.Instance.grid_size + PieceManager.Instance.grid_size / 2f;
             }
         }
 
@@ -1787,9 +1783,9 @@ public class Piece : MonoBehaviour
         Vector3 gridPosition = Piece.getGridPosition(originalPosition + new Vector3(PieceManager.Instance.grid_size / 2f, PieceManager.Instance.grid_size / 2f, 0f), isEnemy);
         // Adding half a cell to a centre gives a 1-based index. For example, the centre of cell 2
         // yields 3.
-        float num = (gridPosition.x + PieceManager.Instance.grid_size / 2f - PieceManager.Instance.getPosition_LowerLeft().x) / PieceManager.Instance.grid_size;
-        float num2 = (gridPosition.y + PieceManager.Instance.grid_size / 2f - PieceManager.Instance.getPosition_LowerLeft().y) / PieceManager.Instance.grid_size;
-        return new Vector3(num, num2, 0f);
+        float formationX = (gridPosition.x + PieceManager.Instance.grid_size / 2f - PieceManager.Instance.getPosition_LowerLeft().x) / PieceManager.Instance.grid_size;
+        float formationY = (gridPosition.y + PieceManager.Instance.grid_size / 2f - PieceManager.Instance.getPosition_LowerLeft().y) / PieceManager.Instance.grid_size;
+        return new Vector3(formationX, formationY, 0f);
     }
 
     public bool GetSkillActivated(int skillOrderN)
@@ -1808,9 +1804,9 @@ public class Piece : MonoBehaviour
 
         // The value falls in 0–98, so a rate of 99 or 100 always fires, and rate r fires with
         // probability r/99.
-        int sec = Mathf.FloorToInt(UnityEngine.Random.value * 99f);
+        int roll = Mathf.FloorToInt(UnityEngine.Random.value * 99f);
 
-        if (sec < this.getSkillRate2Use(skillId) || DataManager.Instance.enableSkill100Test)
+        if (roll < this.getSkillRate2Use(skillId) || DataManager.Instance.enableSkill100Test)
         {
             return true;
         }
