@@ -9,7 +9,6 @@ using SimpleJSON;
 using Prime31;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
-using System.Linq;
 using System.Security.Cryptography;
 
 public class DataManager : MonoBehaviour
@@ -1117,7 +1116,7 @@ public class DataManager : MonoBehaviour
             Instance.user_Region[regionId] = new User_Region(json);
         }
     }
-    public User_Region gerUser_Region(int regionId)
+    public User_Region getUser_Region(int regionId)
     {
         if (!Instance.user_Region.ContainsKey(regionId))
         {
@@ -1737,7 +1736,7 @@ public class DataManager : MonoBehaviour
     public string get_charaName(int cardId, bool isSupport)
     {
         int charaId = Instance.getMaster_Card(cardId).charaId;
-        Master_Chara name = Instance.getMaster_Chara(charaId);
+        Master_Chara chara = Instance.getMaster_Chara(charaId);
 
         // 主人公の場合
         if (charaId == CSDEF.PLAYER_CHARA_ID) {
@@ -1748,7 +1747,7 @@ public class DataManager : MonoBehaviour
             return Instance.user_Player.playerName;
         }
 
-        return name.name;
+        return chara.name;
     }
 
     /// <summary>
@@ -1778,9 +1777,9 @@ public class DataManager : MonoBehaviour
     /// <param name="cardId">Card identifier.</param>
     public void set_haveN(int cardId)
     {
-        User_Card have;
-        have = Instance.getUser_Card(cardId);
-        have.have = 1;
+        User_Card userCard;
+        userCard = Instance.getUser_Card(cardId);
+        userCard.have = 1;
     }
 
     /// <summary>
@@ -1789,9 +1788,9 @@ public class DataManager : MonoBehaviour
     /// <param name="cardId">Card identifier.</param>
     /// <param name="addCardSkillLv">Add card skill lv.</param>
     public void set_cardSkillLv(int cardId,int addCardSkillLv){
-        User_Card skillCardLv;
-        skillCardLv = Instance.getUser_Card(cardId);
-        skillCardLv.skillLv += addCardSkillLv;
+        User_Card userCard;
+        userCard = Instance.getUser_Card(cardId);
+        userCard.skillLv += addCardSkillLv;
     }
 
     /// <summary>
@@ -1800,9 +1799,9 @@ public class DataManager : MonoBehaviour
     /// <param name="cardId">Card identifier.</param>
     /// <param name="addLimitBreakLv">Add limit break lv.</param>
     public void set_cardLimitBreakLv(int cardId,int addLimitBreakLv){
-        User_Card cardLimitBreak;
-        cardLimitBreak = Instance.getUser_Card(cardId);
-        cardLimitBreak.limitBreakLv += addLimitBreakLv;
+        User_Card userCard;
+        userCard = Instance.getUser_Card(cardId);
+        userCard.limitBreakLv += addLimitBreakLv;
     }
 
     public bool getIsSupportInQuest(int orderN){
@@ -2035,7 +2034,7 @@ public class DataManager : MonoBehaviour
     public IEnumerator APICall(WaitForSeconds waitSec)
     {
         // ロード画像開始
-        GameObject loadCanvas = Instantiate(loadCanvasPrefab, this.transform.position, Quaternion.identity) as GameObject;
+        GameObject loadCanvas = Instantiate(loadCanvasPrefab, this.transform.position, Quaternion.identity);
 
         // 最低何秒待たせるか
         if(waitSec != null) yield return waitSec;
@@ -2703,12 +2702,12 @@ public class DataManager : MonoBehaviour
         {
             int cardSkillLv = getUser_Card(cardId).skillLv;
 
-            double damageRate = 1.0d;
-            double damageExpornent = 2.0d;
-            double damageBias = 100.0d;
+            double coinRate = 1.0d;
+            double coinExponent = 2.0d;
+            double coinBias = 100.0d;
             double result =
-                damageRate * System.Math.Pow(cardSkillLv, damageExpornent) * getMaster_Card(cardId).rarity +
-                damageBias;
+                coinRate * System.Math.Pow(cardSkillLv, coinExponent) * getMaster_Card(cardId).rarity +
+                coinBias;
             return ((int)result) * itemN;
         }
         else if (itemType == CSDEF.ITEM_CARDLIMITBREAK)
@@ -2756,7 +2755,7 @@ public class DataManager : MonoBehaviour
     /// <param name="exp"></param>
     public int AddCardExp(int cardId, int exp)
     {
-        int addedRank = 0;
+        int addedLv = 0;
 
         User_Card card = Instance.getUser_Card(cardId);
         int myExp = card.exp + exp;
@@ -2771,18 +2770,18 @@ public class DataManager : MonoBehaviour
             
             myExp -= lv.expMax;
             myLv ++;
-            addedRank++;
+            addedLv++;
         }
 
         card.exp = myExp;
         card.lv = myLv;
 
-        return addedRank;
+        return addedLv;
     }
 
     public int GetCardLvUpNByExp(int cardId, int exp)
     {
-        int addedRank = 0;
+        int addedLv = 0;
 
         User_Card card = Instance.getUser_Card(cardId);
         int myExp = card.exp + exp;
@@ -2797,10 +2796,10 @@ public class DataManager : MonoBehaviour
 
             myExp -= lv.expMax;
             myLv++;
-            addedRank++;
+            addedLv++;
         }
 
-        return addedRank;
+        return addedLv;
         
     }
 
@@ -2812,7 +2811,7 @@ public class DataManager : MonoBehaviour
         float myExp = 0;
 
         // アイテム属性による倍率計算
-        float particalExp = 0f;
+        float elementRate = 0f;
 
         for (int j = 0; j < currentSelectedItemId.Length; j++)
         {
@@ -2820,20 +2819,20 @@ public class DataManager : MonoBehaviour
             {
                 Master_Item item = Instance.getMaster_Item(currentSelectedItemId[j]);
                 int itemRarity = item.rarity; // アイテムレアリティ
-                if (item.element == 0)
+                if (item.element == CSDEF.ELEMENT_ID_ALL)
                 {
-                    particalExp = 1.2f;            // アイテム属性がｕｎｉｆｏｒｍなら
+                    elementRate = 1.2f;            // アイテム属性がｕｎｉｆｏｒｍなら
                 }
                 else if (item.element == cardElementId)
                 {
-                    particalExp = 1.2f;            // アイテム属性がｕｎｉｆｏｒｍ以外で、カード属性と一致したら
+                    elementRate = 1.2f;            // アイテム属性がｕｎｉｆｏｒｍ以外で、カード属性と一致したら
                 }
                 else
                 {
-                    particalExp = 1.0f;            // アイテムの属性がｕｎｉｆｏｒｍ以外で、カード属性と一致しなかったら
+                    elementRate = 1.0f;            // アイテムの属性がｕｎｉｆｏｒｍ以外で、カード属性と一致しなかったら
                 }
 
-                myExp += Mathf.Pow(4f, (float)itemRarity) * 5f * particalExp;
+                myExp += Mathf.Pow(4f, itemRarity) * 5f * elementRate;
             }
         }
 
