@@ -395,7 +395,7 @@ public class HousamoAPIFactory {
 
                     // nearRestApTime arrives as seconds from now and is stored as an absolute UTC
                     // time. For example, 120 gives UtcNow plus 2 minutes.
-                    DataManager.Instance.user_Player.nearRestApTime = System.DateTime.UtcNow.AddSeconds ((double)json["nearRestApTime"].AsInt);
+                    DataManager.Instance.user_Player.nearRestApTime = System.DateTime.UtcNow.AddSeconds (json["nearRestApTime"].AsInt);
                     DataManager.Instance.user_Player.sex = json["gender"].AsInt;
                     DataManager.Instance.user_Player.bodyType = json["bodyType"].AsInt;
                     DataManager.Instance.user_Player.voiceType = json["voiceId"].AsInt;
@@ -572,7 +572,7 @@ public class HousamoAPIFactory {
 				// A fresh array of 6 teams replaces the old one. Slots the server does not fill
 				// are set to empty teams whose teamSerialId is index+1, so every slot is non-null
 				// afterwards.
-				DataManager.Instance.user_Team = new User_Team[6];
+				DataManager.Instance.user_Team = new User_Team[User_Team.dataSize];
 				for(int i = 0; i < DataManager.Instance.user_Team.Length; i++) {
 					DataManager.Instance.user_Team[i] = null;
 				}
@@ -1086,8 +1086,8 @@ public class HousamoAPIFactory {
             }
 
             // フェーズ単位のドロップ
-            foreach(SimpleJSON.JSONNode dropItemList in json["dropItemList"].Childs) {
-                int phaseNo = dropItemList["phase_no"].AsInt;
+            foreach(SimpleJSON.JSONNode dropItem in json["dropItemList"].Childs) {
+                int phaseNo = dropItem["phase_no"].AsInt;
                 // A phase_no of 0 is treated as phase 1, so drops without a phase go into the
                 // first phase when one is numbered 1.
                 if(phaseNo == 0) { phaseNo = 1; }
@@ -1100,15 +1100,15 @@ public class HousamoAPIFactory {
                     dropPhase = phases[0];
                 }
 
-                int id = dropItemList["object_id"].AsInt;
-                int num = dropItemList["object_value"].AsInt;
+                int id = dropItem["object_id"].AsInt;
+                int num = dropItem["object_value"].AsInt;
                 User_Quest.Phase.Drop.Type type = User_Quest.Phase.Drop.Type.ITEM;
                 dropPhase.addDrop(new User_Quest.Phase.Drop(id, num, type));
             }
 
             // フェーズ単位のドロップ
-            foreach(SimpleJSON.JSONNode dropItemList in json["dropCardList"].Childs) {
-                int phaseNo = dropItemList["phase_no"].AsInt;
+            foreach(SimpleJSON.JSONNode dropCard in json["dropCardList"].Childs) {
+                int phaseNo = dropCard["phase_no"].AsInt;
                 if(phaseNo == 0) { phaseNo = 1; }
 
                 // 該当フェーズがない場合は先頭のフェーズに入れる
@@ -1117,8 +1117,8 @@ public class HousamoAPIFactory {
                     dropPhase = phases[0];
                 }
 
-                int id = dropItemList["object_id"].AsInt;
-                int num = dropItemList["object_value"].AsInt;
+                int id = dropCard["object_id"].AsInt;
+                int num = dropCard["object_value"].AsInt;
                 User_Quest.Phase.Drop.Type type = User_Quest.Phase.Drop.Type.CARD;
                 dropPhase.addDrop(new User_Quest.Phase.Drop(id, num, type));
             }
