@@ -12,7 +12,7 @@ public class HousamoAPI {
 	private static string domain { get { return Environment.GetEnvironmentVariable("GAME_SERVER_URL") ?? "https://elb.game.example"; } }
 	private static string _userAgent = "HousamoAPI/%VER% %OS% %DEVICE%";
 	private static string _cacheUserAgent;
-	private static string _dbVerColumnName = "MasterDataVersion";
+	private static string _dbVerHeaderName = "MasterDataVersion";
 	private static string _dbVerCache;
 
 	/// <summary>
@@ -247,7 +247,7 @@ public class HousamoAPI {
 		if(_dbVerCache == null) {
 			_dbVerCache = GetMasterDataVersions();
 		}
-		_wwwHeader[_dbVerColumnName] = _dbVerCache;
+		_wwwHeader[_dbVerHeaderName] = _dbVerCache;
 		_wwwHeader["Response-Crypt"] = "enable";
 
 		while(true) {
