@@ -72,15 +72,15 @@ public class User_Quest {
 		public int voiceId;
 		
 		public static SupportPlayer getByJson(JSONNode json) {
-			SupportPlayer metadata = new SupportPlayer();
-			if (json == null) return metadata;
+			SupportPlayer player = new SupportPlayer();
+			if (json == null) return player;
 
-			metadata.playerId = json["playerId"].AsInt;
-			metadata.playerName = json["playerName"].Value;
-			metadata.bodyType = json["bodyType"].AsInt;
-			metadata.voiceId = json["voiceId"].AsInt;
+			player.playerId = json["playerId"].AsInt;
+			player.playerName = json["playerName"].Value;
+			player.bodyType = json["bodyType"].AsInt;
+			player.voiceId = json["voiceId"].AsInt;
 
-			return metadata;
+			return player;
 		}
 	}
 	
