@@ -39,26 +39,26 @@ public class BaseModel<T> {
 	{
 		//プロパティの値をみる
 		var type = this.GetType();
-		var field = type.GetProperty(key, BindingFlags.Instance | BindingFlags.Public);
+		var property = type.GetProperty(key, BindingFlags.Instance | BindingFlags.Public);
 
 		//プロパティが見つからない場合
-		if (field == null)
+		if (property == null)
 		{
 			return;
 		}
 
 		//int型の場合
-		if (field.PropertyType == typeof(int))
+		if (property.PropertyType == typeof(int))
 		{
-			field.SetValue(this, int.Parse(data.ToString()), null);
+			property.SetValue(this, int.Parse(data.ToString()), null);
 		}
-		else if (field.PropertyType == typeof(string))
+		else if (property.PropertyType == typeof(string))
 		{
-			field.SetValue(this, (string)data, null);
+			property.SetValue(this, (string)data, null);
 		}
-		else if (field.PropertyType == typeof(double))
+		else if (property.PropertyType == typeof(double))
 		{
-			field.SetValue(this, System.Convert.ToDouble(data), null);
+			property.SetValue(this, System.Convert.ToDouble(data), null);
 		}
 	}
 }
