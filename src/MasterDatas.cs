@@ -212,7 +212,6 @@ public class MasterDatas {
 	//デフォルトのレコード名を取得
 	public virtual IEnumerable<string> getAllMasterNames()
 	{
-		string dirName = MasterDatas.getMasterDataDirPath() + MASTER_NAME;  //Assets/MasterDatas/MASTER_NAME
 		foreach (string name in MasterDatas.getAllMasterNames(MASTER_NAME))  //("for文じゃなくすべて返したい")
 		{
 			yield return name;
