@@ -58,7 +58,7 @@ public class BattleCutinManager : MonoBehaviour {
 
 			// Raises the pop-up 25 units above the spawn point so it sits above the acting piece.
 			Vector2 addClonePosition = new Vector2(0, 25); // カットインをスキル発動したキャラの位置より25ユニットY方向に動かす
-			GameObject clone = (GameObject)Instantiate(skillCutinPrefab, playCutinPosition + addClonePosition, Quaternion.identity);
+			GameObject clone = Instantiate(skillCutinPrefab, playCutinPosition + addClonePosition, Quaternion.identity);
 			// The pop-up shows the skill note after the first "に". When there is none, IndexOf
 			// gives -1, so Substring(0) shows the whole note.
 			int skillNoteStartPosition = DataManager.Instance.getMaster_Skill (skillId).note.IndexOf("に");
@@ -80,7 +80,7 @@ public class BattleCutinManager : MonoBehaviour {
 	/// </summary>
 	public IEnumerator PlayDropCutin(int inputDropId, string inputDropType, Vector3 playCutinPosition){
 
-		GameObject clone = (GameObject)Instantiate(dropCutinPrefab, playCutinPosition, Quaternion.identity);
+		GameObject clone = Instantiate(dropCutinPrefab, playCutinPosition, Quaternion.identity);
 
 		string drop_imageName = "icon_item_coin"; // 初期値コイン
 
@@ -284,7 +284,7 @@ public class BattleCutinManager : MonoBehaviour {
 							}
 							break;
 					}
-					GameObject clone3D = (GameObject)Instantiate (chargeCutinTargetPrefab,  new Vector3 (showPosition_X, 0, 0), Quaternion.identity);
+					GameObject clone3D = Instantiate (chargeCutinTargetPrefab,  new Vector3 (showPosition_X, 0, 0), Quaternion.identity);
 					int targetCardId = obj.GetComponent<Piece> ().getCardId ();
 					string targetImageName = "fg_" + DataManager.Instance.getMaster_Card (targetCardId).filename;
 					float targetImageSize_x = 640f;
@@ -316,7 +316,7 @@ public class BattleCutinManager : MonoBehaviour {
 
 		// Newエフェクト 1
 		Vector3 position_chargeEffect1 = Vector3.zero;
-		GameObject chargeEffect1 = (GameObject)Instantiate (
+		GameObject chargeEffect1 = Instantiate (
 			Resources.Load ("Effect/" + DataManager.Instance.getMaster_Card (cardId).chargeSkillEffectFilename1) as GameObject
 			, position_chargeEffect1, Quaternion.identity);
 		chargeEffect1.transform.SetParent (skillChargeEffectObject2.transform, false);
@@ -325,7 +325,7 @@ public class BattleCutinManager : MonoBehaviour {
 	
 		// Newエフェクト 2
 		Vector3 position_chargeEffect2 = Vector3.zero;
-		GameObject chargeEffect2 = (GameObject)Instantiate (
+		GameObject chargeEffect2 = Instantiate (
 			Resources.Load ("Effect/" + DataManager.Instance.getMaster_Card (cardId).chargeSkillEffectFilename2) as GameObject
 			, position_chargeEffect2, Quaternion.identity);
 		chargeEffect2.transform.SetParent (skillChargeEffectObject2.transform, false);

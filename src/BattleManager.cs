@@ -358,7 +358,7 @@ public class BattleManager : MonoBehaviour
         }
 
         // プレイヤーコマの移動できる範囲を確認するマーカー
-        GameObject pieceMoveArea = (GameObject)Instantiate(
+        GameObject pieceMoveArea = Instantiate(
             areaPrefab,
             transform.position,    // 無回転で初期位置
             Quaternion.identity
@@ -436,7 +436,7 @@ public class BattleManager : MonoBehaviour
                 continue;
             }
 
-            var _enemyClone = GameObject.Instantiate(iconPrefab_enemy) as GameObject;
+            var _enemyClone = GameObject.Instantiate(iconPrefab_enemy);
             _enemyClone.transform.SetParent(fieldObject.transform.FindChild("Pieces"), false);
             createdObject.Add(_enemyClone);
             enemyPieceList.Add(_enemyClone);
@@ -566,7 +566,7 @@ public class BattleManager : MonoBehaviour
                 Vector2 fieldPos = new Vector3(
                     moveTarget.x * PieceManager.Instance.grid_size + field_lowerLeft.x,
                     moveTarget.y * PieceManager.Instance.grid_size + field_lowerLeft.y);
-                targetClone = GameObject.Instantiate(iconPrefab_target, fieldPos, Quaternion.identity) as GameObject;
+                targetClone = GameObject.Instantiate(iconPrefab_target, fieldPos, Quaternion.identity);
                 targetClone.name = string.Format("move_target_{0}_{1}", moveTarget.x, moveTarget.y);
                 targetClone.transform.SetParent(fieldsParent, false);
 
@@ -1810,7 +1810,7 @@ public class BattleManager : MonoBehaviour
         var attackAreaObj = new List<GameObject>();
         foreach (var grid in attackAreaList)
         {
-            GameObject attackArea = GameObject.Instantiate(areaPrefab) as GameObject;
+            GameObject attackArea = GameObject.Instantiate(areaPrefab);
             attackArea.GetComponent<Image>().sprite = Resources.Load("Tex/icon_yellowArea", typeof(Sprite)) as Sprite;
             attackArea.transform.SetParent(fieldObject.transform, false);
             attackArea.GetComponent<RectTransform>().anchoredPosition = Piece.convertGridPosition2AnchorPosition(grid);
@@ -2278,7 +2278,7 @@ public class BattleManager : MonoBehaviour
                 }
 
                 Vector2 fieldPos = new Vector3(x * PieceManager.Instance.grid_size + field_lowerLeft.x, y * PieceManager.Instance.grid_size + field_lowerLeft.y);
-                GameObject _placed = GameObject.Instantiate(prefabObj, (Vector3)fieldPos, Quaternion.identity) as GameObject;
+                GameObject _placed = GameObject.Instantiate(prefabObj, (Vector3)fieldPos, Quaternion.identity);
                 _placed.name = string.Format("field_{0}_{1}", x, y);
                 _placed.transform.SetParent(fieldsParent, false);
                 fieldMarkerList.Add(_placed);

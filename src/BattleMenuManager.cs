@@ -67,7 +67,7 @@ public class BattleMenuManager : MonoBehaviour
 
             if (drop.type == User_Quest.Phase.Drop.Type.CARD)
             {
-                obj = (GameObject)Instantiate(iconPrefab_item, new Vector3(addX, addY, 0f), Quaternion.identity);
+                obj = Instantiate(iconPrefab_item, new Vector3(addX, addY, 0f), Quaternion.identity);
                 obj.transform.SetParent(dropObject.transform, false);
 
                 //テキスト初期化
@@ -80,7 +80,7 @@ public class BattleMenuManager : MonoBehaviour
             }
             else if (drop.type == User_Quest.Phase.Drop.Type.ITEM)
             {
-                obj = (GameObject)Instantiate(iconPrefab_item, new Vector3(addX, addY, 0f), Quaternion.identity);
+                obj = Instantiate(iconPrefab_item, new Vector3(addX, addY, 0f), Quaternion.identity);
                 obj.transform.SetParent(dropObject.transform, false);
 
                 //テキスト初期化

@@ -29,7 +29,7 @@ public class BattleResultFirstClearBonusManager : MonoBehaviour {
     DataManager.Instance.ShowNowDownloadingObjects(true, string.Empty);
 
     this.gameObject.SetActive(true);
-    dropClone = (GameObject)Instantiate(iconPrefab_item, new Vector3(0, 0, 0), Quaternion.identity);
+    dropClone = Instantiate(iconPrefab_item, new Vector3(0, 0, 0), Quaternion.identity);
     drop_imageName = "icon_item_coin";
     dropClone.transform.SetParent(this.transform, false);
 

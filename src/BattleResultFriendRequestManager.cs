@@ -71,7 +71,7 @@ public class BattleResultFriendRequestManager : MonoBehaviour {
     string imageName = "icon_none";
 
     Master_Card masterCard = DataManager.Instance.getMaster_Card(cardId);
-    GameObject clone = (GameObject)Instantiate(supportBtnPrefab, new Vector3(0, 0, 0), Quaternion.identity);
+    GameObject clone = Instantiate(supportBtnPrefab, new Vector3(0, 0, 0), Quaternion.identity);
     clone.transform.SetParent(this.transform, false);
 
     // The player character's icon depends on the support player's body type, so it has to be

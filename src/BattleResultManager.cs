@@ -97,7 +97,7 @@ public class BattleResultManager : MonoBehaviour {
 			} else {
 				continue;
 			}
-			GameObject obj = (GameObject)Instantiate(iconPrefab_item, new Vector3(addX, addY, 0f), Quaternion.identity);
+			GameObject obj = Instantiate(iconPrefab_item, new Vector3(addX, addY, 0f), Quaternion.identity);
 			obj.transform.SetParent(dropObject.transform, false);
 			obj.transform.FindChild("BattleResultIconText").GetComponent<Text>().text = "+" + drop.num;
 			dropClone[index] = obj;

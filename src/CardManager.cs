@@ -163,7 +163,7 @@ public class CardManager : MonoBehaviour {
 			Master_Card masterCardData = DataManager.Instance.getMaster_Card (relation.cardIds [i]);
 			User_Card userCardData = DataManager.Instance.getUser_Card (relation.cardIds [i]);
 
-			GameObject clone = Instantiate (cardIconButtonPrefab, new Vector3 (cloneX, cloneY, 0), Quaternion.identity) as GameObject;
+			GameObject clone = Instantiate (cardIconButtonPrefab, new Vector3 (cloneX, cloneY, 0), Quaternion.identity);
 
 			if (userCardData.have > 0) {
 				iconImageName = "icon_" + masterCardData.filename;

@@ -155,7 +155,7 @@ public class CardPowerUpItemSelectManager : MonoBehaviour
                 int distance_item_x = -300 + (clone_selectItem.Count % 6) * 130;
                 int distance_item_y = 100 + Mathf.FloorToInt(clone_selectItem.Count / 6) * -120;
 
-                GameObject clone_object = (GameObject)Instantiate(iconPrefab, new Vector3(distance_item_x, distance_item_y, 0), Quaternion.identity);
+                GameObject clone_object = Instantiate(iconPrefab, new Vector3(distance_item_x, distance_item_y, 0), Quaternion.identity);
                 clone_object.transform.SetParent(this.scrollRect.transform, false);
 
                 string imageName = "icon_item_" + master_item.filename;

@@ -64,7 +64,7 @@ public class CardSelectManager : MonoBehaviour
 						// カード選択でないときはresetボタンを表示	
 
 						if (DataManager.Instance.currentSelectMode.Contains ("TeamMemberSelect") || DataManager.Instance.currentSelectMode.Contains ("BeforeQuest")) {
-								GameObject removebtn = GameObject.Instantiate (iconPrefab) as GameObject;
+								GameObject removebtn = GameObject.Instantiate (iconPrefab);
 								string removeImgName = "icon_remove";
 								removebtn.transform.SetParent (scrollRect.transform, false);
 								removebtn.GetComponent<Button> ().onClick.AddListener (() => {
@@ -247,7 +247,7 @@ public class CardSelectManager : MonoBehaviour
 						User_Card card = DataManager.Instance.getUser_Card(cardId);
 						Master_Card cs_card = DataManager.Instance.getMaster_Card(card.cardId);
 			
-						GameObject b = GameObject.Instantiate(iconPrefab) as GameObject;
+						GameObject b = GameObject.Instantiate(iconPrefab);
 						b.transform.SetParent(scrollRect.transform, false);
 						string imgName = "icon_"+cs_card.filename;
 

@@ -291,7 +291,7 @@ public class CharaDiagramManager : MonoBehaviour
 			
 			// The coordinates are given as a world position here. SetParent below with
 			// worldPositionStays false keeps them as offsets local to this panel.
-			GameObject clone = (GameObject)Instantiate(iconButtonPrefab, new Vector3(cloneX, cloneY, 0), Quaternion.identity);
+			GameObject clone = Instantiate(iconButtonPrefab, new Vector3(cloneX, cloneY, 0), Quaternion.identity);
 			
 			// Unowned characters are hidden just like empty slots. Relation slots below 12 show
 			// the unknown icon, and the list slots show the none icon. An owned character with

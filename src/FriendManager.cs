@@ -230,7 +230,7 @@ public class FriendManager : MonoBehaviour
 								this.FlushGameObjects ();
 
 								//生成したUIパーツにデータを登録
-								GameObject clone = (GameObject)Instantiate (supportBtnPrefab, new Vector3 (0, 100, 0), Quaternion.identity);
+								GameObject clone = Instantiate (supportBtnPrefab, new Vector3 (0, 100, 0), Quaternion.identity);
 								string imageName = "icon_" + DataManager.Instance.getMaster_Card (searchPlayer.leaderCardId).filename;
 								Master_Card leaderCard = DataManager.Instance.getMaster_Card (searchPlayer.leaderCardId);
 
@@ -488,7 +488,7 @@ public class FriendManager : MonoBehaviour
 				yield return DataManager.Instance.InitUser_FriendPlayer ();
 				foreach (User_FriendPlayer friend in DataManager.Instance.user_FriendPlayer.Values) {
 						int cardId = friend.leaderCardId;
-						GameObject clone = (GameObject)Instantiate (supportBtnPrefab);
+						GameObject clone = Instantiate (supportBtnPrefab);
 						Master_Card masterCard = DataManager.Instance.getMaster_Card (cardId);
 						string imageName = "icon_" + masterCard.filename;
 
@@ -552,7 +552,7 @@ public class FriendManager : MonoBehaviour
 				yield return DataManager.Instance.InitUser_FriendRequest ();
 				foreach (User_FriendRequest request in DataManager.Instance.user_FriendRequest.Values) {
 						int cardId = request.leaderCardId;
-						GameObject clone = (GameObject)Instantiate (supportBtnPrefab);
+						GameObject clone = Instantiate (supportBtnPrefab);
 						Master_Card masterCard = DataManager.Instance.getMaster_Card (cardId);
 						string imageName = "icon_" + masterCard.filename;
 

@@ -89,7 +89,7 @@ public class LimitBreakManager : MonoBehaviour {
 				int posItemY = 0;
 				posItemX = -100 + ((item_i - 1) % itemNum_x) * 310;
 				posItemY = -20 - ((item_i - 1) / itemNum_x) * 130;
-				clone [item_i] = (GameObject)Instantiate (itemInListPrefab, new Vector3 (posItemX, posItemY, 0), Quaternion.identity);
+				clone [item_i] = Instantiate (itemInListPrefab, new Vector3 (posItemX, posItemY, 0), Quaternion.identity);
 				clone [item_i].transform.SetParent (this.transform, false);
 
 				clone [item_i].transform.FindChild ("ItemNameText").GetComponent<Text> ().text = DataManager.Instance.getMaster_Item (limitBreakItemId [item_i]).name + " ";

@@ -89,7 +89,7 @@ public class MessageBoxManager : MonoBehaviour{
 
             // Rows are stacked 150 apart starting at -80, so the third shown row (showMessageN 2)
             // sits at y -380. SetParent below keeps these values as the local position.
-            GameObject clone = (GameObject)Instantiate(messageButtonPrefab, new Vector3(0, -80 -(showMessageN * 150), 0), Quaternion.identity);
+            GameObject clone = Instantiate(messageButtonPrefab, new Vector3(0, -80 -(showMessageN * 150), 0), Quaternion.identity);
 
             clone.transform.FindChild("MessageTitleText").GetComponent<Text>().text = message.subject;
 

@@ -1688,7 +1688,7 @@ public class Piece : MonoBehaviour
         {
             // Only plain damage creates the hit effect. It is destroyed after the text animation
             // ends.
-            damageEffect = Instantiate(this.damageEffectPrefab, base.transform.position, Quaternion.identity) as GameObject;
+            damageEffect = Instantiate(this.damageEffectPrefab, base.transform.position, Quaternion.identity);
             damageEffect.transform.SetParent(base.transform, true);
             damageEffect.transform.localPosition = new Vector3(0f, 0f, 0f);
             BGMManager.Instance.PlaySE("se_damaged");

@@ -85,7 +85,7 @@ public class QuestListManager : MonoBehaviour {
             else if (quest.questType != CSDEF.QUESTTYPE_MAIN && !isHasMain && regionId != CSDEF.REGION_YOUBI)
             {
                 Debug.Log("NO MAIN QUEST!");
-                var btnObj_noneMain =  (GameObject)Instantiate(questButtonPrefab);
+                var btnObj_noneMain =  Instantiate(questButtonPrefab);
                 btnObj_noneMain.transform.SetParent(scrollRect.transform, false);
                 btnObj_noneMain.GetComponent<Image>().sprite = Resources.Load("Quests/questList_main_end", typeof(Sprite)) as Sprite;
 
@@ -102,7 +102,7 @@ public class QuestListManager : MonoBehaviour {
                 isHasMain = true;
             }
 
-            var btnObj = (GameObject)Instantiate(questButtonPrefab);
+            var btnObj = Instantiate(questButtonPrefab);
             // Parented to this object first, then moved into the scroll list below with
             // worldPositionStays false.
             btnObj.transform.SetParent(base.transform, false);
@@ -178,7 +178,7 @@ public class QuestListManager : MonoBehaviour {
         if (!hasQuest)
         {
             Debug.Log("NO Any QUEST!");
-            var btnObj_noneMain =  (GameObject)Instantiate(questButtonPrefab);
+            var btnObj_noneMain =  Instantiate(questButtonPrefab);
             btnObj_noneMain.transform.SetParent(scrollRect.transform, false);
             btnObj_noneMain.GetComponent<Image>().sprite = Resources.Load("Quests/questList_none", typeof(Sprite)) as Sprite;
 

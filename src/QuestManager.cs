@@ -81,7 +81,7 @@ public class QuestManager : MonoBehaviour {
 
 	// 上の方に出る「メインストーリー」ボタンを表示する。
 	private IEnumerator ShowQuestInfo(){
-		GameObject questClone = (GameObject) UnityEngine.Object.Instantiate(questButtonPrefab, new Vector3(200.0f, 245.0f, 0), Quaternion.identity);			// ボタンを生成
+		GameObject questClone = UnityEngine.Object.Instantiate(questButtonPrefab, new Vector3(200.0f, 245.0f, 0), Quaternion.identity);			// ボタンを生成
 		questClone.transform.SetParent(this.transform, false);																		// 親子関係
 		// QuestImage
 		questClone.GetComponent<Image>().sprite = Resources.Load("Quests/questList_main", typeof(Sprite)) as Sprite;	// リソースをとってきて、セット

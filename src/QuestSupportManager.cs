@@ -67,7 +67,7 @@ public class QuestSupportManager : MonoBehaviour {
                 }
                 continue;
             }
-            supportButtonClone = (GameObject)Instantiate(supportBtnPrefab);                                     // ボタンを生成
+            supportButtonClone = Instantiate(supportBtnPrefab);                                     // ボタンを生成
             supportButtonClone.transform.FindChild("SupportLockButton").gameObject.SetActive(false);
             if (user_SupportPlayer.isFriend == true) {
                 friendNum++;

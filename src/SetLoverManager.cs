@@ -30,7 +30,7 @@ public class SetLoverManager : MonoBehaviour
 	{
 		// Each icon gets its sprite before it is parented. SetParent with false keeps the spawn
 		// values as local positions, so 75 and 300 are offsets inside this object.
-		GameObject clone1 = (GameObject)Instantiate (iconPrefab, new Vector3 (75.0f, 0.0f), Quaternion.identity);
+		GameObject clone1 = Instantiate (iconPrefab, new Vector3 (75.0f, 0.0f), Quaternion.identity);
 		// The quest character's icon is the chara filename plus "01". The card's icon uses the
 		// card filename as it stands.
 		string imageName_icon1 = "icon_" + DataManager.Instance.getMaster_Chara (chara1Id).filename + "01";
@@ -41,7 +41,7 @@ public class SetLoverManager : MonoBehaviour
 
 		clone1.transform.SetParent (this.transform, false);
 
-		GameObject clone2 = (GameObject)Instantiate (iconPrefab, new Vector3 (300.0f, 0.0f), Quaternion.identity);
+		GameObject clone2 = Instantiate (iconPrefab, new Vector3 (300.0f, 0.0f), Quaternion.identity);
 		string imageName_icon2 = "icon_" + DataManager.Instance.getMaster_Card (card2Id).filename;
 		yield return StartCoroutine (DataManager.Instance.GetSpriteOnImageFromBundle (imageName_icon2, clone2.GetComponent<Image> ()));
 

@@ -56,7 +56,7 @@ public class SkillSlotManager : MonoBehaviour {
 
 			int x = 150;
 			int y = -200;
-			GameObject iconButton = Instantiate (cardIconButtonPrefab, new Vector3 (x, y, 0), Quaternion.identity) as GameObject;
+			GameObject iconButton = Instantiate (cardIconButtonPrefab, new Vector3 (x, y, 0), Quaternion.identity);
 
 			// CorrText...相性表示
 			double corr = ToRoundDown(userCard.lv/99.0+userCard.weaponLv/99.0+userCard.skillLv/999.0, 2);
@@ -81,7 +81,7 @@ public class SkillSlotManager : MonoBehaviour {
 				// (245,150), (-75,75).
 				xj = -75 + (j-1) % rows * 320;
 				yj = 150 - (j-1) / rows * 75;
-				GameObject skillSlotButton = (GameObject)Instantiate (skillSlotButtonPrefab, new Vector3 (xj, yj, 0), Quaternion.identity);
+				GameObject skillSlotButton = Instantiate (skillSlotButtonPrefab, new Vector3 (xj, yj, 0), Quaternion.identity);
 
 				// Copied into per-iteration locals so each listener keeps its own card and order,
 				// since the for variables are shared across iterations.

@@ -93,7 +93,7 @@ public class StageSelectManager : MonoBehaviour {
 			// in develop test mode.
 			if (region.regionId != 0) {
 				if (DataManager.Instance.GetQuestClearFlag (region.questId) || DataManager.Instance.enableDevelopTest) {
-	                GameObject regionButtonClone = (GameObject) Instantiate(regionButtonPrefab, new Vector3(region.x, region.y, 0.0f), Quaternion.identity);
+	                GameObject regionButtonClone = Instantiate(regionButtonPrefab, new Vector3(region.x, region.y, 0.0f), Quaternion.identity);
 					// With worldPositionStays false, region.x and region.y become the button's
 					// local position inside the scroll rect.
 					regionButtonClone.transform.SetParent(scrollRect.transform, false);

@@ -96,7 +96,7 @@ public class TeamManager : MonoBehaviour {
 		for(int i=0; i<DataManager.Instance.user_Team[0].cardId.Length;i++){
 			// Each slot is placed 175 units to the right of the previous one, starting at x =
 			// -434; slot 3 (i = 2), for example, sits at -84.
-			clone[i] = (GameObject) (Instantiate(cardButtonPrefab, new Vector3(-434 + ( i * 175 ) , -30, 0), Quaternion.identity));
+			clone[i] = Instantiate(cardButtonPrefab, new Vector3(-434 + ( i * 175 ) , -30, 0), Quaternion.identity);
 			clone[i].transform.SetParent(scrollRect.transform, false);
 			int willSetCardId = 0;
 			int charaId = 0;
@@ -132,7 +132,7 @@ public class TeamManager : MonoBehaviour {
 					clone[i].transform.FindChild("StarImage").GetComponent<Image>().sprite = Resources.Load("ThinCard/" + "starImage_rarity" + DataManager.Instance.getMaster_Card(willSetCardId).rarity, typeof(Sprite)) as Sprite;
 
         	        if(!DataManager.Instance.currentSelectMode.Contains ("BeforeQuest")){
-        	        	var detailButton = (GameObject) (Instantiate(detailButtonPrefab, new Vector3(-377 + ( i * 175 ) , -130, 0), Quaternion.identity));
+        	        	var detailButton = Instantiate(detailButtonPrefab, new Vector3(-377 + ( i * 175 ) , -130, 0), Quaternion.identity);
             	    	detailButton.transform.SetParent(scrollRect.transform, false);
                	    	int tmpCardId = willSetCardId;
                			// During tutorial steps 2 to 5 no detail button gets a listener, except
